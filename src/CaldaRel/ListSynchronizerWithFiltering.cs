@@ -1,0 +1,206 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using System.Reflection;
+using System.ComponentModel;
+using CaldaRel;
+using VdcModule;
+
+namespace CaldaRel
+{
+    /// <summary>
+    /// Keeps a partial list of K items in step with a base list of T items. Items marked
+    /// INotSynchronizedItem and types whose name is in the hidden list are left out, and because K
+    /// derives from T every partial item fits into the base list.
+    /// </summary>
+    public class ListSynchronizerWithFiltering<T, K> where K : T
+    {
+        private List<string> _lstHiddenTypeNames = new List<string>();
+        /// <summary>
+        /// Display names already added. It is only filled while hidden type names exist, so then at
+        /// most one item per display name enters the partial list.
+        /// </summary>
+        private List<string> _lstAddedGroupNames = new List<string>();
+
+        public ListSynchronizerWithFiltering(ObservableBindingList<T> BaseList, ObservableBindingList<K> PartialList, List<string> lstHiddenTypeNames)
+        {
+            _lstHiddenTypeNames = lstHiddenTypeNames;
+
+            _baseList = BaseList;
+            _baseList.ListChanged += SyncFromBaseList;
+            _baseList.OnRemovingItem += SyncFromBaseListOnRemove;
+
+            _partialList = PartialList;
+
+            Reset();
+        }
+
+        ~ListSynchronizerWithFiltering()
+        {
+            _baseList.ListChanged -= SyncFromBaseList;
+            _baseList.OnRemovingItem -= SyncFromBaseListOnRemove;
+        }
+
+        private ObservableBindingList<T> _baseList;
+        private ObservableBindingList<K> _partialList;
+        /// <summary>
+        /// Re-entrancy counters. Each handler raises its own counter while it edits the other list,
+        /// and the opposite handler returns early while that counter is above zero, so a change
+        /// never echoes back.
+        /// </summary>
+        private int _listenFirst, _listenSecond;
+
+        /// <summary>
+        /// Adds t only if it is a K, not yet in the partial list, not an INotSynchronizedItem, not
+        /// of a hidden type name, and has a public DisplayName getter.
+        /// </summary>
+        private void AddItem(T t)
+        {
+            if (t is CaldaRel.INotSynchronizedItem)
+                return;
+            if (!(t is K))
+                return;
+
+            K k = (K)(object)t;
+            if (_partialList.Contains(k))
+                return;
+            string strName = t.GetType().Name;
+            if (_lstHiddenTypeNames.Contains(strName))
+                return;
+
+            // The getter is looked up by its compiled name, so a type without a public DisplayName
+            // property is never added.
+            MethodInfo mi = k.GetType().GetMethod("get_DisplayName");
+            if (mi == null)
+                return;
+            String strDisplayName = (String)mi.Invoke(k, null);
+            if (_lstAddedGroupNames.Contains(strDisplayName))
+                return;
+            // Grouping by display name only applies when some type names are hidden. With an empty
+            // hidden list, items sharing a display name are all added.
+            if (_lstHiddenTypeNames.Count() > 0)
+            {
+                _lstAddedGroupNames.Add(strDisplayName);
+            }
+            _partialList.Add(k);
+
+            return;
+        }
+
+        /// <summary>
+        /// Rebuilds the partial list with change events off, then raises a single reset so bound
+        /// controls refresh once.
+        /// </summary>
+        private void Reset()
+        {
+            _partialList.RaiseListChangedEvents = false;
+            _lstAddedGroupNames.Clear();
+            _partialList.Clear();
+
+            foreach (T t in _baseList)
+            {
+                AddItem(t);
+            }
+            _partialList.RaiseListChangedEvents = true;
+            _partialList.ResetBindings();
+        }
+
+        private void SyncFromBaseList(object sender, ListChangedEventArgs e)
+        {
+            if (_listenFirst > 0)
+                return;
+            
+            _listenSecond++;
+
+            // Removals arrive through OnRemovingItem, because ListChanged reports them only after
+            // the item is gone. Other change kinds are ignored.
+            switch (e.ListChangedType)
+            {
+                case ListChangedType.Reset:
+                    Reset();
+                    break;
+                case ListChangedType.ItemAdded:
+                    {
+                        // NewIndex points into the base list after insertion, so the added item is
+                        // read back from there.
+                        T t = _baseList[e.NewIndex];
+                        AddItem(t);
+                    }
+                    break;
+            }
+
+            _listenSecond--;
+        }
+
+        private void SyncFromPartialList(object sender, ListChangedEventArgs e)
+        {
+            if (_listenSecond > 0)
+                return;
+
+            _listenFirst++;
+
+            switch (e.ListChangedType)
+            {
+                case ListChangedType.Reset:
+                    {
+                        _baseList.RaiseListChangedEvents = false;
+                        // First drops synchronized K items the partial list no longer holds, then
+                        // appends partial items the base list lacks. ToList copies each selection
+                        // before the base list is changed.
+                        _baseList.Where(x => x is K && !(x is CaldaRel.INotSynchronizedItem)).Where(x => !_partialList.Contains((K)(object)x)).ToList().ForEach(x => _baseList.Remove(x));
+                        _partialList.Where(x => !_baseList.Contains((T)(object)x) && !(x is CaldaRel.INotSynchronizedItem)).ToList().ForEach(x => _baseList.Add((T)(object)x));
+                        _baseList.RaiseListChangedEvents = true;
+                        _baseList.ResetBindings();
+                    }
+                    break;
+
+                case ListChangedType.ItemAdded:
+                    {
+                        T t = (T)(object)_partialList[e.NewIndex];
+                        if (t is CaldaRel.INotSynchronizedItem)
+                            break;
+                        if (t == null)
+                            break;
+
+                        _baseList.Add(t);
+                    }
+                    break;
+            }
+
+            _listenFirst--;
+        }
+
+        /// <summary>
+        /// Uses the removing event so the item itself is still known. Non-K items never enter the
+        /// partial list, so they are skipped.
+        /// </summary>
+        private void SyncFromBaseListOnRemove(object sender, ObservableBindingList<T>.RemoveItemEventArgs<T> e)
+        {
+            if (_listenFirst > 0)
+                return;
+            if (!(e.RemovedItem is K))
+                return;
+
+            _listenSecond++;
+
+            if (!(e.RemovedItem is CaldaRel.INotSynchronizedItem))
+                _partialList.Remove((K)(object)e.RemovedItem);
+
+            _listenSecond--;
+        }
+
+        private void SyncFromPartialListOnRemove(object sender, ObservableBindingList<K>.RemoveItemEventArgs<K> e)
+        {
+            if (_listenSecond > 0)
+                return;
+
+            _listenFirst++;
+
+            if (!(e.RemovedItem is CaldaRel.INotSynchronizedItem))
+                _baseList.Remove((T)(object)e.RemovedItem);
+
+            _listenFirst--;
+        }
+    }
+}

@@ -1,0 +1,128 @@
+using System;
+
+namespace CaldaRel
+{
+    public class VdcLocalizableDateTime
+    {
+        public DateTime _datetimeUtc { get; set; }
+
+        public VdcLocalizableDateTime()
+        {
+            _datetimeUtc = DateTime.MinValue;
+        }
+
+        public VdcLocalizableDateTime(DateTime dt)
+        {
+            _datetimeUtc = TimeZoneInfo.ConvertTimeToUtc(dt);
+        }
+
+        public DateTime GetUtcDateTime()
+        {
+            if (_datetimeUtc.Kind == DateTimeKind.Utc)
+                return _datetimeUtc;
+            return TimeZoneInfo.ConvertTimeToUtc(_datetimeUtc, TimeZoneInfo.Local);
+        }
+
+        public DateTime GetLocalDateTime()
+        {
+            if (_datetimeUtc.Kind == DateTimeKind.Utc ||
+                _datetimeUtc.Kind == DateTimeKind.Unspecified)
+            {
+                return TimeZoneInfo.ConvertTimeFromUtc(_datetimeUtc, TimeZoneInfo.Local);
+            }
+            return _datetimeUtc;
+        }
+
+        public void SetFromUtcTime(DateTime utcTime)
+        {
+            _datetimeUtc = utcTime;
+        }
+
+        public override string ToString()
+        {
+            var tmp = _datetimeUtc.Kind;
+            if (_datetimeUtc == DateTime.MinValue)
+                return "-";
+            return GetLocalDateTime().ToString();
+        }
+
+        public static DateTime? UtcToLocal(DateTime? dtUtc)
+        {
+            if (!dtUtc.HasValue)
+                return dtUtc;
+
+            var tmp = dtUtc.Value.Kind;
+
+            if (dtUtc.Value.Kind == DateTimeKind.Utc ||
+                dtUtc.Value.Kind == DateTimeKind.Unspecified)
+            {
+                return dtUtc.Value.ToLocalTime();
+            }
+            return dtUtc;
+        }
+
+        public static DateTime UtcToLocal(DateTime dtUtc)
+        {
+            DateTime tmp = dtUtc;
+            if (dtUtc.Kind == DateTimeKind.Utc ||
+                dtUtc.Kind == DateTimeKind.Unspecified)
+            {
+                tmp = dtUtc.ToLocalTime();
+            }
+            return tmp;
+        }
+
+        public static DateTime? LocalToUtc(DateTime? dtLocalNullable)
+        {
+            if (!dtLocalNullable.HasValue)
+                return null;
+
+            var tmp = dtLocalNullable.Value.Kind;
+
+            DateTime dt = dtLocalNullable.Value;
+
+            switch (dt.Kind)
+            {
+                case DateTimeKind.Utc:
+                    return dt;
+                case DateTimeKind.Unspecified:
+                    return dt.ToUniversalTime();
+                case DateTimeKind.Local:
+                    return dt.ToUniversalTime();
+                default:
+                    return null;
+            }
+        }
+
+        public static DateTime LocalToUtc(DateTime dtLocal)
+        {
+            switch (dtLocal.Kind)
+            {
+                case DateTimeKind.Utc:
+                    return dtLocal;
+                case DateTimeKind.Unspecified:
+                    return dtLocal.ToUniversalTime();
+                case DateTimeKind.Local:
+                    return dtLocal.ToUniversalTime();
+                default:
+                    return dtLocal;
+            }
+        }
+
+        public override bool Equals(object obj)
+        {
+            var dt1 = obj as VdcLocalizableDateTime;
+            if (dt1 == null)
+                return false;
+            var dt2 = _datetimeUtc;
+
+            return dt2.Equals(dt1._datetimeUtc);
+        }
+
+        public override int GetHashCode()
+        {
+            return _datetimeUtc.GetHashCode();
+        }
+
+    }
+}
