@@ -475,7 +475,7 @@ public static class ReflectionExtensions
 		return null;
 	}
 
-	public static Delegate CreateGetValueFunction(System.Type type, string propPath)
+	public static Delegate CreateGetValueFunction(this System.Type type, string propPath)
 	{
 		var param = Expression.Parameter(type, "p");
 		string[] sl = propPath.Split('.');
@@ -506,7 +506,7 @@ public static class ReflectionExtensions
 	}
 
 	// compares the public fields and properties of two objects
-	public static bool ComplexEquals(object from, object to)
+	public static bool ComplexEquals(this object from, object to)
 	{
 		// A null from throws on GetType; only to is checked.
 		if (to == null)

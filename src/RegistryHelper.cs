@@ -4,6 +4,7 @@ using System;
 using System.Linq;
 using System.Windows.Forms;
 using CaldaRel;
+using VdcUi.ExtensionMethods;
 
 public class RegistryHelper
 {

@@ -20,7 +20,6 @@ using Microsoft.Win32;
 using System.Drawing;
 using System.Runtime.Versioning;
 using System.Diagnostics.CodeAnalysis;
-using CaldaRel.Extensions;
 using CaldaRel.Topics;
 
 namespace CaldaRel

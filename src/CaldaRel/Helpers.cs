@@ -190,7 +190,7 @@ namespace CaldaRel
 
         public static string GetCacheFile(string projectName, string cacheFileName)
         {
-            return NorleniaProject.Instance.GetProjectFolder("Cache", true) + "\\" + cacheFileName;
+            return VdcProject.Instance.GetProjectFolder("Cache", true) + "\\" + cacheFileName;
         }
 
         public static void CopyDirectoryStructure(string sourcePath, string destPath, bool overwrite)

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using System.Reflection;
 using System.ComponentModel;
 using CaldaRel;
-using VdcModule;
 
 namespace CaldaRel
 {

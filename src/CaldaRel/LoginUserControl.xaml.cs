@@ -8,7 +8,7 @@ using System.Windows;
 using System.Windows.Controls;
 using CaldaRel.MagnetLive;
 using CaldaRel.SSO;
-using NorleniaUi;
+using VdcUi;
 using WinForms = System.Windows.Forms;
 
 namespace CaldaRel

@@ -8,8 +8,7 @@ using System.Xml.Serialization;
 using FSUtilsNS;
 using CaldaRel.MagnetLive;
 using CaldaRel.SSO;
-using NorleniaUi;
-using WinControlsSampleAppNS;
+using VdcUi;
 
 namespace CaldaRel
 {

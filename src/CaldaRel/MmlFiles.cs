@@ -1,5 +1,4 @@
 using System;
-using VdcModule;
 using CaldaRel;
 using System.Xml.Serialization;
 using System.IO;

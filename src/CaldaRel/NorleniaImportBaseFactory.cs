@@ -4,16 +4,13 @@ using System.IO;
 using ProgressInfo;
 using CaldaRel;
 using ZenraFen;
-using NorleniaMath;
-using NorleniaDorvavia;
-using VectorGraphics;
 
 namespace CaldaRel
 {
     /// <summary>
     /// This parent class instantiates an importer of its own type
     /// </summary>
-    public abstract class NorleniaImportBaseFactory : NorleniaBaseObject, INorleniaImportFactory
+    public abstract class NorleniaImportBaseFactory : VdcBaseObject, IVdcImportFactory
     {
         public string Id { get; set; }
         public string Description { get; set; }
@@ -23,7 +20,7 @@ namespace CaldaRel
         /// <summary>
         /// To be overridden by the children that will produce a new object of the particular type
         /// </summary>
-        public abstract INorleniaImport CreateNewImport();
+        public abstract IVdcImport CreateNewImport();
 
         public NorleniaImportBaseFactory()
         {
@@ -31,16 +28,16 @@ namespace CaldaRel
             Extensions = new List<string>();
         }
 
-        #region INorleniaImportFactory Members
+        #region IVdcImportFactory Members
 
-        public virtual INorleniaImport Import(string Filename, String Parameters, IProgressCallback progress)
+        public virtual IVdcImport Import(string Filename, String Parameters, IProgressCallback progress)
         {
-            INorleniaImport result = CreateNewImport();
+            IVdcImport result = CreateNewImport();
             result.Filename = Filename;
             result.Parameters = Parameters;
-            if (result is INorleniaExplorable)
-                (result as INorleniaExplorable).IsVisible = true;
-            NorleniaProject.Instance.Store.Add((INorleniaObject)result);
+            if (result is IVdcExplorable)
+                (result as IVdcExplorable).IsVisible = true;
+            VdcProject.Instance.Store.Add((IVdcObject)result);
             return result;
         }
 

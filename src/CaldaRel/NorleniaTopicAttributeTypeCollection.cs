@@ -10,22 +10,20 @@ using System.Windows.Forms;
 using TopicFormatNS;
 using CaldaRel;
 using CaldaRel.Topics;
-using NorleniaMath;
 using ZenraFen;
-using NorleniaDorvavia;
 
 namespace CaldaRel
 {
-	public class NorleniaTopicAttributeTypeCollection : ObservableBindingCollection<TopicAttribute>, INorleniaObject
+	public class NorleniaTopicAttributeTypeCollection : ObservableBindingCollection<TopicAttribute>, IVdcObject
     {
-        private NorleniaProject project { get; set; }
+        private VdcProject project { get; set; }
 
         public NorleniaTopicAttributeTypeCollection()
             : base()
         {
         }
 
-        public NorleniaTopicAttributeTypeCollection(NorleniaProject parent)
+        public NorleniaTopicAttributeTypeCollection(VdcProject parent)
             : base()
         {
             this.project = parent;
@@ -36,12 +34,12 @@ namespace CaldaRel
             CaldaRel.Serializer.XmlSerializeList(parentelement, newelementname, serializer, this, replaceobjectwithreference, projectFileInfo);
         }
 
-        public INorleniaObject XmlDeSerialize(System.Xml.XmlElement xmlelement, Serializer serializer, AttributeCollection attributes, FileInfo projectFileInfo)
+        public IVdcObject XmlDeSerialize(System.Xml.XmlElement xmlelement, Serializer serializer, AttributeCollection attributes, FileInfo projectFileInfo)
         {
             object oList = CaldaRel.Serializer.XmlDeSerializeList(this.GetType(), xmlelement, serializer, attributes, projectFileInfo);
             if (oList is NorleniaTopicAttributeTypeCollection)
             {
-                return (INorleniaObject)oList;
+                return (IVdcObject)oList;
             }
             else
             {
@@ -51,8 +49,8 @@ namespace CaldaRel
 
         public void DoAtProjectLoad()
         {
-            this.project = NorleniaProject.Instance;
-            NorleniaProject.Instance.Store.Add(this);
+            this.project = VdcProject.Instance;
+            VdcProject.Instance.Store.Add(this);
         }
 
         public void DoAtProjectSave()
@@ -188,7 +186,7 @@ namespace CaldaRel
         /// </summary>
         public bool SyncTopicFormat(bool bToCsSide, bool bResetTopicFormat = false, string topicFormatUpdateXml = null, string markersFormatFile = null, bool bUpdateTopics = false)
         {
-            TopicFormat topicFormat = NorleniaProject.Instance.TopicFormat;
+            TopicFormat topicFormat = VdcProject.Instance.TopicFormat;
 
             if (bToCsSide)
             {
@@ -201,7 +199,7 @@ namespace CaldaRel
                 {
                     if (markersFormatFile == null)
                     {
-                        string userFolder = NorleniaProject.UserTextureLibraryPath;
+                        string userFolder = VdcProject.UserTextureLibraryPath;
                             
                         markersFormatFile = userFolder + "\\marker_config.xml";
                     }
@@ -280,7 +278,7 @@ namespace CaldaRel
                     topicFormat = (TopicFormat)GenericsSerializer.FromXmlString(getTopicFormat(), typeof(TopicFormat));
 
                 topicFormat.ResetOldValues();
-                NorleniaProject.Instance.TopicFormat = topicFormat;
+                VdcProject.Instance.TopicFormat = topicFormat;
 
                 if (bTopicFormatChanged)
                 {
@@ -311,7 +309,7 @@ namespace CaldaRel
                     return false;
                 }
 
-                NorleniaProject.Instance.TopicFormat = tfNew;
+                VdcProject.Instance.TopicFormat = tfNew;
             }
 
             return true;
@@ -320,31 +318,31 @@ namespace CaldaRel
         public void ChangeTopicFormatDialog(IntPtr hwnd)
         {
             SyncTopicFormat(false);
-            NorleniaProject.Instance.SyncTopics(false, Topic.ETopicUpdateLevel.Heading | Topic.ETopicUpdateLevel.TopicAttributes | Topic.ETopicUpdateLevel.Marker);
+            VdcProject.Instance.SyncTopics(false, Topic.ETopicUpdateLevel.Heading | Topic.ETopicUpdateLevel.TopicAttributes | Topic.ETopicUpdateLevel.Marker);
 
             string tf = "";
             if (TopicFormatEdit(hwnd, ref tf))
             { 
                 SyncTopicFormat(true, false, tf);
-                NorleniaProject.Instance.SyncTopics(true, Topic.ETopicUpdateLevel.TopicAttributes);
+                VdcProject.Instance.SyncTopics(true, Topic.ETopicUpdateLevel.TopicAttributes);
 
                 //check sync
                 if (DevelopmentSpeedUpHelpers.IsDeveloper() && Debugger.IsAttached)
                 {
-                    foreach (var topic in NorleniaProject.Instance.Topics)
-                        if (topic.Attributes.Count != NorleniaProject.Instance.TopicFormat.topicAttributeFormat.Count || topic.Attributes.Count != this.Count)
+                    foreach (var topic in VdcProject.Instance.Topics)
+                        if (topic.Attributes.Count != VdcProject.Instance.TopicFormat.topicAttributeFormat.Count || topic.Attributes.Count != this.Count)
                             Debugger.Break();
                 }
 
                 TopicFormatUpdated();
-                NorleniaProject.Instance.MagnetLiveSyncManager?.TopicFormatChanged();
+                VdcProject.Instance.MagnetLiveSyncManager?.TopicFormatChanged();
             }            
         }
 
         public void TopicFormatUpdated()
         {
             //collection changed, not only the topic format
-            NorleniaProject.Instance.Store.RaiseOnStoreChanged(new ListChangedEventArgs(ListChangedType.Reset, -1));
+            VdcProject.Instance.Store.RaiseOnStoreChanged(new ListChangedEventArgs(ListChangedType.Reset, -1));
         }
 
         public override string ToString()

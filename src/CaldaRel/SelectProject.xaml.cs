@@ -352,7 +352,7 @@ namespace CaldaRel
             setVisualState(kVisualState.kNewProject);
             if (txtNewSubProjectName.Text == "")
             {
-                txtNewSubProjectName.Text = Path.GetFileNameWithoutExtension(VdcDorvavia.VdcProject.Instance.ProjectFileName);
+                txtNewSubProjectName.Text = Path.GetFileNameWithoutExtension(VdcProject.Instance.ProjectFileName);
             }
 
             txtNewSubProjectName.Focus();

@@ -70,7 +70,7 @@ namespace CaldaRel
                         continue;
                     }
 
-                    var topicTypeCol = flatlist[i] as VdcTopicAttributeTypeCollection;
+                    var topicTypeCol = flatlist[i] as NorleniaTopicAttributeTypeCollection;
                     if (topicTypeCol != null)
                     {
                         for (int j = 0; j < topicTypeCol.Count; j++)

@@ -1,4 +1,3 @@
-using DotNet3dMath;
 
 namespace CaldaRel
 {

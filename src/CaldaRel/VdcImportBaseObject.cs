@@ -27,7 +27,7 @@ namespace CaldaRel
         private NotifyObject<string> _filename;
         #endregion
 
-        [XmlSerializeAsRelativePathAttribute(saveAsRelative: true)]
+        [XmlSerializeAsRelativePathAttribute(bSerializeAsRelativePathAttribute: true)]
         public virtual string Filename
         {
             get

@@ -11,17 +11,14 @@ using VdcLocalization;
 using System.ComponentModel.Composition;
 using CaldaRel.Properties;
 using System.Runtime.InteropServices;
-using ManagedCppSyncManager;
 using FSUtilsNS;
+using VdcUi.ExtensionMethods;
 using ProgressInfo;
-using CaldaRel.Exceptions;
 using FlexibleMessageBoxNS;
-using TopicFormatTempNewNS;
 using CaldaRel.InspectionTool;
 using System.Diagnostics;
 using CaldaRel.InspectionTool.InspectionTemplates;
 using System.ComponentModel;
-using ExceptionUtilitiesNS;
 using CaldaRel.MagnetLive;
 using System.Xml.Linq;
 
@@ -189,10 +186,10 @@ namespace CaldaRel
         {
             // Ensures a topic-attribute collection exists after loading; it goes in at index 1,
             // which needs at least one item already in the store.
-            List<VdcTopicAttributeTypeCollection> collections = Instance.Store.Where(x => x is VdcTopicAttributeTypeCollection).Cast<VdcTopicAttributeTypeCollection>().ToList();
+            List<NorleniaTopicAttributeTypeCollection> collections = Instance.Store.Where(x => x is NorleniaTopicAttributeTypeCollection).Cast<NorleniaTopicAttributeTypeCollection>().ToList();
             if (collections.Count == 0)
             {
-                VdcTopicAttributeTypeCollection topicattrib = new VdcTopicAttributeTypeCollection();
+                NorleniaTopicAttributeTypeCollection topicattrib = new NorleniaTopicAttributeTypeCollection();
                 Instance.Store.Insert(1, topicattrib);
             }
         }
@@ -435,11 +432,11 @@ namespace CaldaRel
             get { return Store.OfType<VdcVmGroup>().ToArray(); }
         }
 
-        public VdcTopicAttributeTypeCollection TopicAttributes
+        public NorleniaTopicAttributeTypeCollection TopicAttributes
         {
             get
             {
-                return Instance.Store.Where(x => x is VdcTopicAttributeTypeCollection).Cast<VdcTopicAttributeTypeCollection>().FirstOrDefault();
+                return Instance.Store.Where(x => x is NorleniaTopicAttributeTypeCollection).Cast<NorleniaTopicAttributeTypeCollection>().FirstOrDefault();
             }
         }
 
@@ -1264,7 +1261,7 @@ namespace CaldaRel
 
             isVmpzLoaded.Value = false;
             Instance.Store.Clear();
-            VdcTopicAttributeTypeCollection topicattrib = new VdcTopicAttributeTypeCollection(Instance);
+            NorleniaTopicAttributeTypeCollection topicattrib = new NorleniaTopicAttributeTypeCollection(Instance);
             Instance.Store.Add(topicattrib);
 
             if (!bLoadPending)

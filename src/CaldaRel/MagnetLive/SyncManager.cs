@@ -42,7 +42,7 @@ namespace CaldaRel.MagnetLive
 			timer.Tick += TimerOnTick;
 			timer.Start();
 
-			NorleniaProject.Instance.Store.ListChanged += StoreOnListChanged;
+			VdcProject.Instance.Store.ListChanged += StoreOnListChanged;
 		}
 
 		public void Stop()
@@ -50,7 +50,7 @@ namespace CaldaRel.MagnetLive
 			timer.Tick -= TimerOnTick;
 			timer.Stop();
 
-			NorleniaProject.Instance.Store.ListChanged -= StoreOnListChanged;
+			VdcProject.Instance.Store.ListChanged -= StoreOnListChanged;
 		}
 
 		public void TopicAdded(Topic topic)
@@ -79,7 +79,7 @@ namespace CaldaRel.MagnetLive
 			topicStructureUpdatedLocally = true;
 
 			// Every topic is queued so that all of them are re-sent with the new attribute layout.
-			foreach (var topic in NorleniaProject.Instance.Topics)
+			foreach (var topic in VdcProject.Instance.Topics)
 			{
 				TopicModified(topic);
 			}
@@ -103,7 +103,7 @@ namespace CaldaRel.MagnetLive
 			// one at 2300 ms does not.
 			if (timeDiff.TotalMilliseconds >= PollInterval - 600)
 			{
-				if (string.IsNullOrWhiteSpace(NorleniaProject.Instance.MagnetLiveProjectInfo.QrCode) || !NorleniaProject.Instance.MagnetLiveProjectInfo.EnabledTopicsSync)
+				if (string.IsNullOrWhiteSpace(VdcProject.Instance.MagnetLiveProjectInfo.QrCode) || !VdcProject.Instance.MagnetLiveProjectInfo.EnabledTopicsSync)
 				{
 					lastPoll = DateTime.Now;
 					((Timer)sender).Start();
@@ -118,7 +118,7 @@ namespace CaldaRel.MagnetLive
 				lastPoll = DateTime.Now;
 				((Timer)sender).Start();
 
-				foreach (var topic in NorleniaProject.Instance.Topics)
+				foreach (var topic in VdcProject.Instance.Topics)
 				{
 					if (topic.marker != null)
 					{
@@ -139,7 +139,7 @@ namespace CaldaRel.MagnetLive
 				{
 					// Any failure during the pull, including an exception from the service, is
 					// swallowed, and the pushes below still run.
-					var topicsWithFormat = (await TopicSync.GetAllTopicsAsync(NorleniaProject.Instance.MagnetLiveProjectInfo.QrCode)).ToDictionary(keyValue => keyValue.Key, keyValue => keyValue.Value);
+					var topicsWithFormat = (await TopicSync.GetAllTopicsAsync(VdcProject.Instance.MagnetLiveProjectInfo.QrCode)).ToDictionary(keyValue => keyValue.Key, keyValue => keyValue.Value);
 					var topicsArray = topicsWithFormat.Select(keyValue => keyValue.Key).ToArray();
 					var topicFormatsArray = topicsWithFormat.Select(keyValue => keyValue.Value).Where(format => format != null).ToArray();
 					UpdateAttributesStructureIfNeeded(topicFormatsArray);
@@ -217,18 +217,18 @@ namespace CaldaRel.MagnetLive
 
 			UpdateTopicStructureFromTopicFormat(obsoleteFormat);
 			UpdateAllTopicByTopicFormat();
-			NorleniaProject.Instance.TopicAttributes.TopicFormatUpdated();
+			VdcProject.Instance.TopicAttributes.TopicFormatUpdated();
 		}
 
 		private void UpdateAllTopicByTopicFormat()
 		{
-			foreach (var topic in NorleniaProject.Instance.Topics)
+			foreach (var topic in VdcProject.Instance.Topics)
 			{
-				TopicSync.CompareUpdateList(topic.Attributes, null, typeof(TopicAttribute), 
-					TopicSync.DataPreference.PreferSecond, TopicSync.BehaviorKind.DontUpdateValue, "", false);
+				CaldaRel.Topics.TopicSync.CompareUpdateList(topic.Attributes, null, typeof(TopicAttribute), 
+					CaldaRel.Topics.TopicSync.DataPreference.PreferSecond, CaldaRel.Topics.TopicSync.BehaviorKind.DontUpdateValue, "", false);
 				topicsToUpdate.Add(topic);
 			}
-			NorleniaProject.Instance.RequestUiUpdate();
+			VdcProject.Instance.RequestUiUpdate();
 		}
 
 		private bool IsTopicAttributeStructureObsolete(TopicFormat topicFormat, TopicFormat topicFormatToCheck)
@@ -291,26 +291,26 @@ namespace CaldaRel.MagnetLive
 			// XML. If it is rejected, the error text in outMess is ignored.
 			if (setTopicFormat(ZenraFen.GenericsSerializer.ToXmlString(topicFormatToUpdateBy, true), ref outMess))
 			{
-				NorleniaProject.Instance.TopicFormat = topicFormatToUpdateBy;
+				VdcProject.Instance.TopicFormat = topicFormatToUpdateBy;
 				SyncTopicAttributes(topicFormatToUpdateBy);
 			}
 		}
 
 		private void SyncTopicAttributes(TopicFormat topicFormat)
 		{
-			foreach (var topicAttr in NorleniaProject.Instance.TopicAttributes.ToList())
+			foreach (var topicAttr in VdcProject.Instance.TopicAttributes.ToList())
 			{
 				// Attributes match on name together with type text, so a changed type removes the
 				// old attribute and adds a new one.
 				if (!topicFormat.topicAttributeFormat.Any(topicFormatAttr => topicAttr.Name == topicFormatAttr.columnName && topicAttr.Type.ToString() == topicFormatAttr.columnType))
 				{
-					NorleniaProject.Instance.TopicAttributes.Remove(topicAttr);
+					VdcProject.Instance.TopicAttributes.Remove(topicAttr);
 				}
 			}
 
 			foreach (var topicFormatAttr in topicFormat.topicAttributeFormat)
 			{
-				if (!NorleniaProject.Instance.TopicAttributes.Any(topicAttr => topicAttr.Name == topicFormatAttr.columnName && topicAttr.Type.ToString() == topicFormatAttr.columnType))
+				if (!VdcProject.Instance.TopicAttributes.Any(topicAttr => topicAttr.Name == topicFormatAttr.columnName && topicAttr.Type.ToString() == topicFormatAttr.columnType))
 				{
 					TopicAttribute.Types columnType;
 					if (!Enum.TryParse(topicFormatAttr.columnType, out columnType))
@@ -319,7 +319,7 @@ namespace CaldaRel.MagnetLive
 						columnType = TopicAttribute.Types.Text;
 					}
 
-					NorleniaProject.Instance.TopicAttributes.Add2(new TopicAttribute
+					VdcProject.Instance.TopicAttributes.Add2(new TopicAttribute
 					{
 						creationDate = DateTime.UtcNow,
 						Type = columnType,
@@ -331,7 +331,7 @@ namespace CaldaRel.MagnetLive
 
 		private void UpdateLocalTopics(Topic[] topics)
 		{
-			var originalTopics = NorleniaProject.Instance.Topics;
+			var originalTopics = VdcProject.Instance.Topics;
 			var localTopicsToUpdate = new Dictionary<Topic, Topic>();
 
 			// add missing topics and update the newer ones
@@ -347,7 +347,7 @@ namespace CaldaRel.MagnetLive
 
 				if (originalTopic == null)
 				{
-					NorleniaProject.Instance.Store.Add(topic);
+					VdcProject.Instance.Store.Add(topic);
 					UpdateSnapshotsForTopic(topic);
 				}
 				else if (originalTopic.Modified < topic.Modified)
@@ -360,11 +360,11 @@ namespace CaldaRel.MagnetLive
 
 			// Local topics that are absent remotely are removed, except for pending additions,
 			// which have not reached the service yet.
-			foreach (var localTopic in NorleniaProject.Instance.Topics.Except(topicsToAdd))
+			foreach (var localTopic in VdcProject.Instance.Topics.Except(topicsToAdd))
 			{
 				if (topics.FirstOrDefault(t => t.Id == localTopic.Id) == null)
 				{
-					NorleniaProject.Instance.Store.Remove(localTopic);
+					VdcProject.Instance.Store.Remove(localTopic);
 					localTopic.Dispose();
 				}
 			}
@@ -420,9 +420,9 @@ namespace CaldaRel.MagnetLive
 			// selection state is carried over by hand.
 			var localTopicIsSelected = localTopic.IsSelected;
 
-			NorleniaProject.Instance.Store.Remove(localTopic);
+			VdcProject.Instance.Store.Remove(localTopic);
 			localTopic.Dispose();
-			NorleniaProject.Instance.Store.Add(remoteTopic);
+			VdcProject.Instance.Store.Add(remoteTopic);
 			remoteTopic.IsSelected = localTopicIsSelected;
 			UpdateSnapshotsForTopic(remoteTopic);
 		}
@@ -443,7 +443,7 @@ namespace CaldaRel.MagnetLive
 
 		private async Task TryToDeleteRemoteTopicAsync(Topic topicToDelete)
 		{
-			var markerFilePath = NorleniaProject.Instance.MagnetLiveProjectInfo.QrCode;
+			var markerFilePath = VdcProject.Instance.MagnetLiveProjectInfo.QrCode;
 
 			try
 			{
@@ -457,7 +457,7 @@ namespace CaldaRel.MagnetLive
 
 		private async Task TryToAddRemoteTopicAsync(Topic topicToAdd)
 		{
-			var markerFilePath = NorleniaProject.Instance.MagnetLiveProjectInfo.QrCode;
+			var markerFilePath = VdcProject.Instance.MagnetLiveProjectInfo.QrCode;
 			try
 			{
 				var remoteTopic = await TopicSync.AddTopicAsync(topicToAdd, markerFilePath);
@@ -472,7 +472,7 @@ namespace CaldaRel.MagnetLive
 
 		private async Task TryToUpdateRemoteTopicAsync(Topic topicToUpdate)
 		{
-			var markerFilePath = NorleniaProject.Instance.MagnetLiveProjectInfo.QrCode;
+			var markerFilePath = VdcProject.Instance.MagnetLiveProjectInfo.QrCode;
 			try
 			{
 				var remoteTopic = await TopicSync.UpdateTopicAsync(topicToUpdate, markerFilePath);

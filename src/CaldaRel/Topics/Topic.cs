@@ -12,15 +12,14 @@ using System.Xml;
 using System.Xml.Serialization;
 
 using CaldaRel.Geometry;
-using CaldaRel.Utilities;
 using CaldaRel.Undo;
-using NorleniaLocalization;
+using VdcLocalization;
 
 #endregion
 
 namespace CaldaRel.Topics {
     [XmlRoot("topic")]
-    public class Topic : Comment, INorleniaSelectable, IDisposable {
+    public class Topic : Comment, IVdcSelectable, IDisposable {
         [XmlIgnore]
         [Browsable(false)]
         public Topic ThisObject => this;
@@ -33,7 +32,7 @@ namespace CaldaRel.Topics {
         private NotifyObject<string> _heading;
         private NotifyObject<string> _summary;
         private NotifyObject<string> _description;
-        private NotifyObject<NorleniaLocalizableDateTime> _lastCommentDate;
+        private NotifyObject<VdcLocalizableDateTime> _lastCommentDate;
 
         /// <summary>
         /// This is the legacy marker which exist on nearly every old topic.
@@ -42,7 +41,7 @@ namespace CaldaRel.Topics {
         /// </summary>
         [XmlElement("marker")]
         [DataMember(IsRequired = false)]
-        public NorleniaPoint3D marker;
+        public CaldaRel.Geometry.VdcPoint3D marker;
 
         /// <summary>
         /// This flag is used to filter the marker spheres.
@@ -70,7 +69,7 @@ namespace CaldaRel.Topics {
 
             _summary = new NotifyObject<string>("", () => Summary, this, RaisePropertyChanged);
             _description = new NotifyObject<string>(eTrackHistory.kTrackHistoryYes, "", () => Description, this, RaisePropertyChanged);
-            _lastCommentDate = new NotifyObject<NorleniaLocalizableDateTime>(new NorleniaLocalizableDateTime(DateTime.MinValue), () => LastCommentDate, this, RaisePropertyChanged);
+            _lastCommentDate = new NotifyObject<VdcLocalizableDateTime>(new VdcLocalizableDateTime(DateTime.MinValue), () => LastCommentDate, this, RaisePropertyChanged);
             Attributes = new ObservableBindingList<TopicAttribute>();
             Comments = new ObservableBindingList<Comment>();
             // Every comment added to the list gets this topic as its Parent, including comments
@@ -78,8 +77,8 @@ namespace CaldaRel.Topics {
             Comments.ListChanged += SetThisAsParent;
 
             // Under the test suite, the Id gets a collaboration-project-specific GUID.
-            if (NorleniaProject.IsProjectUnderTestSuite()) {
-                Id = NorleniaProject.MakeGuidCollaborationProjectSpecific(Id); // Collaboration Server specific GUID
+            if (VdcProject.IsProjectUnderTestSuite()) {
+                Id = VdcProject.MakeGuidCollaborationProjectSpecific(Id); // Collaboration Server specific GUID
             }
         }
 
@@ -89,7 +88,7 @@ namespace CaldaRel.Topics {
 
             // Only the first attribute-type collection in the store is used to seed empty
             // attributes.
-            var l = (from i in NorleniaProject.Instance.Store
+            var l = (from i in VdcProject.Instance.Store
                      where i is NorleniaTopicAttributeTypeCollection
                      select i as NorleniaTopicAttributeTypeCollection).ToList();
             if (!(l == null) && l.Count > 0)
@@ -113,7 +112,7 @@ namespace CaldaRel.Topics {
                 // goes through this same setter, but with false it returns early and does not loop
                 // again.
                 if (value && !(bool) _isSelected) // Only one topic selected at a time
-                    foreach (var i in NorleniaProject.Instance.Store.Where(x => x is Topic).Cast<Topic>().ToList())
+                    foreach (var i in VdcProject.Instance.Store.Where(x => x is Topic).Cast<Topic>().ToList())
                         if (i != this)
                             i.IsSelected = false;
 
@@ -154,7 +153,7 @@ namespace CaldaRel.Topics {
             }
         }
 
-        public NorleniaPropertyValueHistoryList<string> ValueHistory_heading() {
+        public VdcPropertyValueHistoryList<string> ValueHistory_heading() {
             return _heading.GetHistoryValueList();
         }
 
@@ -190,7 +189,7 @@ namespace CaldaRel.Topics {
             }
         }
 
-        public NorleniaPropertyValueHistoryList<string> Description_ValueHistory() {
+        public VdcPropertyValueHistoryList<string> Description_ValueHistory() {
             return _description.GetHistoryValueList();
         }
 
@@ -201,7 +200,7 @@ namespace CaldaRel.Topics {
 
         [XmlArray("attributes", IsNullable = true)]
         [Browsable(false)]
-        [XmlIgnoreNorleniaSerializer(true)]
+        [XmlIgnoreVdcSerializer(true)]
         public ObservableBindingList<TopicAttribute> Attributes { get; set; }
 
         [XmlArray("comments", IsNullable = true)]
@@ -212,17 +211,17 @@ namespace CaldaRel.Topics {
         [LocalizedDisplayName("Topic_modified")]
         public DateTime ModifiedLocal {
             get {
-                return NorleniaLocalizableDateTime.UtcToLocal(Modified);
+                return VdcLocalizableDateTime.UtcToLocal(Modified);
             }
             set {
-                Modified = NorleniaLocalizableDateTime.LocalToUtc(value);
+                Modified = VdcLocalizableDateTime.LocalToUtc(value);
             }
         }
 
         [XmlElement("lastCommentDate")]
         [Browsable(true)]
         [LocalizedDisplayName("Last_comment_date")]
-        public NorleniaLocalizableDateTime LastCommentDate {
+        public VdcLocalizableDateTime LastCommentDate {
             get {
                 return _lastCommentDate.Value;
             }
@@ -341,7 +340,7 @@ namespace CaldaRel.Topics {
             return parent.OwnerDocument.ImportNode(tmpDoc.DocumentElement, true);
         }
 
-        public override INorleniaObject XmlDeSerialize(XmlElement xmlelement, Serializer serializer, AttributeCollection attributes, FileInfo projectFileInfo) {
+        public override IVdcObject XmlDeSerialize(XmlElement xmlelement, Serializer serializer, AttributeCollection attributes, FileInfo projectFileInfo) {
             return XmlDeSerialize(xmlelement);
         }
 
@@ -351,7 +350,7 @@ namespace CaldaRel.Topics {
         /// suppression window, so property-changed events turn back on only when the outermost load
         /// ends.
         /// </summary>
-        public static INorleniaObject XmlDeSerialize(XmlElement xmlelement, bool UseDocumentElementAsTopicNode = false) {
+        public static IVdcObject XmlDeSerialize(XmlElement xmlelement, bool UseDocumentElementAsTopicNode = false) {
             Topic node = null;
             if (Interlocked.Increment(ref NotifyObjectGlobalEventSettings.nUpdateClients) == 1)
                 NotifyObjectGlobalEventSettings.InvokePropertyChangedEvents = false;
@@ -406,7 +405,7 @@ namespace CaldaRel.Topics {
             var planToRaiseListChange = false;
 
             if (bAddNewTopicAttributesFromTopic) {
-                var mgrcpp = NorleniaProject.Instance.TopicAttributes;
+                var mgrcpp = VdcProject.Instance.TopicAttributes;
                 foreach (var newTa in Attributes) {
                     var ta = (from i in mgrcpp where i.Name == newTa.Name select i).FirstOrDefault();
                     if (ta == null) {
@@ -421,7 +420,7 @@ namespace CaldaRel.Topics {
                 TopicSync.BehaviorKind.DontUpdateValue);
 
             if (planToRaiseListChange)
-                NorleniaProject.Instance.Store.RaiseOnStoreChanged(new ListChangedEventArgs(ListChangedType.Reset, -1));
+                VdcProject.Instance.Store.RaiseOnStoreChanged(new ListChangedEventArgs(ListChangedType.Reset, -1));
         }
 
         public bool HasAttribute(string name) {
@@ -498,9 +497,9 @@ namespace CaldaRel.Topics {
         {
 			// Form-driven actions do nothing when no sketch form exists, for example when running
 			// headless.
-			if (NorleniaProject.dynSketchForm == null)
+			if (VdcProject.dynSketchForm == null)
 				return;
-            ((dynamic) NorleniaProject.dynSketchForm).topicPanelControl21.DeleteTopic(this);
+            ((dynamic) VdcProject.dynSketchForm).topicPanelControl21.DeleteTopic(this);
         }
 
         public void DetachMarker()
@@ -518,10 +517,10 @@ namespace CaldaRel.Topics {
         }
 
         public void EditTopic() {
-            if (NorleniaProject.dynSketchForm == null)
+            if (VdcProject.dynSketchForm == null)
                 return;
             IsSelected = true; // If we call it directly it will show the first topic instead of this one.
-            ((dynamic) NorleniaProject.dynSketchForm).showTopicEditor(true);
+            ((dynamic) VdcProject.dynSketchForm).showTopicEditor(true);
         }
 
         /// <summary>
@@ -545,9 +544,9 @@ namespace CaldaRel.Topics {
 
         public static void RefreshSnapshoots(List<Topic> topics)
         {
-            if (NorleniaProject.dynSketchForm == null)
+            if (VdcProject.dynSketchForm == null)
                 return;
-            ((dynamic)NorleniaProject.dynSketchForm).UpdateTopicThumbnails(topics);
+            ((dynamic)VdcProject.dynSketchForm).UpdateTopicThumbnails(topics);
         }
     }
 }

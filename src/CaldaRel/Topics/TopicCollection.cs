@@ -1,5 +1,3 @@
-using VdcLib.xml.dcd;
-using DorvaviaCore.visualization.dcd;
 using System.Collections.Generic;
 
 namespace CaldaRel.Topics

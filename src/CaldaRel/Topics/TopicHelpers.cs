@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Xml.Serialization;
-using VdcLib;
 
 namespace CaldaRel.Topics
 {
@@ -19,16 +18,16 @@ namespace CaldaRel.Topics
 			// TopicAttribute should not be present on a topic level, so we move it all to topic attributes type element
 			Dictionary<string, TopicAttribute> projectTopicAttributes = new Dictionary<string, TopicAttribute>();
 			Dictionary<string, TopicAttribute> foundTopicAttributes = new Dictionary<string, TopicAttribute>();
-			VdcTopicAttributeTypeCollection placeToAdd = null;
-			List<VdcTopicAttributeTypeCollection> topicAttributeCollectionsToDelete = new List<VdcTopicAttributeTypeCollection>();
+			NorleniaTopicAttributeTypeCollection placeToAdd = null;
+			List<NorleniaTopicAttributeTypeCollection> topicAttributeCollectionsToDelete = new List<NorleniaTopicAttributeTypeCollection>();
 
-			VdcTopicAttributeTypeCollection vtatActual = VdcProject.Instance.TopicAttributes;
+			NorleniaTopicAttributeTypeCollection vtatActual = VdcProject.Instance.TopicAttributes;
 
 			foreach (IVdcObject t in VdcProject.Instance.Store)
 			{
 				// Find topic attributes collections and collect their content toghether.
 				// Excess collections are gathered separately.
-				if (t is VdcTopicAttributeTypeCollection)
+				if (t is NorleniaTopicAttributeTypeCollection)
 				{
 					// Every collection but the last one met is queued for deletion, yet its
 					// entries are still merged, and the last one receives new definitions.
@@ -36,7 +35,7 @@ namespace CaldaRel.Topics
 					{
 						topicAttributeCollectionsToDelete.Add(placeToAdd);
 					}
-					placeToAdd = t as VdcTopicAttributeTypeCollection;
+					placeToAdd = t as NorleniaTopicAttributeTypeCollection;
 
 					if (placeToAdd == null)
 						break;

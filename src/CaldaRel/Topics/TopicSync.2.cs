@@ -115,7 +115,7 @@ namespace CaldaRel.Topics {
                     if (bUpdateToCpp && thisAsTopic.obj != IntPtr.Zero) {
                         Topic theTopic = thisAsTopic;
                         if (Configuration3dView.configuration.control.show_markers) {
-                            ManagedCppSync.GetSet(theTopic);
+                            ManagedCppSync.GetSet(theTopic, false);
                             View3d.UpdateView();
                         }
                     }
@@ -202,19 +202,19 @@ namespace CaldaRel.Topics {
                 if (updatedViewpoint != null) {
                     switch (e.ListChangedType) {
                         case System.ComponentModel.ListChangedType.ItemAdded:
-                            if (updatedViewpoint.VmRequest != VdcMessages.VdcMessageTypes.VM_TOPIC_REQUEST_VP_INVALID) {
+                            if (updatedViewpoint.VmRequest != Viewpoint.VmRequestType.kNone) {
                                 RaiseOnRequestViewpointOperation(updatedViewpoint);
                             }
                             break;
                         case System.ComponentModel.ListChangedType.ItemChanged:
-                            if (updatedViewpoint.VmRequest != VdcMessages.VdcMessageTypes.VM_TOPIC_REQUEST_VP_INVALID) {
+                            if (updatedViewpoint.VmRequest != Viewpoint.VmRequestType.kNone) {
                                 RaiseOnRequestViewpointOperation(updatedViewpoint);
                             }
                             break;
                         case System.ComponentModel.ListChangedType.Reset:
                             foreach (Viewpoint vp in Viewpoints) {
                                 if (vp != null) {
-                                    if (vp.VmRequest != VdcMessages.VdcMessageTypes.VM_TOPIC_REQUEST_VP_INVALID) {
+                                    if (vp.VmRequest != Viewpoint.VmRequestType.kNone) {
                                         RaiseOnRequestViewpointOperation(vp);
                                     }
                                 }

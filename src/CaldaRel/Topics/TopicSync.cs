@@ -5,8 +5,6 @@ using System.Linq;
 using System.Xml.Serialization;
 using System.Collections;
 using System.Diagnostics;
-using VdcDorvavia;
-using VdcLib;
 
 
 
@@ -573,7 +571,7 @@ namespace CaldaRel.Topics
 							// so a change in those bits alone still gets copied during an update.
 							if (!bSame && f.GetUnderlyingType().Name == "ObjectStates" && f.Name == "ObjectState") { 
 								// Removing all bit flags that do not really represent changes that would show to the actual user.
-								const VdcBaseObject.ObjectStates STATE_FLAGS_TO_IGNORE = (VdcBaseObject.ObjectStates.Modified | VdcBaseObject.ObjectStates.Deleted);
+								const VdcBaseObject.ObjectStates STATE_FLAGS_TO_IGNORE = (VdcBaseObject.ObjectStates.Dirty | VdcBaseObject.ObjectStates.Deleted);
 								if (bCompare) {
 									var xf = (VdcBaseObject.ObjectStates)valueFrom;
 									var xt = (VdcBaseObject.ObjectStates)valueTo;

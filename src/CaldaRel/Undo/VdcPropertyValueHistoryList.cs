@@ -14,7 +14,7 @@ namespace CaldaRel.Undo
       return _valueHistory.Count();
     }
     
-    public VdcPropertyValueHistoryPair<T> Last()
+    public NorleniaPropertyValueHistoryPair<T> Last()
     {
       return _valueHistory.Last();
     }
@@ -33,11 +33,11 @@ namespace CaldaRel.Undo
       // Consecutive duplicates are skipped, so setting the same value twice adds one entry.
       if (_valueHistory.Count == 0 || Equals(_valueHistory.Last().Value, value) == false)
       {
-        _valueHistory.Add(new VdcPropertyValueHistoryPair<T>(bywhom, value));
+        _valueHistory.Add(new NorleniaPropertyValueHistoryPair<T>(bywhom, value));
       }
     }
     
-    public List<VdcPropertyValueHistoryPair<T>> Values()
+    public List<NorleniaPropertyValueHistoryPair<T>> Values()
     {
       // Only the newest 20 entries are returned; with 25 stored, entries 5 to 24 come back.
       int max = 20;
@@ -51,7 +51,7 @@ namespace CaldaRel.Undo
     
     #region private.properties.and.methods
     private int nCounter;
-    private List<VdcPropertyValueHistoryPair<T>> _valueHistory = new List<VdcPropertyValueHistoryPair<T>>();
+    private List<NorleniaPropertyValueHistoryPair<T>> _valueHistory = new List<NorleniaPropertyValueHistoryPair<T>>();
     #endregion
   }
 }

@@ -11,13 +11,13 @@ namespace CaldaRel.Undo
     public class clsUndoRecord
     {
         //------------------------------------------------------------------------------------------------------------------------
-        private NorleniaBaseObject _ownerObject;
+        private VdcBaseObject _ownerObject;
         private String _propertyName;
         private Object _savedValue;
         private DateTime _createdUtc;
 
         //------------------------------------------------------------------------------------------------------------------------
-        public clsUndoRecord(NorleniaBaseObject ownerObject, String propertyName, Object valueToSave)
+        public clsUndoRecord(VdcBaseObject ownerObject, String propertyName, Object valueToSave)
         {
             this._ownerObject = ownerObject;
             this._propertyName = propertyName;
@@ -74,7 +74,7 @@ namespace CaldaRel.Undo
         }
 
         //------------------------------------------------------------------------------------------------------------------------
-        public NorleniaBaseObject GetOwnerObject()
+        public VdcBaseObject GetOwnerObject()
         {
             return this._ownerObject;
         }

@@ -13,7 +13,7 @@ namespace CaldaRel.Undo
         /// Maps each topic (attributes are folded into their owner) to its top-level node, so
         /// repeated edits share one node.
         /// </summary>
-        Dictionary<NorleniaBaseObject, TreeNode> _dictItems = new Dictionary<NorleniaBaseObject, TreeNode>();
+        Dictionary<VdcBaseObject, TreeNode> _dictItems = new Dictionary<VdcBaseObject, TreeNode>();
 
         //------------------------------------------------------------------------------------------------------------------------
         public frmUndoHistoryTree()
@@ -34,7 +34,7 @@ namespace CaldaRel.Undo
             foreach (clsUndoRecord record in clsUndoHistory._lstUndoRecords)
             {
                 TreeNode oNode = null;
-                NorleniaBaseObject owner = record.GetOwnerObject();
+                VdcBaseObject owner = record.GetOwnerObject();
                 // Attribute edits are grouped under their owning topic; an attribute without an
                 // owner gives null and its entry is skipped.
                 if (owner is CaldaRel.Topics.TopicAttribute)
