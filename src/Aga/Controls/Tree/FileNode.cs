@@ -46,7 +46,15 @@ namespace Aga.Controls.Tree
 				}
 				StringBuilder strSize = new StringBuilder(32);
 				// The shell formats the byte count as kilobytes into the 32-character buffer.
-				StrFormatKBSize(this.size, strSize, strSize.Capacity);
+				try
+				{
+					StrFormatKBSize(this.size, strSize, strSize.Capacity);
+				}
+				catch (DllNotFoundException)
+				{
+					// No shlwapi.dll outside Windows: the size in whole kilobytes, rounded up.
+					strSize.Append(((this.size + 1023) / 1024).ToString("N0") + " KB");
+				}
 				return strSize.ToString();
 			}
 		}
