@@ -1921,7 +1921,7 @@ namespace CaldaRel
             List<string> extLists = new List<string>();
             foreach (IVdcImportFactory fact in ImportFactories)
             {
-                if (fact.Id == "5dMsProject" && VdcApplicationInfo.MainApplication == VdcApplicationInfo.EMainApplications.SampleViewer)
+                if (fact.Id == "5dMsProject" && VdcApplicationInfo.MainApplication == VdcRandelin.LicenseManagerBaseClass.kMainApplication.kSampleViewer)
                     continue;
                 List<string> exts = new List<string>();
                 fact.Extensions.ForEach(delegate(string x)
