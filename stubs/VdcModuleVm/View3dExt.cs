@@ -162,8 +162,7 @@ namespace VidLibManaged
         private static KeyFrame CopyOf(KeyFrame kf)
         {
             KeyFrame copy = (KeyFrame)kf.Clone();
-            if (kf.tilt != null)
-                copy.tilt = new VdcPoint3D(kf.tilt.x, kf.tilt.y, kf.tilt.z);
+            copy.tilt = ActiveView.Copy(kf.tilt);
             return copy;
         }
     }

@@ -53,6 +53,14 @@ namespace VidLibManaged
             return new IntPtr(lastHandle);
         }
 
+        /// <summary>
+        /// The view keeps and hands out copies of points, never the caller's objects.
+        /// </summary>
+        internal static VdcPoint3D Copy(VdcPoint3D p)
+        {
+            return p == null ? null : new VdcPoint3D(p.x, p.y, p.z);
+        }
+
         internal static IEnumerable<ViewObject> Objects
         {
             get { return Models.SelectMany(x => x.Objects); }

@@ -45,12 +45,10 @@ namespace VidLibManaged
             }
             if (all || (updateLevel & Topic.ETopicUpdateLevel.Marker) != 0)
             {
-                VdcPoint3D from = bGet ? marker.Position : topic.marker;
-                VdcPoint3D copy = from == null ? null : new VdcPoint3D(from.x, from.y, from.z);
                 if (bGet)
-                    topic.marker = copy;
+                    topic.marker = ActiveView.Copy(marker.Position);
                 else
-                    marker.Position = copy;
+                    marker.Position = ActiveView.Copy(topic.marker);
             }
         }
 

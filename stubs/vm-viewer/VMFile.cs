@@ -28,13 +28,12 @@ namespace VidLibManaged
         /// </summary>
         public static VdcPoint3D GetWorldOrigin()
         {
-            VdcPoint3D o = ActiveView.WorldOrigin;
-            return o == null ? null : new VdcPoint3D(o.x, o.y, o.z);
+            return ActiveView.Copy(ActiveView.WorldOrigin);
         }
 
         public static void SetWorldOrigin(VdcPoint3D origin)
         {
-            ActiveView.WorldOrigin = origin == null ? null : new VdcPoint3D(origin.x, origin.y, origin.z);
+            ActiveView.WorldOrigin = ActiveView.Copy(origin);
         }
 
         /// <summary>
