@@ -282,7 +282,10 @@ namespace Aga.Controls.Tree
 							var attrs = FSUtilsNS.LocalFolder.Instance.GetAttributes(pathLocal, "lastwritetime,size");
 							prevNode.size = attrs.Size;
 							prevNode.lastWriteTime = attrs.LastWriteTime;
-							prevNode.SetCheckState(false, true);
+							if (fileUpdated)
+							{
+								prevNode.SetCheckState(false, true);
+							}
 						}
 					}
 				}

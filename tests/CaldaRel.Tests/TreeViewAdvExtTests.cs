@@ -1,8 +1,3 @@
-// Not compiled yet (.txt): waits for FSUtilsNS (LocalFolder.Instance, FolderListingBase) and for the
-// CaldaRel.Tree resources that FileNode.cs / NodeStateIcon.cs need. To enable: rename to .cs, take the
-// Compile Remove lines of FileNode.cs, NodeStateIcon.cs, NodeControlCollectionEditor.cs and TreeViewAdvExt.2.cs
-// out of src/CaldaRel.csproj, and guard the "removed" branch of UpdateFolderListing with if (fileUpdated)
-// as the other branches are: without that guard the last assertion on gone.txt fails.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
