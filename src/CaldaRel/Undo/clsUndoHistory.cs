@@ -35,8 +35,8 @@ namespace CaldaRel.Undo
       if (_isRecording == false)
         return;
 
-      // Inserting at the current index rather than truncating keeps later redo entries after the
-      // new record.
+      // A new edit drops the redo entries above the current index.
+      _lstUndoRecords.RemoveRange(_nCurrentUndoIndex, _lstUndoRecords.Count() - _nCurrentUndoIndex);
       _lstUndoRecords.Insert(_nCurrentUndoIndex, new clsUndoRecord(ownerObject, propertyName, valueToSave));
       _nCurrentUndoIndex++;
       
