@@ -226,7 +226,7 @@ namespace CaldaRel
             {
                 return;
             }
-            if (HasInvalidCharacters(projectName, true))
+            if (HasInvalidCharacters(projectName, false))
             {
                 return;
             }
@@ -368,13 +368,13 @@ namespace CaldaRel
                     case "meSync":
                         if (bMainProject)
                         {
-                            headerName = "Vendor name";
+                            headerName = "Vendor";
                         }
                         break;
                     case "Collaboration":
                         if (bMainProject)
                         {
-                            headerName = "Main project name";
+                            headerName = "Main project";
                         }
                         break;
                     default:

@@ -15,11 +15,11 @@ namespace CaldaRel.Tests
     public class MeSyncTests : IDisposable
     {
         private const string User = "tester";
-        private const string Password = "right password";
+        internal const string Password = "right password";
 
         private readonly string dir = Path.Combine(Path.GetTempPath(), "MeSyncTests-" + Guid.NewGuid().ToString("N"));
         private readonly string storage;
-        private readonly IRemoteConnection loginService;
+        internal readonly IRemoteConnection loginService;
 
         public MeSyncTests()
         {
@@ -49,7 +49,7 @@ namespace CaldaRel.Tests
             Directory.Delete(dir, true);
         }
 
-        private Tuple<bool, string> Login(string password)
+        internal Tuple<bool, string> Login(string password)
         {
             var reported = new TaskCompletionSource<Tuple<bool, string>>();
             loginService.asyncLogin(User, password, (succeeded, info) => reported.SetResult(Tuple.Create(succeeded, info)));

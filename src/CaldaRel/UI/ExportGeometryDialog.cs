@@ -553,9 +553,8 @@ namespace CaldaRel.UI
             filename = extensionUpdate(comboSaveExtension, filename, checkboxIncludeTopics);
             string tmpUploadPath_remoteFolder = Path.Combine(inPath, textExportPath.Text);
             string tmpUploadPath_remote = Path.Combine(inPath, textExportPath.Text, filename);
-            // The overwrite check always goes through fs. For a local export, fs is still the
-            // remote or test filesystem, not the local target path.
-            if (fs.FileExists(tmpUploadPath_remote))
+            // A local export checks the local target; a remote one asks fs.
+            if (comboExportTo.SelectedIndex != 0 ? File.Exists(Path.Combine(textExportPath.Text, filename)) : fs.FileExists(tmpUploadPath_remote))
             {
                 // Both No and Cancel abort the export.
                 if (FlexibleMessageBox.Show(WpfUIHelpers.GetHandle(this), "Destination has already file named '" + tmpUploadPath_remote + ". Overwrite ?", "Query",
