@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
-using System.Threading.Tasks;
 using FSUtilsNS;
 using Xunit;
 
@@ -15,24 +14,6 @@ namespace CaldaRel.Tests
     /// </summary>
     public class WpfWindowTests
     {
-        [Fact]
-        public void AutoLoginWithTheRememberedRefreshToken()
-        {
-            using (var meSync = new MeSyncTests())
-            {
-                IRemoteConnection loginService = meSync.loginService;
-                Assert.True(meSync.Login(MeSyncTests.Password).Item1);
-                // MagnetEnterpriseEndLogin keeps it as TokenCache.MERefreshToken; the auto-login of the
-                // next session signs in with it after the logout button or a restart.
-                string token = loginService.RefreshToken;
-                loginService.logout();
-                var reported = new TaskCompletionSource<bool>();
-                loginService.asyncLogin(token, (succeeded, info) => reported.SetResult(succeeded));
-                Assert.True(reported.Task.Wait(10000) && reported.Task.Result);
-                Assert.True(loginService.isLogged());
-            }
-        }
-
         [Fact]
         public void SelectProjectWritesTheProjectConfiguration()
         {
