@@ -83,13 +83,12 @@ namespace CaldaRel.Geometry
         }
 
         /// <summary>
-        /// This is the cross product, but the y component has the opposite sign: (1,0,0)*(0,0,1)
-        /// gives (0,1,0) here, not (0,-1,0).
+        /// This is the cross product: (1,0,0)*(0,0,1) gives (0,-1,0).
         /// </summary>
         public static VdcVector3D operator *(VdcVector3D v1, VdcVector3D v2)
         {
             double x = (v1.y * v2.z) - (v2.y * v1.z);
-            double y = (v1.x * v2.z) - (v2.x * v1.z);
+            double y = (v2.x * v1.z) - (v1.x * v2.z);
             double z = (v1.x * v2.y) - (v2.x * v1.y);
             return new VdcVector3D(x, y, z);
         }
