@@ -47,9 +47,8 @@ namespace CaldaRel
         }
 
         /// <summary>
-        /// Deletes files first, then the emptied folders, then the session folder and its marker.
-        /// Directory.Delete without the recursive flag throws IOException on a folder that still
-        /// holds files or subfolders, and that exception is not caught here.
+        /// Deletes files first, then the marked import folders, then the session folder and its
+        /// marker; the folders go with any leftovers they still hold.
         /// </summary>
         static private void deleteAllMMlFoldersFromPath(System.IO.DirectoryInfo directoryinfo)
         {
@@ -78,13 +77,13 @@ namespace CaldaRel
 
                         if (System.IO.Directory.Exists(fi.FullName))
                         {
-                            System.IO.Directory.Delete(fi.FullName);
+                            System.IO.Directory.Delete(fi.FullName, true);
                         }
                     }
                 }
                 if (System.IO.Directory.Exists(directoryinfo.FullName))
                 {
-                    System.IO.Directory.Delete(directoryinfo.FullName);
+                    System.IO.Directory.Delete(directoryinfo.FullName, true);
                 }
                 if (System.IO.File.Exists(directoryinfo.FullName + @".txt"))
                 {
