@@ -113,8 +113,11 @@ namespace CaldaRel.Library
           return bitmap;
         }
 
-        // With no embedded image the result is always null; only the icon folder is created.
-        if (!Directory.Exists(Path.GetDirectoryName(path)))
+        // With no embedded image the icon file is loaded when it exists; a missing icon folder
+        // is created.
+        if (File.Exists(path))
+          bitmap = new Bitmap(new MemoryStream(File.ReadAllBytes(path)));
+        if (path != "" && !Directory.Exists(Path.GetDirectoryName(path)))
           Directory.CreateDirectory(Path.GetDirectoryName(path));
       }
       catch (Exception ex)
