@@ -39,9 +39,9 @@ namespace CaldaRel
 
         private PropertyDescriptor propertyDescriptor;
         /// <summary>
-        /// Fixed in the constructor from the first property's type and never replaced.
+        /// Built for the type of the property being compared.
         /// </summary>
-        private readonly System.Collections.IComparer comparer;
+        private System.Collections.IComparer comparer;
         private int reverse;
 
         /// <summary>
@@ -51,6 +51,7 @@ namespace CaldaRel
         private void SetPropertyDescriptor(PropertyDescriptor descriptor)
         {
             this.propertyDescriptor = descriptor;
+            this.comparer = (System.Collections.IComparer)typeof(Comparer<>).MakeGenericType(descriptor.PropertyType).GetProperty("Default").GetValue(null, null);
         }
 
         /// <summary>
@@ -67,8 +68,6 @@ namespace CaldaRel
         /// </summary>
         public void SetPropertyAndDirection(PropertyDescriptor descriptor, ListSortDirection direction)
         {
-            // The comparer stays the one built for the constructor's property type, so a new
-            // descriptor must have values of that same type, or Compare throws.
             this.SetPropertyDescriptor(descriptor);
             this.SetListSortDirection(direction);
         }
