@@ -145,7 +145,7 @@ public static class ReflectionExtensions
 				(a.GetType() == typeof(NonSerializedAttribute)) ||
 				(a.GetType().ToString().EndsWith("NoSerializeAttribute")) ||
 				(a.GetType().ToString() == "System.Xml.Serialization.XmlIgnoreAttribute") ||
-				(a.GetType().ToString().EndsWith("BrowsableAttribute"))
+				(a is BrowsableAttribute && !((BrowsableAttribute)a).Browsable)
 				)
 				return false;
 		return true;

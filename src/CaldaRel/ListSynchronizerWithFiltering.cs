@@ -33,6 +33,8 @@ namespace CaldaRel
             _partialList = PartialList;
 
             Reset();
+            _partialList.ListChanged += SyncFromPartialList;
+            _partialList.OnRemovingItem += SyncFromPartialListOnRemove;
         }
 
         ~ListSynchronizerWithFiltering()
@@ -191,6 +193,7 @@ namespace CaldaRel
 
         private void SyncFromPartialListOnRemove(object sender, ObservableBindingList<K>.RemoveItemEventArgs<K> e)
         {
+            _lstAddedGroupNames.Remove((String)e.RemovedItem.GetType().GetMethod("get_DisplayName")?.Invoke(e.RemovedItem, null));
             if (_listenSecond > 0)
                 return;
 

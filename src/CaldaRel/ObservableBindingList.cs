@@ -148,6 +148,8 @@ namespace CaldaRel
                 if (_listUpdated == null || _listUpdated.GetInvocationList().Length == 0)
                 {
                     ListChanged -= SynchronizedPartialList_ListChanged;
+                    if (updater != null)
+                        updater.Cancel(false);
                     updater = null;
                     return;
                 }

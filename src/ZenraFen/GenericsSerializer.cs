@@ -1021,7 +1021,7 @@ namespace ZenraFen
                                     {
                                         if (step2.IsSimpleDataType == true)
                                         {
-                                            oo = Convert.ChangeType(oo, type);
+                                            oo = type.IsEnum ? Enum.Parse(type, (string)oo, true) : Convert.ChangeType(oo, type, type == typeof(float) ? CultureInfo.InvariantCulture : CultureInfo.CurrentCulture);
                                         }
 
                                         if (shouldResizeCollection == false) list[i] = oo;

@@ -102,11 +102,6 @@ namespace CaldaRel.InspectionTool
 
             public ImageStatus ImageStatus { get; set; }
 
-            /// <summary>
-            /// GroupId is excluded from serialization, so a loaded image starts with the default
-            /// constructor's group of -1.
-            /// </summary>
-            [NoSerialize]
             public int GroupId { get; set; }
 
             private string GetThumbnailPath(string imageIndexFile, string imagePath)
