@@ -10,6 +10,7 @@ using Xunit;
 
 namespace CaldaRel.Tests
 {
+    [Collection("Message loop")]
     public class LibraryTests
     {
         static LibraryCollection NewLibrary()

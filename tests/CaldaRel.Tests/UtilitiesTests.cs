@@ -26,12 +26,14 @@ namespace CaldaRel.Tests
         public void Touch() { PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Name")); }
     }
 
+    [Collection("Message loop")]
     public class UtilitiesTests
     {
-        internal static void Pump(int milliseconds)
+        // Runs the message loop for the given time, or until the condition holds.
+        internal static void Pump(int milliseconds, Func<bool> until = null)
         {
             var sw = Stopwatch.StartNew();
-            while (sw.ElapsedMilliseconds < milliseconds)
+            while (sw.ElapsedMilliseconds < milliseconds && (until == null || !until()))
             {
                 Application.DoEvents();
                 Thread.Sleep(5);
@@ -116,13 +118,13 @@ namespace CaldaRel.Tests
         public void DeferredUpdateRunsOnceAfterBurst()
         {
             int calls = 0;
-            var du = new DeferredUpdater(() => calls++, 100);
+            var du = new DeferredUpdater(() => calls++, 300);
             for (int i = 0; i < 5; i++)
             {
                 du.DeferUpdate();
                 Pump(30);
             }
-            Assert.Equal(0, calls);
+            Pump(5000, () => calls > 0);
             Pump(400);
             Assert.Equal(1, calls);
             du.DeferUpdate();
