@@ -17,7 +17,7 @@ namespace CaldaRel.Tests
         static int Twice(int x) { return 2 * x; }
     }
 
-    public class Row : INotifyPropertyChanged
+    public class SortRow : INotifyPropertyChanged
     {
         public string Name { get; set; }
         public int Age { get; set; }
@@ -59,9 +59,9 @@ namespace CaldaRel.Tests
         [Fact]
         public void SortByOnePropertyThenAnother()
         {
-            var props = TypeDescriptor.GetProperties(typeof(Row));
-            var rows = new List<Row> { new Row { Name = "b", Age = 1 }, new Row { Name = "a", Age = 3 }, new Row { Name = "c", Age = 2 } };
-            var cmp = new PropertyComparer<Row>(props["Name"], ListSortDirection.Ascending);
+            var props = TypeDescriptor.GetProperties(typeof(SortRow));
+            var rows = new List<SortRow> { new SortRow { Name = "b", Age = 1 }, new SortRow { Name = "a", Age = 3 }, new SortRow { Name = "c", Age = 2 } };
+            var cmp = new PropertyComparer<SortRow>(props["Name"], ListSortDirection.Ascending);
             rows.Sort(cmp);
             Assert.Equal("abc", string.Concat(rows.Select(r => r.Name)));
             cmp.SetPropertyAndDirection(props["Age"], ListSortDirection.Descending);
@@ -72,11 +72,11 @@ namespace CaldaRel.Tests
         [Fact]
         public void MultiPropertySortOnSeveralKeys()
         {
-            var props = TypeDescriptor.GetProperties(typeof(Row));
+            var props = TypeDescriptor.GetProperties(typeof(SortRow));
             var day = new DateTime(2020, 5, 1);
-            var rows = new List<Row> { new Row { Age = 1, Date = day.AddHours(9) }, new Row { Age = 2, Date = day.AddHours(10) }, new Row { Age = 5, Date = day.AddDays(-1) } };
+            var rows = new List<SortRow> { new SortRow { Age = 1, Date = day.AddHours(9) }, new SortRow { Age = 2, Date = day.AddHours(10) }, new SortRow { Age = 5, Date = day.AddDays(-1) } };
             var keys = new List<SortProperty> { new SortProperty(props["Date"], SortOrder.ASC), new SortProperty(props["Age"], SortOrder.DESC) };
-            var cmp = new MultiPropertyComparer<Row>(keys);
+            var cmp = new MultiPropertyComparer<SortRow>(keys);
             rows.Sort(cmp);
             Assert.Equal(new[] { 5, 1, 2 }, rows.Select(r => r.Age));
             cmp.ExcludeTimeFromDate = true;
@@ -136,8 +136,8 @@ namespace CaldaRel.Tests
         [Fact]
         public void CollectionReportsItemChanges()
         {
-            var c = new ObservableBindingCollection<Row>();
-            var row = new Row();
+            var c = new ObservableBindingCollection<SortRow>();
+            var row = new SortRow();
             c.Add(row);
             var actions = new List<string>();
             c.CollectionChanged += (s, e) => actions.Add(e.Action.ToString());
