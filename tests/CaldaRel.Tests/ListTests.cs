@@ -1,5 +1,3 @@
-// Waits for ObservableBindingList (FileLogger, NotifyObjectGlobalEventSettings) and ListSynchronizer (IObjectState,
-// VdcBaseObject, Topic): rename to .cs to enable.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

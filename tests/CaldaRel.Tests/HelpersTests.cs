@@ -1,5 +1,3 @@
-// Waits for VdcProject (Helpers.cs) and Serializer / IVdcObject (VdcPoint3DList.cs, VdcPlane3DList.cs):
-// rename to .cs to enable.
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;

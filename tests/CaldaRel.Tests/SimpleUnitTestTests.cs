@@ -1,4 +1,3 @@
-// Waits for FSUtilsNS (SimpleUnitTest.cs is out of the build until then): rename to .cs to enable.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

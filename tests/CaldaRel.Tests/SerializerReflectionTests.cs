@@ -1,5 +1,3 @@
-// Waits for ObservableBindingList (FileLogger, NotifyObjectGlobalEventSettings), which ReflectionExtensions,
-// GenericsSerializer, XmlDocumentEx, StringArray and CustomVisualizer need: rename to .cs to enable.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
