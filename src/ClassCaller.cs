@@ -70,14 +70,20 @@ public class ClassCaller
             // Reached only when no loaded assembly has that simple name; LoadFrom treats the
             // string as a file path, so a name given without a path is resolved against the
             // current directory.
-            assembly = Assembly.LoadFrom(assemblyName);
+            try
+            {
+                assembly = Assembly.LoadFrom(assemblyName);
+            }
+            catch (Exception) when (!_throwOnError)
+            {
+            }
             if (assembly == null)
                 if (_throwOnError)
                     throw new NullReferenceException("Assembly with name '" + assemblyName + "' was not found");
         }
-        // With throwOnError false, an unknown class name leaves type null; GetFunc then returns
-        // null for every call instead of throwing.
-        type = assembly.GetType(className, throwOnError);
+        // With throwOnError false, an assembly that can't be loaded or an unknown class name
+        // leaves type null; GetFunc then returns null for every call instead of throwing.
+        type = assembly?.GetType(className, throwOnError);
     }
     /// <summary>
     /// Constructor for calling functions on an existing object.

@@ -250,9 +250,9 @@ namespace CaldaRel
                         if ((parts.Length == 2) && (parts[0].ToUpper() == "PRODUCTNAME"))
                         {
                             // The value is lowercased and then recased word by word. Example:
-                            // "\"VDC Sketch3D\"" gives "VDC Sketch3d", and "vdcviewer" gives
-                            // "VDCExplorer".
-                            _instance.ApplicationName = (parts[1].ToLower().Replace("vdc", "VDC").Replace("sketch", "Sketch").Replace("viewer", "Explorer").Replace("\"", "")
+                            // "\"VDC Sketch3D\"" gives "VDC Sketch3d", "vdcviewer" gives
+                            // "VDCExplorer", and "Magnet Inspection" gives "magnet Inspection".
+                            _instance.ApplicationName = (parts[1].ToLower().Replace("vdc", "VDC").Replace("sketch", "Sketch").Replace("viewer", "Explorer").Replace("inspect", "Inspect").Replace("\"", "")
                                 );
                         }
                     }
@@ -406,7 +406,7 @@ namespace CaldaRel
                                 string[] parts = commands[i].Split('=');
                                 if ((parts.Length == 2) && (parts[0].ToUpper() == "PRODUCTNAME"))
                                 {
-                                    _instance.ApplicationName = (parts[1].ToLower().Replace("vdc", "VDC").Replace("sketch", "Sketch").Replace("viewer", "Explorer").Replace("\"", "")
+                                    _instance.ApplicationName = (parts[1].ToLower().Replace("vdc", "VDC").Replace("sketch", "Sketch").Replace("viewer", "Explorer").Replace("inspect", "Inspect").Replace("\"", "")
                                        
                                         );
                                 }

@@ -131,8 +131,7 @@ namespace CaldaRel
     }
 
     /// <summary>
-    /// Builds the message with the caller's file and line and the hit counter, but does not write
-    /// it anywhere.
+    /// Writes the message with the caller's file and line and the hit counter to the output window.
     /// </summary>
     public static void TraceLine(string eventType, params object[] args)
     {
@@ -145,6 +144,7 @@ namespace CaldaRel
       var stackFrame = new StackTrace(true/*fNeedLineNumberAndFiles Required for file number stuff(?)*/).GetFrame(1);
 
       message = stackFrame.GetFileName() + "(" + stackFrame.GetFileLineNumber() + "): [" + counter + "] " + message;
+      Debug.Print(message);
     }
 
     public bool EnableLog(string _logfilename, bool _bLogOutputWindowAlso=true, bool _bLogFileLineInfo = true)
@@ -169,7 +169,7 @@ namespace CaldaRel
       LogLine("Application: " + application_filename);
 
       if (!bLogSuitableForComparison)
-        LogLine("Logging started at: " + DateTime.Now.ToString("dd-MM-yyyy hh:mm:ss") + " (Utc Time: " + DateTime.UtcNow.ToString("s") + ")");
+        LogLine("Logging started at: " + DateTime.Now.ToString("dd-MM-yyyy HH:mm:ss") + " (Utc Time: " + DateTime.UtcNow.ToString("s") + ")");
 
       // The flags are set only after the header lines are written, so the header uses the earlier
       // settings.
@@ -228,7 +228,8 @@ namespace CaldaRel
         // Output-window logging can itself be turned off through the "defaulttrace" setting.
         if (!IsLogEnabledFor("defaulttrace", out counter, bLogOutputWindowAlso)) return;
         var stackFrame = new StackTrace(true/*fNeedLineNumberAndFiles Required for file number stuff(?)*/).GetFrame(iFrame);
-        message = stackFrame.GetFileName() + "(" + stackFrame.GetFileLineNumber() + "): " + message;
+        if (!bLogFileLineInfo)
+          message = stackFrame.GetFileName() + "(" + stackFrame.GetFileLineNumber() + "): " + message;
         Debug.Print(message);
       }
     }
@@ -246,7 +247,7 @@ namespace CaldaRel
         }
         else
         {
-          LogLine("Logging ended at: " + DateTime.Now.ToString("dd-MM-yyyy hh:mm:ss") + " (Utc Time: " + DateTime.UtcNow.ToString("s") + ")");
+          LogLine("Logging ended at: " + DateTime.Now.ToString("dd-MM-yyyy HH:mm:ss") + " (Utc Time: " + DateTime.UtcNow.ToString("s") + ")");
         }
       }
 

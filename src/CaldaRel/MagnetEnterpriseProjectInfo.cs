@@ -88,7 +88,7 @@ namespace CaldaRel
                 var utf16path = Path.Combine(targetPath, "tps_dir.ini");
                 var utf8text = "[Directories]" + Environment.NewLine;
                 utf8text += "Geo=" + Path.Combine(targetPath, "Geo") + Environment.NewLine;
-                var utf16bytes = new UnicodeEncoding(false, true).GetBytes(utf8text);
+                var utf16bytes = new UnicodeEncoding(false, true).GetBytes("\uFEFF" + utf8text);
                 try
                 {
                     // Rewritten only when missing or of a different length; a file of the same
