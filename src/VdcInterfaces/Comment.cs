@@ -23,10 +23,10 @@ namespace VdcInterfaces
         public string PostedString { get { return Posted.ToString(); } set { Posted = DateTime.Parse(value); } }
 
         [XmlAttribute("author")]
-        public bool Author { get; set; }
+        public string Author { get; set; }
 
 
         [XmlAttribute("text")]
-        public bool Text { get; set; }
+        public string Text { get; set; }
     }
 }

@@ -95,14 +95,13 @@ namespace CaldaRel.MagnetLive
 				lastPoll = DateTime.Now;
 			}
 
-			((Timer)sender).Stop();
-
 			timeDiff = DateTime.Now - lastPoll;
 			// A 600 ms margin under the 3000 ms interval, so a tick that fires slightly early
 			// still syncs. For example, a tick 2500 ms after the last poll passes the check, but
 			// one at 2300 ms does not.
 			if (timeDiff.TotalMilliseconds >= PollInterval - 600)
 			{
+				((Timer)sender).Stop();
 				if (string.IsNullOrWhiteSpace(VdcProject.Instance.MagnetLiveProjectInfo.QrCode) || !VdcProject.Instance.MagnetLiveProjectInfo.EnabledTopicsSync)
 				{
 					lastPoll = DateTime.Now;

@@ -141,7 +141,7 @@ namespace CaldaRel.MagnetLive
 
                 try
                 {
-                    var response = request.GetResponse() as HttpWebResponse;
+                    using (var response = request.GetResponse() as HttpWebResponse)
                     // Any success status other than 200 returns false rather than throwing. Error
                     // statuses surface from GetResponse as WebException and are wrapped.
                     if (response.StatusCode == HttpStatusCode.OK)
@@ -442,8 +442,8 @@ namespace CaldaRel.MagnetLive
                 Heading = topicDataModel.Name,
                 Summary = topicDataModel.Summary,
                 Text = topicDataModel.Text,
-                Modified = DateTime.Parse(topicDataModel.ModifiedTimestamp),
-                Posted = DateTime.Parse(topicDataModel.PostedTimestamp),
+                Modified = DateTime.Parse(topicDataModel.ModifiedTimestamp, null, DateTimeStyles.RoundtripKind),
+                Posted = DateTime.Parse(topicDataModel.PostedTimestamp, null, DateTimeStyles.RoundtripKind),
                 viewpoints = new ObservableBindingList<CaldaRel.Topics.Viewpoint>(topicDataModel.Viewpoints.Select(viewpoint => new CaldaRel.Topics.Viewpoint
                 {
                     Id = viewpoint.ClientId,
@@ -464,8 +464,8 @@ namespace CaldaRel.MagnetLive
                     LiveDbId = comment.Id,
                     Text = comment.Text,
                     Author = comment.Author,
-                    Posted = DateTime.Parse(comment.PostedTimestamp),
-                    Modified = DateTime.Parse(comment.ModifiedTimestamp),
+                    Posted = DateTime.Parse(comment.PostedTimestamp, null, DateTimeStyles.RoundtripKind),
+                    Modified = DateTime.Parse(comment.ModifiedTimestamp, null, DateTimeStyles.RoundtripKind),
                     viewpoints = new ObservableBindingList<CaldaRel.Topics.Viewpoint>(comment.Viewpoints.Select(viewpoint => new CaldaRel.Topics.Viewpoint
                     {
                         Id = viewpoint.ClientId,
@@ -522,14 +522,14 @@ namespace CaldaRel.MagnetLive
                 // parse falls through to JSON.
                 if (!Enum.TryParse<TopicAttribute.Types>(attr.Type, out type))
                 {
+                    type = TopicAttribute.Types.Text;
                     // The type can be JSON format representation for an attribute format, try deserializing it
                     try
                     {
                         var attributeFormatDataModel = JsonConvert.DeserializeObject<TopicAttributeFormatDataModel>(attr.Type);
 
                         // A parseable JSON type with an unknown name becomes Text, matched
-                        // ignoring case. If the JSON itself fails, type keeps whatever the failed
-                        // TryParse left, which is the enum's default value.
+                        // ignoring case. If the JSON itself fails, type stays Text.
                         if (attributeFormatDataModel != null &&
                             !Enum.TryParse(attributeFormatDataModel.Type, true, out type))
                         {
