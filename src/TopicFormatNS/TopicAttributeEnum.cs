@@ -38,10 +38,10 @@ namespace TopicFormatNS
 		// this attribute was renamed or retyped ?
 		public bool IsRenamedOrRetyped() 
 		{
-			// A name or type that is empty on either side never counts as a change. The old and
-			// new values must be non-null here.
-			bool bRenamed = (old_columnName.Length != 0 && columnName.Length != 0 && old_columnName != columnName);
-			bool bRetyped = (old_columnType.Length != 0 && columnType.Length != 0 && old_columnType != columnType);
+			// A name or type that is empty on either side never counts as a change, and a missing
+			// old value counts as empty. The new values must be non-null here.
+			bool bRenamed = (!string.IsNullOrEmpty(old_columnName) && columnName.Length != 0 && old_columnName != columnName);
+			bool bRetyped = (!string.IsNullOrEmpty(old_columnType) && columnType.Length != 0 && old_columnType != columnType);
 			return bRenamed || bRetyped;
 		}
 	}

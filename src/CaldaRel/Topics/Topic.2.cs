@@ -182,10 +182,9 @@ namespace CaldaRel.Topics
                 String.Empty, () => StringValue,
                 this, RaisePropertyChanged, RaisePropertyChanging);
 
-            // The date passed in is not stored; the date starts as null.
             _dateValue = new NotifyObject<DateTime?>(
                 eTrackHistory.kTrackHistoryYes,
-                null, () => DateValueLocal,
+                value, () => DateValueLocal,
                 this, RaisePropertyChanged, RaisePropertyChanging);
         }
 
@@ -236,10 +235,9 @@ namespace CaldaRel.Topics
                 dvalue, () => DoubleValue,
                 this, RaisePropertyChanged, RaisePropertyChanging);
 
-            // The tvalue argument is not used here; the date starts as null.
             _dateValue = new NotifyObject<DateTime?>(
                 eTrackHistory.kTrackHistoryYes,
-                null, () => DateValueLocal,
+                tvalue, () => DateValueLocal,
                 this, RaisePropertyChanged, RaisePropertyChanging);
 
             _valueType = new NotifyObject<TopicAttribute.Types>(

@@ -418,6 +418,8 @@ namespace CaldaRel.Topics {
 
             TopicSync.CompareUpdateList(Attributes, null, typeof(TopicAttribute), TopicSync.DataPreference.PreferSecond,
                 TopicSync.BehaviorKind.DontUpdateValue);
+            foreach (var ta in Attributes)
+                ta._owner = this;
 
             if (planToRaiseListChange)
                 VdcProject.Instance.Store.RaiseOnStoreChanged(new ListChangedEventArgs(ListChangedType.Reset, -1));

@@ -221,18 +221,18 @@ namespace CaldaRel.Topics
         /// </summary>
         public new object Clone()
         {
-            // HighQualityScreenshot is shared by reference, not copied. The screenshot is rebuilt
-            // from PNG text, so the clone owns a separate Image.
+            // HighQualityScreenshot is shared by reference, not copied. The screenshot is copied,
+            // so the clone owns a separate Image.
             var viewpoint = new Viewpoint
             {
-                Camera = Camera.Clone() as KeyFrame,
+                Camera = Camera?.Clone() as KeyFrame,
+                ClipPlanes = ClipPlanes,
                 GenCount = GenCount,
                 HighQualityScreenshot = this.HighQualityScreenshot,
                 MergedOut = MergedOut,
                 ObjectState = ObjectState,
                 ObjectVisibilities = ObjectVisibilities.Clone() as ObservableBindingList<ObjectVisibility>,
-                Screenshot = Helpers.Base64StringToImage(ScreenshotAsString),
-                ScreenshotAsString = ScreenshotAsString,
+                Screenshot = (Image)Screenshot?.Clone(),
                 ScreenShotTimeTick = ScreenShotTimeTick,
             };
 
