@@ -84,23 +84,19 @@ namespace CaldaRel
         kf.LY != LY ||
         kf.LZ != LZ
         )return false;
-      // tilt is compared with != on VdcPoint3D.
-      if(kf.tilt != tilt) return false;
+      if(!object.Equals(kf.tilt, tilt)) return false;
       return true;
     }
 
     public override int GetHashCode()
     {
-      // The hash includes T although Equals ignores it, so equal frames with different T can hash
-      // differently.
       return (
         3 * X.GetHashCode() + 
         5 * Y.GetHashCode() + 
         7 * Z.GetHashCode() + 
         11 * LX.GetHashCode() + 
         13 * LY.GetHashCode() + 
-        17 * LZ.GetHashCode() +
-        19 * T.GetHashCode()
+        17 * LZ.GetHashCode()
         );
     }
   }

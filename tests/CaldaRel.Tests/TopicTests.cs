@@ -30,9 +30,10 @@ namespace CaldaRel.Tests
             VdcProject.Instance.NewProject();
         }
 
+        /// <summary>A topic given attributes of its own takes no others from the definitions.</summary>
         internal static Topic AddTopic(string heading, params TopicAttribute[] attributes)
         {
-            var topic = new Topic(true) { Heading = heading };
+            var topic = new Topic(attributes.Length == 0) { Heading = heading };
             foreach (var ta in attributes)
             {
                 ta._owner = topic;

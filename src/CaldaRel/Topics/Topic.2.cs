@@ -258,7 +258,7 @@ namespace CaldaRel.Topics
                 if (fromserver)
                     SetDateValueFromServer(source.DateValue);
                 else
-                    _dateValue = source._dateValue;
+                    DateValue = source.DateValue;
                 changed = true;
             }
 
@@ -267,7 +267,7 @@ namespace CaldaRel.Topics
                 if (fromserver)
                     SetDoubleValueFromServer(source.DoubleValue);
                 else
-                    _doubleValue = source._doubleValue;
+                    DoubleValue = source.DoubleValue;
                 changed = true;
             }
 
@@ -466,11 +466,10 @@ namespace CaldaRel.Topics
                     if (bUseOsCulture)
                         cultureInfo = ApplicationFeatures.CurrentOsCultureInfo;
 
-                    // The parsed DateTime is stored as given, with no LocalToUtc conversion,
-                    // unlike DateValueLocal which stores UTC.
+                    // The parsed local time is stored in UTC, as DateValueLocal does.
                     if (DateTime.TryParse(value, cultureInfo, DateTimeStyles.None, out dt))
                     {
-                        _dateValue.Value = dt;
+                        _dateValue.Value = VdcLocalizableDateTime.LocalToUtc(dt);
                         ValueUpdated(bBroadCastToNative);
                     }
                     else
@@ -635,8 +634,7 @@ namespace CaldaRel.Topics
 
         public bool HasEqualNameAndTypeWith(TopicAttribute ta)
         {
-            // This compares the argument's runtime type with itself.
-            if (this.Name == ta.Name && ta.GetType() == ta.GetType())
+            if (this.Name == ta.Name && this.Type == ta.Type)
                 return true;
 
             return false;

@@ -20,6 +20,7 @@ namespace CaldaRel.Topics
 			Dictionary<string, TopicAttribute> foundTopicAttributes = new Dictionary<string, TopicAttribute>();
 			NorleniaTopicAttributeTypeCollection placeToAdd = null;
 			List<NorleniaTopicAttributeTypeCollection> topicAttributeCollectionsToDelete = new List<NorleniaTopicAttributeTypeCollection>();
+			List<string> toConvertToText = new List<string>();
 
 			NorleniaTopicAttributeTypeCollection vtatActual = VdcProject.Instance.TopicAttributes;
 
@@ -62,7 +63,7 @@ namespace CaldaRel.Topics
 					foreach (TopicAttribute ta in topic.Attributes)
 					{
 						// Only the first topic using an attribute name supplies its copied
-						// definition.
+						// definition; a later topic with another type makes it text.
 						if (!foundTopicAttributes.ContainsKey(ta.Name))
 						{
 							if (vtatActual.FirstOrDefault(x => x.Name == ta.Name) == null)
@@ -75,10 +76,15 @@ namespace CaldaRel.Topics
 							TopicAttribute tax = new TopicAttribute(topic, ta);
 							foundTopicAttributes.Add(ta.Name, tax);
 						}
+						else if (foundTopicAttributes[ta.Name].Type != ta.Type)
+						{
+							foundTopicAttributes[ta.Name].Type = TopicAttribute.Types.Text;
+							if (!toConvertToText.Contains(ta.Name))
+								toConvertToText.Add(ta.Name);
+						}
 					}
 				}
 			}
-			List<string> toConvertToText = new List<string>();
 
 			// Create common topic attribute definition list
 			foreach (TopicAttribute taFound in foundTopicAttributes.Values)

@@ -195,9 +195,9 @@ namespace CaldaRel.Topics {
 
             if (Viewpoints.Count > 0) {
                 // On a removal NewIndex can equal Count (the last item was removed), so the item
-                // before it is used instead. Reset and other events with NewIndex inside the list
-                // read that slot directly.
-                Viewpoint updatedViewpoint = e.NewIndex >= Viewpoints.Count ? Viewpoints[e.NewIndex - 1] : Viewpoints[e.NewIndex];
+                // before it is used instead. A Reset has NewIndex -1 and reads the first slot; other
+                // events with NewIndex inside the list read that slot directly.
+                Viewpoint updatedViewpoint = e.NewIndex >= Viewpoints.Count ? Viewpoints[e.NewIndex - 1] : Viewpoints[Math.Max(e.NewIndex, 0)];
 
                 if (updatedViewpoint != null) {
                     switch (e.ListChangedType) {

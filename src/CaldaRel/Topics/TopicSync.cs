@@ -317,8 +317,8 @@ namespace CaldaRel.Topics
 					// We can use the id specified on the client side
 					itemFrom = lFrom[iFrom];
 				} else {
-					if (preferredFrom.ContainsKey(strIdTo)) {
-						itemFrom = preferredFrom[strIdTo];
+					if (dictFrom.ContainsKey(strIdTo)) {
+						itemFrom = dictFrom[strIdTo];
 						extraInfo = " (From server list)";
 					} else {
 						itemFrom = extraFrom[iFrom];
@@ -354,7 +354,7 @@ namespace CaldaRel.Topics
 						Topic newTopic = null;
 
 						if (lFrom != null) {
-							newTopic = lFrom[iFrom] as Topic;
+							newTopic = itemFrom as Topic;
 						}
 
 						if (newTopic != null)
@@ -663,6 +663,8 @@ namespace CaldaRel.Topics
 			// Topics have additional requirements wrt list handling.
 			if (!bCompare && to.GetType().Name == "Topic") {
 				((Topic)to).SortComments();
+				foreach (var ta in ((Topic)to).Attributes)
+					ta._owner = (Topic)to;
 				if (from != null && preferData == DataPreference.PreferSecond) {
 					((Topic)to).Modified = ((Topic)from).Modified;
 				}
