@@ -190,6 +190,7 @@ namespace CaldaRel.Tests
             Assert.True(topic.IsSelected);
             Assert.Equal("1 2 3 0 0 0 0", View3d.GetCameraPosition().ToString());
             Assert.Equal("0 0 1 -2", View3d.GetClipPlaneString());
+            File.Delete(vp.GetHighQualityScreenshotPath());
         }
 
         /// <summary>The host's main form, with the members Topic calls on it.</summary>
