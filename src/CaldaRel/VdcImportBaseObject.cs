@@ -71,6 +71,7 @@ namespace CaldaRel
         /// Name has no storage of its own: reading gives the file part of Filename, and writing
         /// replaces the whole Filename.
         /// </summary>
+        [XmlIgnoreVdcSerializer(true)]
         public override string Name
         {
             get

@@ -1017,7 +1017,7 @@ namespace CaldaRel
                 // package); ProjectFileName is set to that value after the loading handlers have
                 // run.
                 if (!ProjectLoader.LoadPhaseOne(ref file2save, _serializer, out errormessage, eveSelector, out store, out ar_imports, parameterfilename))
-                    throw new FileFormatException("Project loading failed by unknown reason");
+                    throw new FileFormatException(string.IsNullOrEmpty(errormessage) ? "Project loading failed by unknown reason" : errormessage);
 
                 if (_onProjectLoading != null)
                     _onProjectLoading(this, new ProjectLoadedEventArgs() { Filename = filename, ClearStore = clearStore });

@@ -79,10 +79,12 @@ namespace FSUtilsNS
 
         /// <summary>
         /// Adds the names in dir to result, each as prefix + name; subfolders follow with
-        /// "sub\" added to the prefix.
+        /// "sub\" added to the prefix. A folder that does not exist adds nothing.
         /// </summary>
         private static void AddNames(string dir, string prefix, string pattern, SearchOption searchOption, bool bFolders, List<string> result)
         {
+            if (!Directory.Exists(dir))
+                return;
             foreach (string path in bFolders ? Directory.GetDirectories(dir, pattern) : Directory.GetFiles(dir, pattern))
                 result.Add(prefix + Path.GetFileName(path));
             if (searchOption == SearchOption.AllDirectories)

@@ -13,8 +13,9 @@ namespace CaldaRel
     {
         /// <summary>
         /// Without a node the file is imported as a new VdcImportVmModel node; with one, the node's
-        /// model is loaded again into the view, from file when one is given. Returns true when the
-        /// model was loaded, and null with the reason in error when it was not.
+        /// model is loaded again into the view, from file when one is given, and the node goes
+        /// into the store if it is not there (as a node of a project being opened). Returns true
+        /// when the model was loaded, and null with the reason in error when it was not.
         /// </summary>
         public static bool? UpdateImportFile(VdcProject project, ref VdcImportBaseObject impNode, string file, bool bSupressImportDialog, ref string error)
         {
@@ -30,6 +31,9 @@ namespace CaldaRel
                 IntPtr handle = VdcImportVmModel.LoadIntoView(impNode.Filename);
                 ActiveView.Unload(impNode.obj);
                 impNode.obj = handle;
+                if (!project.Store.Contains(impNode))
+                    project.Store.Add(impNode);
+                ((VdcImportVmModel)impNode).AddGroups();
                 return true;
             }
             catch (Exception e)
