@@ -925,7 +925,9 @@ namespace CaldaRel
             {
                 File.WriteAllText(lockFile, Environment.UserName);
                 // The handle is kept open for the life of the project; ReleaseLockFile closes it
-                // and deletes the file.
+                // and deletes the file. The lock held so far (the project opened or saved before)
+                // is released first.
+                ReleaseLockFile();
                 _lockFile = new FileStream(lockFile, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.Read);
             }
             catch (Exception e)
@@ -1251,8 +1253,10 @@ namespace CaldaRel
                 MagnetLiveSyncManager.Stop();
 
             // The lock is released before the filesystem is closed, so the lock file of the old
-            // project does not stay behind.
-            ReleaseLockFile();
+            // project does not stay behind; with bLoadPending it is the lock of the project
+            // being opened.
+            if (!bLoadPending)
+                ReleaseLockFile();
             projectfs.Close(false);    // don't delete file here: File was not removed when saving multiple times under a different name.
 
             // false: files waiting to be deleted are forgotten rather than deleted, because the
@@ -2092,8 +2096,7 @@ namespace CaldaRel
         }
 
         /// <summary>
-        /// Errors are ignored; _lockFile is not set back to null, so IsFileLockedByMe keeps
-        /// comparing against the old name.
+        /// Errors are ignored.
         /// </summary>
         private void ReleaseLockFile()
         {
@@ -2112,6 +2115,7 @@ namespace CaldaRel
             {
                 //  nothing to do
             }
+            _lockFile = null;
         }
 
 

@@ -142,5 +142,31 @@ namespace CaldaRel.Tests
             Assert.Equal(file, project.ProjectFileName);
             Assert.False(project.IsDirtyStore);
         }
+        [Fact]
+        public void OpenProjectIsLockedUntilClosedOrSavedElsewhere()
+        {
+            string file = Path.Combine(dir, "p.vmpx"), other = Path.Combine(dir, "q.vmpx");
+            Assert.True(project.SaveProject(file, false, false));
+            Assert.True(File.Exists(Path.Combine(dir, "p.lock")));
+            project.NewProject();
+            Assert.False(File.Exists(Path.Combine(dir, "p.lock")));
+
+            string error;
+            Assert.True(project.LoadProject(file, true, out error), error);
+            Assert.Equal(Environment.UserName, File.ReadAllText(Path.Combine(dir, "p.lock")));
+            Assert.True(project.SaveProject(other, false, false));
+            Assert.False(File.Exists(Path.Combine(dir, "p.lock")));
+            Assert.True(File.Exists(Path.Combine(dir, "q.lock")));
+            project.NewProject();
+            Assert.False(File.Exists(Path.Combine(dir, "q.lock")));
+
+            // A project that cannot be locked does not open, and the open one stays as it is.
+            Assert.True(project.SaveProject(other, false, false));
+            Directory.CreateDirectory(Path.Combine(dir, "p.lock"));
+            Assert.False(project.LoadProject(file, true, out error));
+            Assert.StartsWith("Could not write into file " + file, error);
+            Assert.Equal(other, project.ProjectFileName);
+            Assert.True(File.Exists(Path.Combine(dir, "q.lock")));
+        }
     }
 }
