@@ -1054,8 +1054,8 @@ namespace CaldaRel
             finally
             {
                 // Always runs, so the topic format in C# is synced from the native side even when
-                // loading failed.
-                Instance.TopicAttributes.SyncTopicFormat(false, false, null, null, false);
+                // loading failed. A file without a topic attribute collection syncs an empty one.
+                (Instance.TopicAttributes ?? new NorleniaTopicAttributeTypeCollection(Instance)).SyncTopicFormat(false, false, null, null, false);
             }
 
             // Must run after LoadPhaseTwo, because that is where the stored groups and the groups

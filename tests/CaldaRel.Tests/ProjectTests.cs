@@ -168,5 +168,34 @@ namespace CaldaRel.Tests
             Assert.Equal(other, project.ProjectFileName);
             Assert.True(File.Exists(Path.Combine(dir, "q.lock")));
         }
+        [Fact]
+        public void FilesThatAreNoProjectsDoNotOpen()
+        {
+            string newer = Path.Combine(dir, "newer.vmpx"), text = Path.Combine(dir, "text.vmpx"), package = Path.Combine(dir, "broken.zip");
+            File.WriteAllText(newer, "<Vdc version=\"2\"><Item Type=\"CaldaRel.VdcStore, CaldaRel\" ID=\"0\" /></Vdc>");
+            File.WriteAllText(text, "no project");
+            using (var zip = System.IO.Compression.ZipFile.Open(package, System.IO.Compression.ZipArchiveMode.Create))
+                zip.CreateEntry("readme.txt");
+
+            string error;
+            Assert.False(project.LoadProject(newer, true, out error));
+            Assert.Equal("VMPX file version not supported", error);
+            Assert.False(project.LoadProject(package, true, out error));
+            Assert.Equal("File '" + package + "' does not contain project - broken package ?", error);
+            Assert.False(project.LoadProject(text, true, out error));
+            Assert.Null(project.ProjectFileName);
+            Assert.Empty(Directory.GetFiles(dir, "*.lock"));
+        }
+
+        [Fact]
+        public void ProjectFileWithoutAttributeCollectionOpens()
+        {
+            string file = Path.Combine(dir, "old.vmpx");
+            File.WriteAllText(file, "<Vdc version=\"1\"><Item Type=\"CaldaRel.VdcStore, CaldaRel\" ID=\"0\" /></Vdc>");
+            string error;
+            Assert.True(project.LoadProject(file, true, out error), error);
+            Assert.Empty(project.TopicAttributes);
+            Assert.Empty(project.TopicFormat.topicAttributeFormat);
+        }
     }
 }
