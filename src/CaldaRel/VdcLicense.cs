@@ -16,8 +16,8 @@ namespace CaldaRel
     #region public.properties.and.methods
     public static LicenseManagerBaseClass License { get; set; }
 
-    public static string ApplicationManufacturer = "";
-    public static string ApplicationName = "";
+    public static string ApplicationManufacturer { get { return ApplicationFeatures.Instance.ApplicationManufacturer; } }
+    public static string ApplicationName { get { return ApplicationFeatures.Instance.ApplicationName; } }
     public static kManufacturer Manufacturer = kManufacturer.UNKNOWN;
 
     public static string GetSoftwareName()

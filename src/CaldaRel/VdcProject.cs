@@ -1570,10 +1570,7 @@ namespace CaldaRel
                 // of the removed imports are reparented silently onto the new node.
                 if (bRes && isZipSave && ! isZip)
                 {
-                    // First() throws when no factory has Id "vm", so the null check below is never
-                    // reached; that exception lands in the catch block and the save is rolled
-                    // back.
-                    IVdcImportFactory vmFactory = VdcProject.Instance.ImportFactories.Where(x => x.Id == "vm").First();
+                    IVdcImportFactory vmFactory = VdcProject.Instance.ImportFactories.Where(x => x.Id == "vm").FirstOrDefault();
 
                     if (vmFactory != null)
                     {

@@ -1,10 +1,15 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel.Composition;
+using System.ComponentModel.Composition.Hosting;
+using System.Diagnostics;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
-using CaldaRel.Topics;
 using System.Windows.Forms;
+using CaldaRel.Topics;
+using ProgressInfo;
 using VdcObjects;
 using Xunit;
 
@@ -16,6 +21,35 @@ namespace CaldaRel.Tests
     /// </summary>
     public class ProjectTests : IDisposable
     {
+        /// <summary>
+        /// The part of the host program's main form that the project jobs reach through
+        /// VdcProject.dynSketchForm.
+        /// </summary>
+        public class HostForm : IProgressCallback
+        {
+            public class BarItem
+            {
+                public bool Enabled = true;
+                public bool Down;
+            }
+
+            public BarItem barButton_ExportPackage = new BarItem();
+            public BarItem barButtonItemShowMarkers = new BarItem();
+
+            public void Begin()
+            {
+            }
+
+            public void End()
+            {
+            }
+
+            public DialogResult MsgBox(string text, string title, MessageBoxButtons buttons, MessageBoxIcon icon, MessageBoxDefaultButton defbtn)
+            {
+                return DialogResult.OK;
+            }
+        }
+
         readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "ProjectTests_" + Guid.NewGuid().ToString("N"))).FullName;
         readonly VdcProject project = VdcProject.Instance;
         readonly List<string> shown = new List<string>();
@@ -23,13 +57,12 @@ namespace CaldaRel.Tests
 
         public ProjectTests()
         {
-            // Message boxes the library shows are closed, and their texts kept.
+            // Message boxes the library shows are closed, and their titles kept.
             closer.Tick += (s, e) =>
             {
                 foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
                 {
-                    var field = f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-                    shown.Add(f.Text + ": " + (field == null ? "" : field.GetValue(f)) + string.Join(" ", f.Controls.Cast<Control>().Select(x => x.Text)));
+                    shown.Add(f.Text);
                     f.Close();
                 }
             };
@@ -43,9 +76,30 @@ namespace CaldaRel.Tests
         public void Dispose()
         {
             closer.Dispose();
+            // The models go out of the renderer's view with their imports.
+            foreach (VdcImportBaseObject import in project.Store.OfType<VdcImportBaseObject>().ToList())
+                project.RemoveGroup(import);
+            VdcProject.dynSketchForm = null;
+            project.singleFileView = false;
             project.NewProject();
             Directory.Delete(dir, true);
         }
+
+        /// <summary>
+        /// The import factories of the plug-ins "vdc*.dll" in folder, composed into the project
+        /// with MEF as VdcProject.LoadTypesWithMef does in the host program, where the plug-ins
+        /// lie next to the program. Here that cannot run: its catalog of CaldaRel.dll itself fails
+        /// under Mono on the WPF windows (no PresentationFramework), and the scan looks next to
+        /// the test host.
+        /// </summary>
+        static void ComposePlugins(string folder)
+        {
+            var batch = new CompositionBatch();
+            batch.AddPart(VdcProject.Instance);
+            new CompositionContainer(new DirectoryCatalog(folder, "vdc*.dll")).Compose(batch);
+        }
+
+        static readonly string programFolder = Path.GetDirectoryName(typeof(VdcProject).Assembly.Location);
 
         /// <summary>
         /// A model of the renderer stand-in with objects in the groups named.
@@ -58,13 +112,16 @@ namespace CaldaRel.Tests
         }
 
         /// <summary>
-        /// Fills the new project: a model with two VM groups, two attribute definitions, two topics
-        /// with attribute values, comments and a viewpoint, and the project-wide infos.
+        /// Fills the new project: a model with two VM groups (one textured), two attribute
+        /// definitions, two topics with attribute values, comments and a viewpoint, and the
+        /// project-wide infos.
         /// </summary>
         void Fill()
         {
-            string error = "";
-            Assert.True(project.ImportNewFile(Model("m.vm", "A", "B"), false, ref error));
+            string model = Path.Combine(dir, "m.vm"), error = "";
+            File.WriteAllLines(model, new[] { "object;wall;A;brick.png", "object;slab;B;" });
+            File.WriteAllBytes(Path.Combine(dir, "brick.png"), new byte[] { 1, 2, 3 });
+            Assert.True(project.ImportNewFile(model, false, ref error));
             VdcVmGroup group = project.Groups.Single(x => x.Name == "B");
             group.IsVisible = false;
             group.Priority = 3;
@@ -92,11 +149,12 @@ namespace CaldaRel.Tests
         }
 
         /// <summary>
-        /// What the project holds, as text, to compare before saving and after opening.
+        /// What the project holds, as text, to compare before saving and after opening. The
+        /// library joins paths with '\', which Mono takes in file calls only.
         /// </summary>
         string Contents()
         {
-            var lines = project.Groups.OrderBy(x => x.Name).Select(x => string.Join("|", "group", x.Name, x.IsVisible, x.Priority, x.Tolerance, ((VdcExplorableBaseObject)x.Parent).Name)).ToList();
+            var lines = project.Groups.OrderBy(x => x.Name).Select(x => string.Join("|", "group", x.Name, x.IsVisible, x.Priority, x.Tolerance, ((VdcImportBaseObject)x.Parent).Filename.Replace('\\', '/'))).ToList();
             lines.AddRange(project.Store.OfType<VdcImportBaseObject>().Select(x => "import|" + x.Filename.Replace('\\', '/') + "|" + x.GetType().Name));
             lines.AddRange(project.TopicAttributes.Select(x => "attribute|" + x.Name + "|" + x.Type));
             foreach (Topic t in project.Topics.OrderBy(x => x.Heading))
@@ -112,6 +170,13 @@ namespace CaldaRel.Tests
             return string.Join("\n", lines);
         }
 
+        string Open(string file)
+        {
+            string error;
+            Assert.True(project.LoadProject(file, true, out error), error + string.Join("\n", shown));
+            return Contents();
+        }
+
         [Fact]
         public void NewProjectHasImportedNodeAndAttributeCollection()
         {
@@ -125,23 +190,131 @@ namespace CaldaRel.Tests
         }
 
         [Fact]
-        public void SavedProjectOpensAsItWasSaved()
+        public void ProjectIsSavedToPlainFile()
         {
-            Fill();
-            // The library joins paths with '\', which Mono takes in file calls only.
-            string expected = Contents();
+            project.Store.Add(new Topic() { Heading = "Saved" });
             string file = Path.Combine(dir, "p.vmpx");
             Assert.True(project.SaveProject(file, false, false), string.Join("\n", shown));
             Assert.Equal(file, project.ProjectFileName);
             Assert.False(project.IsDirtyStore);
-
             project.NewProject();
-            string error;
-            Assert.True(project.LoadProject(file, true, out error), error + string.Join("\n", shown));
-            Assert.Equal(expected, Contents());
+            var saved = System.Xml.Linq.XElement.Load(file);
+            Assert.Equal("1", (string)saved.Attribute("version"));
+            Assert.Contains("heading=\"Saved\"", saved.ToString());
+        }
+
+        [Fact]
+        public void SavedProjectOpensAsItWasSaved()
+        {
+            Fill();
+            string expected = Contents(), file = Path.Combine(dir, "p.vmpx");
+            Assert.True(project.SaveProject(file, false, false), string.Join("\n", shown));
+            project.NewProject();
+            Assert.Equal(expected, Open(file));
             Assert.Equal(file, project.ProjectFileName);
             Assert.False(project.IsDirtyStore);
         }
+
+        [Fact]
+        public void PackageSavedAndOpenedAgain()
+        {
+            ComposePlugins(programFolder);
+            Fill();
+            VdcImportBaseObject model = project.Store.OfType<VdcImportBaseObject>().Single();
+            string package = Path.Combine(dir, "pkg.zip");
+            Assert.True(project.SaveProject(package, false, false), string.Join("\n", shown));
+            Assert.Equal(package + "\\pkg.vmpx", project.ProjectFileName);
+            string expected = Contents();
+            Assert.Contains("import|imports/pkg.vm|VdcImportVmModel", expected);
+            project.NewProject();
+            using (ZipArchive zip = ZipFile.OpenRead(package))
+                Assert.Equal(new[] { "Textures/brick.png", "imports/pkg.vm", "pkg.vmpx" }, zip.Entries.Select(x => x.FullName).Where(x => !x.EndsWith("/")).OrderBy(x => x, StringComparer.Ordinal));
+            Assert.Equal(expected, Open(package));
+            Assert.True(project.isVmpzLoaded.Value);
+            // The node of the package took the place of the model's node; the model goes out of
+            // the view with the node it had.
+            project.RemoveGroup(model);
+        }
+
+        [Fact]
+        public void ModelFileOpensAsSingleFileView()
+        {
+            string model = Model("m.vm", "A"), other = Model("n.vm", "B", "C"), bad = Path.Combine(dir, "bad.vm"), error;
+            Assert.Equal(new[] { "vm" }, project.GetSupportedImportFileExtensions());
+            Assert.True(project.LoadProject(model, true, out error), error);
+            Assert.True(project.singleFileView);
+            Assert.Equal(model, project.ProjectFileName_Suggested);
+            Assert.False(project.IsDirtyStore);
+
+            VdcImportBaseObject node = project.GetImportedNode(model);
+            Assert.True(project.UpdateImportFile(ref node, other, false, ref error));
+            Assert.Equal(other, node.Filename);
+            Assert.Equal(new[] { "B", "C" }, project.GetGroupNames(false));
+
+            File.WriteAllText(bad, "no model");
+            Assert.False(project.LoadFile(bad, ref error));
+            Assert.Equal("Not a model line: 'no model'", error);
+            Assert.Null(project.GetImportedNode(bad));
+        }
+
+        [Fact]
+        public void FilesImportThroughThePluginFactories()
+        {
+            ComposePlugins(programFolder);
+            Assert.Equal("All supported file formats|*.vm|Vm file (*.vm)|*.vm|All Files (*.*)|*.*", project.BuildImportFileDialog().Filter);
+            VdcProject.dynSketchForm = new HostForm();
+            int imported = 0;
+            VdcProject.OnFileImportedEventHandler counter = (s, e) => imported++;
+            project.OnFileImported += counter;
+            try
+            {
+                string model = Model("m.vm", "A", "B");
+                Assert.True(project.ImportFile(model, ""));
+                Assert.Equal(1, imported);
+                Assert.IsType<VdcModuleVm.VdcImportVmModel>(project.GetImportedNode(model));
+                Assert.Equal(new[] { "A", "B" }, project.GetGroupNames(false));
+
+                // A file no plug-in imports is not imported.
+                string text = Path.Combine(dir, "notes.txt");
+                File.WriteAllText(text, "notes");
+                Assert.Null(project.AskAndImport(new ProgressCallbackIgnoreEverything(), text));
+                Assert.Null(project.GetImportedNode(text));
+            }
+            finally
+            {
+                project.OnFileImported -= counter;
+            }
+        }
+
+        [Fact]
+        public void ImportsAndGroupsAreRemoved()
+        {
+            string file = Path.Combine(dir, "p.vmpx"), error = "";
+            Assert.True(project.SaveProject(file, false, false));
+            // A file the project took from the cloud into its ProjectLocal folder.
+            string local = Path.Combine(project.GetProjectFolder("", true), "ProjectLocal") + "\\m.vm";
+            Directory.CreateDirectory(Path.GetDirectoryName(local.Replace('\\', '/')));
+            File.WriteAllLines(local, new[] { "object;wall;A;" });
+            MagnetEnterpriseProjectInfo.CurrentProjectInfo.importedFiles.Add("/m.vm");
+            string other = Model("n.vm", "B", "C");
+            Assert.True(project.ImportNewFile(local, false, ref error), error);
+            Assert.True(project.ImportNewFile(other, false, ref error), error);
+
+            Assert.True(project.RemoveGroup(project.Groups.Single(x => x.Name == "C")));
+            Assert.Equal(new[] { "A", "B" }, project.GetGroupNames(false));
+            Assert.True(project.RemoveImportedFile(other));
+            Assert.False(project.RemoveImportedFile(other));
+            Assert.Equal(new[] { "A" }, project.GetGroupNames(false));
+
+            // The local file goes only when the project is saved.
+            Assert.True(project.RemoveGroup2(project.GetImportedNode(local)));
+            Assert.Empty(project.Groups);
+            Assert.Empty(MagnetEnterpriseProjectInfo.CurrentProjectInfo.importedFiles);
+            Assert.True(File.Exists(local));
+            Assert.True(project.SaveProject(file, false, false));
+            Assert.False(File.Exists(local));
+        }
+
         [Fact]
         public void OpenProjectIsLockedUntilClosedOrSavedElsewhere()
         {
@@ -151,8 +324,7 @@ namespace CaldaRel.Tests
             project.NewProject();
             Assert.False(File.Exists(Path.Combine(dir, "p.lock")));
 
-            string error;
-            Assert.True(project.LoadProject(file, true, out error), error);
+            Open(file);
             Assert.Equal(Environment.UserName, File.ReadAllText(Path.Combine(dir, "p.lock")));
             Assert.True(project.SaveProject(other, false, false));
             Assert.False(File.Exists(Path.Combine(dir, "p.lock")));
@@ -163,18 +335,71 @@ namespace CaldaRel.Tests
             // A project that cannot be locked does not open, and the open one stays as it is.
             Assert.True(project.SaveProject(other, false, false));
             Directory.CreateDirectory(Path.Combine(dir, "p.lock"));
+            string error;
             Assert.False(project.LoadProject(file, true, out error));
             Assert.StartsWith("Could not write into file " + file, error);
             Assert.Equal(other, project.ProjectFileName);
             Assert.True(File.Exists(Path.Combine(dir, "q.lock")));
         }
+
+        [Fact]
+        public void PathsAndCacheFollowTheProjectFile()
+        {
+            Assert.Equal("Untitled.vmpx", project.ProjectFileName_Suggested);
+            string temp = Path.Combine(Path.GetTempPath(), "VDC_Explorer", Process.GetCurrentProcess().Id.ToString());
+            Assert.Equal(Path.Combine(temp, "x.png"), project.GetTemporaryPath("x.png"));
+            Assert.Equal("http://userguide.vendor.example", VdcProject.getHelpURL());
+            Assert.Equal(@"C:\p\t\x.jpg", VdcProject.UnMakeRelativePath(@"..\t\x.jpg", @"C:\p\q"));
+
+            Fill();
+            Assert.Equal(new[] { "A", "B" }, project.GetGroupNames(false));
+            Assert.Equal(new[] { "A" }, project.GetGroupNames(true));
+            Assert.Equal(Path.Combine(dir, "brick.png"), project.GetMaterials().Single(x => x.materialName == "brick").fullpath);
+
+            string file = Path.Combine(dir, "p.vmpx");
+            Assert.True(project.SaveProject(file, false, false));
+            Assert.Equal(file, project.ProjectFileName_Suggested);
+            Assert.Equal("", project.GetProjectFolder("Cache"));
+            string cache = project.GetProjectFolder("Cache", true);
+            Assert.Equal(dir + @"\p\Cache", cache);
+            // Cached screenshots no topic refers to go when the project is saved.
+            project.Topics[0].Viewpoints[0].HighQualityScreenshot = new VdcImportTopicScreenshot() { Filename = "keep.png" };
+            File.WriteAllText(cache + @"\keep.png", "");
+            File.WriteAllText(cache + @"\old.png", "");
+            Assert.True(project.SaveProject(file, false, false));
+            Assert.Equal(new[] { "keep.png" }, Directory.GetFiles(Path.Combine(dir, "p", "Cache")).Select(Path.GetFileName));
+
+            project.Dispose();
+            Assert.False(Directory.Exists(temp));
+            Assert.False(File.Exists(Path.Combine(dir, "p.lock")));
+        }
+
+        [Fact]
+        public void ExportPackageNeedsLicenceOutsideSingleFileView()
+        {
+            // The licence stand-in refuses, as it always does.
+            VdcLicense.EnableLicensingSystem();
+            Assert.Equal("Garvetra VDC Explorer", VdcLicense.GetSoftwareName());
+            var form = new HostForm();
+            VdcProject.dynSketchForm = form;
+            project.updateExportButtons();
+            Assert.False(form.barButton_ExportPackage.Enabled);
+
+            string file = Path.Combine(dir, "p.vmpx"), error = "";
+            Assert.True(project.SaveProject(file, false, false));
+            Assert.True(project.LoadFile(Model("m.vm", "A"), ref error), error);
+            Assert.True(form.barButton_ExportPackage.Enabled);
+            Open(file);
+            Assert.False(form.barButton_ExportPackage.Enabled);
+        }
+
         [Fact]
         public void FilesThatAreNoProjectsDoNotOpen()
         {
             string newer = Path.Combine(dir, "newer.vmpx"), text = Path.Combine(dir, "text.vmpx"), package = Path.Combine(dir, "broken.zip");
             File.WriteAllText(newer, "<Vdc version=\"2\"><Item Type=\"CaldaRel.VdcStore, CaldaRel\" ID=\"0\" /></Vdc>");
             File.WriteAllText(text, "no project");
-            using (var zip = System.IO.Compression.ZipFile.Open(package, System.IO.Compression.ZipArchiveMode.Create))
+            using (ZipArchive zip = ZipFile.Open(package, ZipArchiveMode.Create))
                 zip.CreateEntry("readme.txt");
 
             string error;
@@ -192,10 +417,22 @@ namespace CaldaRel.Tests
         {
             string file = Path.Combine(dir, "old.vmpx");
             File.WriteAllText(file, "<Vdc version=\"1\"><Item Type=\"CaldaRel.VdcStore, CaldaRel\" ID=\"0\" /></Vdc>");
-            string error;
-            Assert.True(project.LoadProject(file, true, out error), error);
+            Open(file);
             Assert.Empty(project.TopicAttributes);
             Assert.Empty(project.TopicFormat.topicAttributeFormat);
+        }
+
+        [Fact]
+        public void PackageSavedWithoutModelPlugin()
+        {
+            // A host program without the plug-in of .vm models keeps the imports as they are.
+            ComposePlugins(dir);
+            project.Store.Add(new Topic() { Heading = "Packed" });
+            string package = Path.Combine(dir, "pkg.zip");
+            Assert.True(project.SaveProject(package, false, false), string.Join("\n", shown));
+            project.NewProject();
+            Assert.Contains("topic|", Open(package));
+            Assert.Equal("Packed", project.Topics.Single().Heading);
         }
     }
 }
