@@ -67,9 +67,11 @@ namespace CaldaRel.Tests
                 }
             };
             closer.Start();
-            // The host program has its renderer and 3D module loaded before it calls the library.
+            // The host program has its renderer and 3D module loaded and its licence checked (the
+            // stand-in refuses) before it calls the library.
             Assembly.Load("vm-viewer");
             Assembly.Load("VdcModuleVm");
+            VdcLicense.EnableLicensingSystem();
             project.NewProject();
         }
 
@@ -377,8 +379,7 @@ namespace CaldaRel.Tests
         [Fact]
         public void ExportPackageNeedsLicenceOutsideSingleFileView()
         {
-            // The licence stand-in refuses, as it always does.
-            VdcLicense.EnableLicensingSystem();
+            Assert.False(VdcLicense.License.IsValid());
             Assert.Equal("Garvetra VDC Explorer", VdcLicense.GetSoftwareName());
             var form = new HostForm();
             VdcProject.dynSketchForm = form;
