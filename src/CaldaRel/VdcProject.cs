@@ -925,7 +925,9 @@ namespace CaldaRel
             {
                 File.WriteAllText(lockFile, Environment.UserName);
                 // The handle is kept open for the life of the project; ReleaseLockFile closes it
-                // and deletes the file.
+                // and deletes the file. The lock held so far (the project opened or saved before)
+                // is released first.
+                ReleaseLockFile();
                 _lockFile = new FileStream(lockFile, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.Read);
             }
             catch (Exception e)
@@ -1017,7 +1019,7 @@ namespace CaldaRel
                 // package); ProjectFileName is set to that value after the loading handlers have
                 // run.
                 if (!ProjectLoader.LoadPhaseOne(ref file2save, _serializer, out errormessage, eveSelector, out store, out ar_imports, parameterfilename))
-                    throw new FileFormatException("Project loading failed by unknown reason");
+                    throw new FileFormatException(string.IsNullOrEmpty(errormessage) ? "Project loading failed by unknown reason" : errormessage);
 
                 if (_onProjectLoading != null)
                     _onProjectLoading(this, new ProjectLoadedEventArgs() { Filename = filename, ClearStore = clearStore });
@@ -1052,8 +1054,8 @@ namespace CaldaRel
             finally
             {
                 // Always runs, so the topic format in C# is synced from the native side even when
-                // loading failed.
-                Instance.TopicAttributes.SyncTopicFormat(false, false, null, null, false);
+                // loading failed. A file without a topic attribute collection syncs an empty one.
+                (Instance.TopicAttributes ?? new NorleniaTopicAttributeTypeCollection(Instance)).SyncTopicFormat(false, false, null, null, false);
             }
 
             // Must run after LoadPhaseTwo, because that is where the stored groups and the groups
@@ -1251,8 +1253,10 @@ namespace CaldaRel
                 MagnetLiveSyncManager.Stop();
 
             // The lock is released before the filesystem is closed, so the lock file of the old
-            // project does not stay behind.
-            ReleaseLockFile();
+            // project does not stay behind; with bLoadPending it is the lock of the project
+            // being opened.
+            if (!bLoadPending)
+                ReleaseLockFile();
             projectfs.Close(false);    // don't delete file here: File was not removed when saving multiple times under a different name.
 
             // false: files waiting to be deleted are forgotten rather than deleted, because the
@@ -1566,10 +1570,7 @@ namespace CaldaRel
                 // of the removed imports are reparented silently onto the new node.
                 if (bRes && isZipSave && ! isZip)
                 {
-                    // First() throws when no factory has Id "vm", so the null check below is never
-                    // reached; that exception lands in the catch block and the save is rolled
-                    // back.
-                    IVdcImportFactory vmFactory = VdcProject.Instance.ImportFactories.Where(x => x.Id == "vm").First();
+                    IVdcImportFactory vmFactory = VdcProject.Instance.ImportFactories.Where(x => x.Id == "vm").FirstOrDefault();
 
                     if (vmFactory != null)
                     {
@@ -2092,8 +2093,7 @@ namespace CaldaRel
         }
 
         /// <summary>
-        /// Errors are ignored; _lockFile is not set back to null, so IsFileLockedByMe keeps
-        /// comparing against the old name.
+        /// Errors are ignored.
         /// </summary>
         private void ReleaseLockFile()
         {
@@ -2112,6 +2112,7 @@ namespace CaldaRel
             {
                 //  nothing to do
             }
+            _lockFile = null;
         }
 
 
