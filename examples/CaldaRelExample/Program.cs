@@ -20,6 +20,9 @@ namespace CaldaRelExample
             Assembly.Load("vm-viewer");
             Assembly.Load("VdcModuleVm");
             SetupDllResolver.SetupDllSearchPath(AppDomain.CurrentDomain.BaseDirectory);
+            // The licence check stays in force: the stand-in refuses, so the program runs unlicensed.
+            VdcLicense.EnableLicensingSystem();
+            Console.WriteLine("Licensed: " + VdcLicense.License.IsValid());
 
             VdcProject project = VdcProject.Instance;
             project.NewProject();
