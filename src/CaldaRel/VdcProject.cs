@@ -1666,15 +1666,15 @@ namespace CaldaRel
                     }
                 }
 
-                // A zip is committed only when every step succeeded; otherwise the half-written
-                // package is closed and deleted.
+                // A zip is committed only when every step succeeded; otherwise a new, half-written
+                // package is closed and deleted, and the open package keeps what it had on disk.
                 if (isZipSave)
                 {
                     if (bRes)
                     {
                         projectfs.Save();
                     }
-                    else
+                    else if (!isZip)
                     {
                         projectfs.Close(false);
                         File.Delete(filename);

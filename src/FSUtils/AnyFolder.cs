@@ -158,7 +158,7 @@ namespace FSUtilsNS
         }
 
         /// <summary>
-        /// Closes a package (writing its changes), deletes it when bDeleteFile is set, and goes
+        /// Closes a package (dropping changes that Save did not write), deletes it when bDeleteFile is set, and goes
         /// back to the local disk.
         /// </summary>
         public void Close(bool bDeleteFile)

@@ -10,7 +10,7 @@ namespace FSUtilsNS
     /// <summary>
     /// A zip package. FolderName is the package path; a path inside it is either
     /// "&lt;package&gt;\sub\name" or "sub\name". Entries are kept with "/" and are found without
-    /// regard to case or to "\" and "/". Changes are written by Save and Close.
+    /// regard to case or to "\" and "/". Changes are written by Save; Close drops the rest.
     /// </summary>
     public class ZipFolder : FolderListingBase
     {
@@ -23,6 +23,7 @@ namespace FSUtilsNS
         private string _zipPath;
         private FileAccess _access;
         private ZipArchive _archive;
+        private FileStream _stream;
 
         /// <summary>
         /// FileAccess.Read opens the package for reading only; otherwise it can be changed.
@@ -37,14 +38,14 @@ namespace FSUtilsNS
         private void OpenArchive(FileMode mode)
         {
             bool bRead = _access == FileAccess.Read;
-            FileStream stream = new FileStream(_zipPath, mode, bRead ? FileAccess.Read : FileAccess.ReadWrite);
+            _stream = new FileStream(_zipPath, mode, bRead ? FileAccess.Read : FileAccess.ReadWrite);
             try
             {
-                _archive = new ZipArchive(stream, bRead ? ZipArchiveMode.Read : ZipArchiveMode.Update);
+                _archive = new ZipArchive(_stream, bRead ? ZipArchiveMode.Read : ZipArchiveMode.Update);
             }
             catch
             {
-                stream.Dispose();
+                _stream.Dispose();
                 throw;
             }
         }
@@ -70,9 +71,12 @@ namespace FSUtilsNS
             OpenArchive(FileMode.Open);
         }
 
+        /// <summary>
+        /// Closes the package; changes not written by Save are dropped.
+        /// </summary>
         internal void Close()
         {
-            _archive.Dispose();
+            _stream.Dispose();
         }
 
         /// <summary>

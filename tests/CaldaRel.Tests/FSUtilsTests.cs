@@ -41,9 +41,12 @@ namespace CaldaRel.Tests
             using (Stream stream = folder.Open("Textures\\wood.png", FileMode.Create, FileAccess.Write))
                 stream.Write(new byte[] { 1, 2, 3 }, 0, 3);
             Assert.Equal(3, folder.GetAttributes("Textures\\wood.png", "lastwritetime,size").Size);
-            folder.Save();
             folder.CreateFolder(root + "\\Cache");
             Write(folder, "Cache\\old.jpg", "x");
+            folder.Save();
+            // What Save did not write into a package is dropped when it is closed.
+            if (folder.IsZip())
+                Write(folder, "Cache\\dropped.jpg", "x");
             folder.Close(false);
             Assert.False(folder.IsZip());
 
@@ -72,6 +75,7 @@ namespace CaldaRel.Tests
 
             again.DeleteFile("Cache\\old.jpg");
             Assert.False(again.FileExists("Cache\\old.jpg"));
+            again.Save();
             again.Close(false);
             if (name.EndsWith(".vmpz"))
             {
@@ -98,6 +102,7 @@ namespace CaldaRel.Tests
             Assert.False(FSUtils.CopyFiles(AnyFolder.LocalFolderInstance, package, new List<string> { "none.jpg" }, src, "Cache"));
             File.WriteAllText(Path.Combine(src, "a.png"), "new");
             Assert.True(FSUtils.CopyFiles(LocalFolder.Instance, package.fs, "*", new List<string> { src + "\\a.png" }, "Textures", false, null, ""));
+            package.Save();
             package.Close(false);
 
             // Extracted whole as MagnetEnterpriseProjectInfo does, behind the progress window.

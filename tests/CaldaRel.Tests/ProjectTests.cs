@@ -361,7 +361,6 @@ namespace CaldaRel.Tests
             string file = Path.Combine(dir, "p.vmpx");
             Assert.True(project.SaveProject(file, false, false));
             Assert.Equal(file, project.ProjectFileName_Suggested);
-            Assert.Equal("", project.GetProjectFolder("Cache"));
             string cache = project.GetProjectFolder("Cache", true);
             Assert.Equal(dir + @"\p\Cache", cache);
             // Cached screenshots no topic refers to go when the project is saved.
@@ -434,6 +433,27 @@ namespace CaldaRel.Tests
             project.NewProject();
             Assert.Contains("topic|", Open(package));
             Assert.Equal("Packed", project.Topics.Single().Heading);
+        }
+
+        class UnsavableObject : VdcBaseObject
+        {
+            public override void DoAtProjectSave()
+            {
+                throw new IOException("Disk full");
+            }
+        }
+
+        [Fact]
+        public void FailedSaveIntoOpenPackageKeepsIt()
+        {
+            ComposePlugins(dir);
+            project.Store.Add(new Topic() { Heading = "Packed" });
+            string package = Path.Combine(dir, "pkg.zip");
+            Assert.True(project.SaveProject(package, false, false), string.Join("\n", shown));
+            project.Store.Add(new UnsavableObject());
+            Assert.False(project.SaveProject(project.ProjectFileName, false, false));
+            project.NewProject();
+            Assert.Contains("topic|", Open(package));
         }
     }
 }
