@@ -922,9 +922,9 @@ namespace CaldaRel
                             val = xmlelement.InnerText;
                         }
                     }
-                    else if (type == typeof(Enum))
+                    else if (type.IsEnum)
                     {
-                        val = Convert.ToInt32(xmlelement.InnerText);
+                        val = Enum.ToObject(type, Convert.ToInt32(xmlelement.InnerText));
                     }
                     else if (type == typeof(IntPtr))
                     {
