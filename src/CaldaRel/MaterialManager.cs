@@ -40,7 +40,7 @@ namespace CaldaRel
         public override string ToString()
         {
             string str = "Material: '" + materialName + "'";
-            if (filename.Length != 0)
+            if (filename.Length == 0)
             {
                 if (ambient != Color.Empty)
                     str += " (" + ambient.ToString() + ")";
@@ -132,8 +132,8 @@ namespace CaldaRel
                     path = path + "\\" + relName;
                     if (VdcProject.projectfs.FolderExists(path))
                     {
-                        if (!resolvedTexturePathes.ContainsKey(relName))
-                            resolvedTexturePathes[relName] = VdcProject.projectfs;
+                        if (!resolvedTexturePathes.ContainsKey(path))
+                            resolvedTexturePathes[path] = VdcProject.projectfs;
                     }
                 }
             }
