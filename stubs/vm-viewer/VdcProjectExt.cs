@@ -1,6 +1,6 @@
 // Stands in for VidLibManaged.VdcProjectExt of the renderer's vm-viewer assembly, which
-// ManagedCppSync calls by name for a VdcProject: the project name the view keeps, the materials of
-// the loaded models, and removing a model from the view.
+// ManagedCppSync calls by name for a VdcProject: the project name the view keeps (and the models
+// of its nodes), the materials of the loaded models, and removing a model from the view.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -16,7 +16,11 @@ namespace VidLibManaged
             if (bGet)
                 project.ProjectFileName = ActiveView.ProjectName;
             else
+            {
                 ActiveView.ProjectName = project.ProjectFileName;
+                // The view shows the models of the project's nodes only: a new project empties it.
+                ActiveView.Models.RemoveAll(m => !project.Store.OfType<VdcExplorableBaseObject>().Any(x => x.obj == m.Handle));
+            }
         }
 
         /// <summary>
