@@ -135,6 +135,13 @@ namespace CaldaRel.Tests
             Assert.Equal("Cost Number", string.Join(";", CollaborationProjectInfo.CurrentProjectInfo.deletedTopicAttributes.Select(x => x.name + " " + x.type)));
             defs.Remove2(new TopicAttribute(null) { Name = "Due" });
             Assert.Equal(new[] { "Local", "Owner" }, a.Attributes.Select(x => x.Name));
+
+            // A topic of the project gets an attribute of its own: it joins the definitions once.
+            b.Attributes.Add(new TopicAttribute(b, "Extra", "y"));
+            b.UpdateTopicAttributeList(true);
+            Assert.Equal(new[] { "Local", "Owner", "Extra" }, defs.Select(x => x.Name));
+            Assert.Equal(new[] { "Local", "Owner", "Extra" }, b.Attributes.Select(x => x.Name));
+            Assert.Equal("y", b.GetTopicAttributeByName("Extra").StringValue);
         }
 
         [Fact]

@@ -406,7 +406,7 @@ namespace CaldaRel.Topics {
 
             if (bAddNewTopicAttributesFromTopic) {
                 var mgrcpp = VdcProject.Instance.TopicAttributes;
-                foreach (var newTa in Attributes) {
+                foreach (var newTa in Attributes.ToList()) {
                     var ta = (from i in mgrcpp where i.Name == newTa.Name select i).FirstOrDefault();
                     if (ta == null) {
                         mgrcpp.Add2(new TopicAttribute {creationDate = DateTime.UtcNow, Type = newTa.Type, Name = newTa.Name});
