@@ -10,20 +10,8 @@ namespace CaldaRel.Tests
     /// The rules under typed topic attributes: type conflicts, definitions across topics, copies of
     /// values, and dates kept in UTC but typed and shown in local time.
     /// </summary>
-    public class TopicAttributeTests : IDisposable
+    public class TopicAttributeTests : FreshProject
     {
-        public TopicAttributeTests()
-        {
-            Assembly.Load("vm-viewer");
-            Assembly.Load("VdcModuleVm");
-            VdcProject.Instance.NewProject();
-        }
-
-        public void Dispose()
-        {
-            VdcProject.Instance.NewProject();
-        }
-
         [Fact]
         public void SameNameWithAnotherTypeBecomesText()
         {

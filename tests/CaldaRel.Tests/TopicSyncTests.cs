@@ -12,20 +12,8 @@ namespace CaldaRel.Tests
     /// <summary>
     /// The rules under topic merges, topic format changes from the 3D module, and viewpoints.
     /// </summary>
-    public class TopicSyncTests : IDisposable
+    public class TopicSyncTests : FreshProject
     {
-        public TopicSyncTests()
-        {
-            Assembly.Load("vm-viewer");
-            Assembly.Load("VdcModuleVm");
-            VdcProject.Instance.NewProject();
-        }
-
-        public void Dispose()
-        {
-            VdcProject.Instance.NewProject();
-        }
-
         [Fact]
         public void NewerSideWinsPerTopicAndPerAttribute()
         {

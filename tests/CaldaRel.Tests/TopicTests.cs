@@ -14,22 +14,8 @@ namespace CaldaRel.Tests
     /// <summary>
     /// Topic jobs J11 to J18 as the host program calls them, on a fresh project each.
     /// </summary>
-    public class TopicTests : IDisposable
+    public class TopicTests : FreshProject
     {
-        public TopicTests()
-        {
-            // The host program has its renderer and 3D module loaded before it calls the library.
-            Assembly.Load("vm-viewer");
-            Assembly.Load("VdcModuleVm");
-            VdcProject.Instance.NewProject();
-        }
-
-        public void Dispose()
-        {
-            VdcProject.dynSketchForm = null;
-            VdcProject.Instance.NewProject();
-        }
-
         /// <summary>A topic given attributes of its own takes no others from the definitions.</summary>
         internal static Topic AddTopic(string heading, params TopicAttribute[] attributes)
         {
