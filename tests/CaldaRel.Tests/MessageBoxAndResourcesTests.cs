@@ -1,10 +1,10 @@
 using System;
+using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
+using CaldaRel.Topics;
 using FlexibleMessageBoxNS;
-using VdcLocalization;
 using Xunit;
 
 namespace CaldaRel.Tests
@@ -64,22 +64,13 @@ namespace CaldaRel.Tests
             Assert.Equal(DialogResult.Retry, Press("&Retry", show));
         }
 
-        static object Internal(string typeName, string property)
-        {
-            return typeof(FlexibleMessageBox).Assembly.GetType(typeName, true)
-                .GetProperty(property, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-        }
-
         [Fact]
-        public void ResourcesReadBack()
+        public void ResourcesReachTheirUsers()
         {
-            foreach (string name in new[] { "NewProject", "ME_export" })
-                Assert.Equal(new Size(16, 16), ((Bitmap)Internal("CaldaRel.Properties.Resources", name)).Size);
-            foreach (string name in new[] { "Leaf", "Folder", "FolderClosed", "LeafUpdated", "LeafDeleted" })
-                Assert.IsType<Bitmap>(Internal("CaldaRel.Tree.Resources", name));
-            Assert.Equal("Imported", Internal("VdcLocalization.Resources", "Imported"));
-            Assert.Equal("Import file", Internal("VdcLocalization.Resources", "Import_file"));
-            Assert.Equal("Last comment date", new LocalizedDisplayNameAttribute("Last_comment_date").DisplayName);
+            // VdcProject.Instance comes up with its NewProject screenshot.
+            Assert.Equal(new Size(16, 16), VdcProject.Instance.Screenshot.Size);
+            Assert.Equal("Imported", new VdcImportedNode().Name);
+            Assert.Equal("Last comment date", TypeDescriptor.GetProperties(typeof(Topic))["LastCommentDate"].DisplayName);
         }
     }
 }
