@@ -16,13 +16,7 @@ namespace CaldaRel
         /// <param name="direction">Direction of the list sorting</param>
         public PropertyComparer(PropertyDescriptor property, ListSortDirection direction)
         {
-            this.propertyDescriptor = property;
-            // The property type is only known at run time, so Comparer<PropertyType>.Default is
-            // fetched by reflection. Through the non-generic IComparer it puts null first and
-            // throws ArgumentException for values not of that type.
-            Type comparerType = typeof(Comparer<>).MakeGenericType(property.PropertyType);
-            comparer = (System.Collections.IComparer)comparerType.InvokeMember("Default",System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.GetProperty | System.Reflection.BindingFlags.Public,null,null,null);
-            SetListSortDirection(direction);
+            SetPropertyAndDirection(property, direction);
         }
 
         /// <summary>
@@ -51,7 +45,11 @@ namespace CaldaRel
         private void SetPropertyDescriptor(PropertyDescriptor descriptor)
         {
             this.propertyDescriptor = descriptor;
-            this.comparer = (System.Collections.IComparer)typeof(Comparer<>).MakeGenericType(descriptor.PropertyType).GetProperty("Default").GetValue(null, null);
+            // The property type is only known at run time, so Comparer<PropertyType>.Default is
+            // fetched by reflection. Through the non-generic IComparer it puts null first and
+            // throws ArgumentException for values not of that type.
+            Type comparerType = typeof(Comparer<>).MakeGenericType(descriptor.PropertyType);
+            comparer = (System.Collections.IComparer)comparerType.InvokeMember("Default",System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.GetProperty | System.Reflection.BindingFlags.Public,null,null,null);
         }
 
         /// <summary>
