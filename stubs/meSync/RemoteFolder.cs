@@ -1,7 +1,6 @@
 // Stands in for the remote file system of the cloud storage plugin: the signed-in account's storage,
 // kept in a folder of this machine. GetAttributes knows "lastwritetime", "size", "owner" (the
 // signed-in user) and "Id" (a number derived from the path, the same in every session).
-using System.Collections.Generic;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text;
@@ -64,30 +63,12 @@ namespace meSync
 
         public override string[] GetFileList(string folder, string pattern, SearchOption searchOption, string prefix)
         {
-            List<string> result = new List<string>();
-            AddNames(Resolve(folder), prefix, pattern, searchOption, false, result);
-            return result.ToArray();
+            return new LocalFolder(_root).GetFileList(Relative(folder), pattern, searchOption, prefix);
         }
 
         public override string[] GetFolderList(string folder, string pattern, SearchOption searchOption, string prefix)
         {
-            List<string> result = new List<string>();
-            AddNames(Resolve(folder), prefix, pattern, searchOption, true, result);
-            return result.ToArray();
-        }
-
-        private static void AddNames(string dir, string prefix, string pattern, SearchOption searchOption, bool bFolders, List<string> result)
-        {
-            foreach (string path in bFolders ? Directory.GetDirectories(dir, pattern) : Directory.GetFiles(dir, pattern))
-                result.Add(prefix + Path.GetFileName(path));
-            if (searchOption == SearchOption.AllDirectories)
-            {
-                foreach (string sub in Directory.GetDirectories(dir))
-                {
-                    string name = Path.GetFileName(sub);
-                    AddNames(sub, prefix + name + "\\", pattern, searchOption, bFolders, result);
-                }
-            }
+            return new LocalFolder(_root).GetFolderList(Relative(folder), pattern, searchOption, prefix);
         }
 
         /// <summary>
