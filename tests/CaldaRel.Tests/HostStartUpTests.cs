@@ -79,7 +79,7 @@ static class Host
             Log = File.ReadAllText(Path.Combine(Dir, "host.log"));
         }
 
-        void Compile(string output, string source, params string[] references)
+        internal static void Compile(string output, string source, params string[] references)
         {
             string file = Path.ChangeExtension(output, ".cs");
             File.WriteAllText(file, source);

@@ -229,9 +229,10 @@ namespace CaldaRel.Tests
             string expected = Contents();
             Assert.Contains("import|imports/pkg.vm|VdcImportVmModel", expected);
             project.NewProject();
-            // The cache files of the unsaved project (the process's temporary folder) come along too.
+            // The cache files of the unsaved project (the process's temporary folder) come along too,
+            // and the program's 3D view settings.
             using (ZipArchive zip = ZipFile.OpenRead(package))
-                Assert.Equal(new[] { "Textures/brick.png", "imports/pkg.vm", "pkg.vmpx" }, zip.Entries.Select(x => x.FullName).Where(x => !x.EndsWith("/") && !x.StartsWith("pkg/Cache/")).OrderBy(x => x, StringComparer.Ordinal));
+                Assert.Equal(new[] { "Textures/brick.png", "imports/pkg.vm", "imports/vdc-explorer.ini", "pkg.vmpx" }, zip.Entries.Select(x => x.FullName).Where(x => !x.EndsWith("/") && !x.StartsWith("pkg/Cache/")).OrderBy(x => x, StringComparer.Ordinal));
             Assert.Equal(expected, Open(package));
             Assert.True(project.isVmpzLoaded.Value);
             // The node of the package took the place of the model's node; the model goes out of

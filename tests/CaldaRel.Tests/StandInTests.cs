@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -94,6 +95,35 @@ namespace CaldaRel.Tests
             finally
             {
                 Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void TopicFormatDialogOnANewProjectInAFolderOfTheBuildOutput()
+        {
+            // A program beside the library, with only the files that the build put there.
+            string bin = AppDomain.CurrentDomain.BaseDirectory;
+            string exe = Path.Combine(bin, "NewInstall.exe");
+            HostRun.Compile(exe, @"using System;
+using CaldaRel;
+static class Program
+{
+    static void Main()
+    {
+        VdcProject.Instance.NewProject();
+        VdcProject.Instance.Store.Add(new CaldaRel.Topics.Topic());
+        VdcProject.Instance.TopicAttributes.ChangeTopicFormatDialog(IntPtr.Zero);
+        Console.Write(Configuration3dView.configuration.control.show_markers);
+    }
+}", Path.Combine(bin, "CaldaRel.dll"));
+            var start = new ProcessStartInfo("mono", "--debug \"" + exe + "\"") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+            using (Process process = Process.Start(start))
+            {
+                var error = process.StandardError.ReadToEndAsync();
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                Assert.True(process.ExitCode == 0, error.Result);
+                Assert.Equal("True", output);
             }
         }
 
