@@ -217,62 +217,62 @@ namespace CaldaRel
         public event OnProjectUiUpdateRequestedEventHandler OnProjectUiUpdateRequested
         {
             remove { _onProjectUiUpdateRequested -= value; }
-            add { _onProjectUiUpdateRequested += new OnProjectUiUpdateRequestedEventHandler(value); }
+            add { _onProjectUiUpdateRequested += value; }
         }
         public event OnProjectLoadedEventHandler OnProjectLoaded
         {
             remove { _onProjectLoaded -= value; }
-            add { _onProjectLoaded += new OnProjectLoadedEventHandler(value); }
+            add { _onProjectLoaded += value; }
         }
 
         public event OnProjectLoadedPostProcessEventHandler OnProjectLoadedPostProcess
         {
             remove { _onProjectLoadedPostProcess -= value; }
-            add { _onProjectLoadedPostProcess += new OnProjectLoadedPostProcessEventHandler(value); }
+            add { _onProjectLoadedPostProcess += value; }
         }
 
         public event OnProjectLoadingEventHandler OnProjectLoading
         {
             remove { _onProjectLoading -= value; }
-            add { _onProjectLoading += new OnProjectLoadingEventHandler(value); }
+            add { _onProjectLoading += value; }
         }
         public event OnProjectSavingEventHandler OnProjectSaving
         {
             remove { _onProjectSaving -= value; }
-            add { _onProjectSaving += new OnProjectSavingEventHandler(value); }
+            add { _onProjectSaving += value; }
         }
         public event OnProjectSavedEventHandler OnProjectSaved
         {
             remove { _onProjectSaved -= value; }
-            add { _onProjectSaved += new OnProjectSavedEventHandler(value); }
+            add { _onProjectSaved += value; }
         }
         public event OnNewProjectCreatingEventHandler OnNewProjectCreating
         {
             remove { _onNewProjectCreating -= value; }
-            add { _onNewProjectCreating += new OnNewProjectCreatingEventHandler(value); }
+            add { _onNewProjectCreating += value; }
         }
         public event OnNewProjectCreatingEventHandler OnNewProjectCreated
         {
             remove { _onNewProjectCreated -= value; }
-            add { _onNewProjectCreated += new OnNewProjectCreatingEventHandler(value); }
+            add { _onNewProjectCreated += value; }
         }
 
         public event BeforeAskImportEventHandler BeforeAskImport
         {
             remove { _beforeAskImport -= value; }
-            add { _beforeAskImport += new BeforeAskImportEventHandler(value); }
+            add { _beforeAskImport += value; }
         }
 
         public event OnFileImportedEventHandler OnFileImported
         {
             remove { _onFileImported -= value; }
-            add { _onFileImported += new OnFileImportedEventHandler(value); }
+            add { _onFileImported += value; }
         }
 
         public event EventHandler OnVmGroupRemoved
         {
             remove { _onVmGroupRemoved -= value; }
-            add { _onVmGroupRemoved += new EventHandler(value); }
+            add { _onVmGroupRemoved += value; }
         }
 
         public string ProjectFileName { get; set; }
@@ -871,7 +871,7 @@ namespace CaldaRel
                     if (child is VdcExplorableBaseObject)
                     {
                         VdcExplorableBaseObject childg = (VdcExplorableBaseObject)child;
-                        if (childg.Parent == node2remove)
+                        if (childg.Parent == node2remove && childg != node2remove)
                         {
                             nodes2remove.Add(childg);
                         }
@@ -1358,11 +1358,6 @@ namespace CaldaRel
             }
 
             string errorMessage;
-            // The lock is taken on the real target (the zip package when saving in place), so a
-            // second user cannot write the same file at the same time.
-            if (!TryToLock(filename, out errorMessage))
-                return false;
-
             try
             {
                 List<string> oldhiddenFiles = new List<string>();
@@ -1453,6 +1448,11 @@ namespace CaldaRel
                             return false;
                     }
                 }
+
+                // The lock is taken on the real target (the zip package when saving in place), so a
+                // second user cannot write the same file at the same time.
+                if (!TryToLock(filename, out errorMessage))
+                    return false;
 
                 // Any open zip stream is closed before the target archive is opened, so the same
                 // file is never held twice.
@@ -1710,6 +1710,8 @@ namespace CaldaRel
                     ProjectFileStream.Close();
                     ProjectFileStream = null;
                 }
+                if (projectfs != oldprojectfs)
+                    projectfs.Close(false);
                 projectfs = oldprojectfs;
 
                 ProjectFileName = oldPFolder;

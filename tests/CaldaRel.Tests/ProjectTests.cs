@@ -223,6 +223,18 @@ namespace CaldaRel.Tests
             ComposePlugins(programFolder);
             Fill();
             VdcImportBaseObject model = project.Store.OfType<VdcImportBaseObject>().Single();
+            // An export stopped on a missing texture leaves the open project locked, and one that
+            // retains the open project leaves its package free to open.
+            string file = Path.Combine(dir, "p.vmpx"), brick = Path.Combine(dir, "brick.png"), export = Path.Combine(dir, "export.zip");
+            Assert.True(project.SaveProject(file, false, false), string.Join("\n", shown));
+            File.Move(brick, brick + ".bak");
+            Assert.False(project.SaveProject(Path.Combine(dir, "bad.zip"), false, false));
+            Assert.Equal(new[] { "p.lock" }, Directory.GetFiles(dir, "*.lock").Select(Path.GetFileName));
+            File.Move(brick + ".bak", brick);
+            Assert.True(project.SaveProject(export, true, false), string.Join("\n", shown));
+            Assert.Equal(file, project.ProjectFileName);
+            Assert.Contains("import|imports/export.vm", Open(export));
+            Open(file);
             string package = Path.Combine(dir, "pkg.zip");
             Assert.True(project.SaveProject(package, false, false), string.Join("\n", shown));
             Assert.Equal(package + "\\pkg.vmpx", project.ProjectFileName);
@@ -277,6 +289,9 @@ namespace CaldaRel.Tests
                 Assert.Equal(1, imported);
                 Assert.IsType<VdcModuleVm.VdcImportVmModel>(project.GetImportedNode(model));
                 Assert.Equal(new[] { "A", "B" }, project.GetGroupNames(false));
+                project.OnFileImported -= counter;
+                Assert.True(project.ImportFile(Model("n.vm", "C"), ""));
+                Assert.Equal(1, imported);
 
                 // A file no plug-in imports is not imported.
                 string text = Path.Combine(dir, "notes.txt");
@@ -306,7 +321,10 @@ namespace CaldaRel.Tests
 
             Assert.True(project.RemoveGroup(project.Groups.Single(x => x.Name == "C")));
             Assert.Equal(new[] { "A", "B" }, project.GetGroupNames(false));
+            var removed = new List<object>();
+            project.OnVmGroupRemoved += (s, e) => removed.Add(s);
             Assert.True(project.RemoveImportedFile(other));
+            Assert.Equal(removed.Distinct(), removed);
             Assert.False(project.RemoveImportedFile(other));
             Assert.Equal(new[] { "A" }, project.GetGroupNames(false));
 
