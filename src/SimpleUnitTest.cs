@@ -190,7 +190,7 @@ public class SimpleUnitTest
                 var iEndOfSecondParam = parser.pos;
 
                 // things are going to be put in, so let's go with verbatim string mode
-                if (newResult.IndexOf("\"") != -1 || newResult.IndexOf("\n") != -1)
+                if (newResult.IndexOf("\"") != -1 || newResult.IndexOf("\n") != -1 || newResult.IndexOf("\\") != -1)
                 {
                   newResult = newResult.Replace("\"", "\"\"");
                   newResult = "\n@" + "\"" + newResult + "\""; 

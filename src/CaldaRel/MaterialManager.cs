@@ -187,7 +187,7 @@ namespace CaldaRel
             error += "\n\nTexture pathes are now following:\n";
             for (int i = 0; i < resolvedTexturePathes.Keys.Count; i++)
             {
-                if ((i + 1) != resolvedTexturePathes.Count)
+                if (i != 0)
                     error += "\n";
                 string strKey = resolvedTexturePathes.Keys.ElementAt(i);
                 error += strKey;

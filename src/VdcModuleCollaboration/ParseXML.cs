@@ -90,8 +90,8 @@ namespace VdcModuleCollaboration
             // A null element gives an empty list.
             if (xelement == null)
                 return serializedList;
-            // Every descendant node, not only direct children, is deserialized on its own as a T.
-            foreach (var item in xelement.DescendantNodes())
+            // Each child element is deserialized on its own as a T.
+            foreach (var item in xelement.Elements())
             {
                 var xmlReader = new StringReader(item.ToString());
                 var onbjectNote = xmlSerializer.Deserialize(xmlReader);

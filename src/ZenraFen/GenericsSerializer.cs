@@ -398,7 +398,7 @@ namespace ZenraFen
                 node = (XmlNode)path.path[0];
                 if (node.Name != path.key)
                 {
-                    throw new Exception("Trying to load structure '" + doc.DocumentElement.Name + "' as '" + path.key + "' - probably file format changed in incompatible manner");
+                    throw new Exception("Trying to load structure '" + node.Name + "' as '" + path.key + "' - probably file format changed in incompatible manner");
                 }
                 return true;
             }

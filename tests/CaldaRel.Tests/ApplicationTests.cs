@@ -230,6 +230,9 @@ namespace CaldaRel.Tests
             Assert.Equal(uploaded, topics[0].Uploaded.ToUniversalTime());
             Assert.Equal(uploaded.AddDays(1), topics[0].Posted);
             Assert.Equal("Wall", topics[0].heading);
+            // Each child element is one item, whatever elements it holds itself.
+            var versions = new XElement("VersionList", XElement.Parse(new TopicVersion { Id = 1, Tag = "fixed" }.GetXMLFromObject()), XElement.Parse(new TopicVersion { Id = 2 }.GetXMLFromObject())).DeserializeToList<TopicVersion>();
+            Assert.Equal(new[] { "fixed", null }, versions.Select(x => x.Tag));
             Assert.Empty(((XElement)null).DeserializeToList<Project>());
 
             Assert.Equal(new[] { 1234, 0, 0 }, new[] { "1,234", "x", null }.Select(x => x.TryParseInt()));

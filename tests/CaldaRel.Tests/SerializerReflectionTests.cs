@@ -90,6 +90,11 @@ namespace CaldaRel.Tests
             var fromString = (SerModel)GenericsSerializer.FromXmlString(GenericsSerializer.ToXmlString(m), typeof(SerModel));
             Assert.Equal("b", fromString.Parts[1].Name);
             Assert.Contains("Count : 3,", GenericsSerializer.SPrint(m));
+
+            // A node of another structure is named in the error.
+            var doc = new XmlDocument();
+            XmlNode tag = doc.AppendChild(doc.CreateElement("Project")).AppendChild(doc.CreateElement("Tag"));
+            Assert.StartsWith("Trying to load structure 'Tag' as 'SerModel'", Assert.ThrowsAny<Exception>(() => GenericsSerializer.LoadXmlNode(tag, typeof(SerModel))).Message);
         }
 
         [Fact]

@@ -34,14 +34,17 @@ namespace CaldaRel.Tests
                     "static class Sample\n{\n    static void Main(string[] args)\n    {\n" +
                     "        var t = new SimpleUnitTest(new[] { \"interactive\" }, args[0]);\n" +
                     "        t.CheckResult(\"ok\", \"ok\");\n" +
-                    "        t.CheckResult(1 + 1, \"3\");\n    }\n}\n");
+                    "        t.CheckResult(1 + 1, \"3\");\n" +
+                    "        t.CheckResult(@\"C:\\temp\", \"\");\n    }\n}\n");
                 File.Copy(typeof(SimpleUnitTest).Assembly.Location, Path.Combine(dir, "CaldaRel.dll"));
                 Run(dir, "mcs", "-r:CaldaRel.dll -out:Sample.exe Sample.cs");
-                Run(dir, "bash", "-c \"(sleep 1; printf y) | script -qec 'mono Sample.exe " + source + "' /dev/null\"");
+                Run(dir, "bash", "-c \"(sleep 1; printf yy) | script -qec 'mono Sample.exe " + source + "' /dev/null\"");
 
                 string text = File.ReadAllText(source);
                 Assert.Contains("t.CheckResult(\"ok\", \"ok\");", text);
                 Assert.Contains("t.CheckResult(1 + 1,\"2\");", text);
+                // A result with a backslash is written as a verbatim literal.
+                Assert.Contains("t.CheckResult(@\"C:\\temp\",\n@\"C:\\temp\");", text);
                 Assert.True(File.Exists(Path.Combine(dir, "Sample.bkp")));
             }
             finally

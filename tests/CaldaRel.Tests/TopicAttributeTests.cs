@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using CaldaRel.Topics;
@@ -35,15 +36,18 @@ namespace CaldaRel.Tests
             gone.ObjectState |= VdcBaseObject.ObjectStates.Deleted;
             defs.Add(gone);
             var a = TopicTests.AddTopic("A", new TopicAttribute(null, "Cost", 2.5));
-            var b = TopicTests.AddTopic("B", new TopicAttribute(null, "Cost", "n/a"));
+            var b = TopicTests.AddTopic("B", new TopicAttribute(null, "Cost", "n/a"), new TopicAttribute(null, "Due", "soon"));
             var c = TopicTests.AddTopic("C", new TopicAttribute(null, "Due", new DateTime(2020, 3, 4)));
 
-            var merged = TopicHelpers.FixTopicAttributesInStore();
+            // A date that becomes text reads in local time.
+            Dictionary<string, TopicAttribute> merged = null;
+            InZone("Europe/Helsinki", () => merged = TopicHelpers.FixTopicAttributesInStore());
+            Assert.Equal(new DateTime(2020, 3, 4, 2, 0, 0).ToString(), c.GetTopicAttributeByName("Due").GetValueAsString());
             Assert.Equal(new[] { "Cost", "Due" }, merged.Keys.OrderBy(x => x));
             Assert.Equal(new[] { "Cost", "Gone", "Due" }, defs.Select(x => x.Name));
             Assert.Equal(TopicAttribute.Types.Text, defs[0].Type);
             Assert.Equal(new[] { "Cost=" + 2.5.ToString(), "Due=" }, a.Attributes.Select(x => x.Name + "=" + x.GetValueAsString()));
-            Assert.Equal(new[] { "Cost=n/a", "Due=" }, b.Attributes.Select(x => x.Name + "=" + x.GetValueAsString()));
+            Assert.Equal(new[] { "Cost=n/a", "Due=soon" }, b.Attributes.Select(x => x.Name + "=" + x.GetValueAsString()));
             Assert.Equal(new[] { "Due", "Cost" }, c.Attributes.Select(x => x.Name));
             Assert.All(new[] { a, b, c }, t => Assert.Equal(TopicAttribute.Types.Text, t.GetTopicAttributeByName("Cost").Type));
         }
@@ -95,6 +99,12 @@ namespace CaldaRel.Tests
                 Assert.Equal(new DateTime(2020, 7, 1, 9, 0, 0), due.DateValue);
                 Assert.True(due.SetValue(null, ""));
                 Assert.Null(due.GetValueAsString());
+
+                // Turned into text, a date reads as the user entered it.
+                Assert.True(due.SetValue(null, "2024-05-17"));
+                topic.Attributes.Add(due);
+                Assert.Equal(Topic.eAttributeFixResult.kConvertToString, topic.AddAttributeWithTypeFix(new TopicAttribute(null, "Due", "")));
+                Assert.Equal(new DateTime(2024, 5, 17).ToString(), due.GetValueAsString());
 
                 topic.ModifiedLocal = new DateTime(2020, 1, 1, 1, 0, 0);
                 topic.PostedLocal = new DateTime(2020, 1, 1, 1, 0, 0);

@@ -213,6 +213,7 @@ namespace CaldaRel.Tests
             Assert.Equal("stone", System.Text.Encoding.UTF8.GetString(buffer));
             Assert.False(MaterialManager.Instance.LoadFile("glass.png", ref fullpath, ref buffer, ref error, false));
             Assert.Contains("Could not locate texture 'glass.png'", error);
+            Assert.EndsWith("following:\n" + dir + "\\tex\n" + library, error);
 
             // An absolute path is taken as it is when the file is there.
             Assert.True(MaterialManager.Instance.FileExists("texture", Path.Combine(library, "stone.png")));

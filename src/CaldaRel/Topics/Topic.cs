@@ -280,7 +280,7 @@ namespace CaldaRel.Topics {
                     switch (t.Type) {
                         // ToString uses the current culture, so the text of a date or number
                         // depends on the machine's locale.
-                        case TopicAttribute.Types.Date: t.StringValue = t.DateValue.ToString(); break;
+                        case TopicAttribute.Types.Date: t.StringValue = t.DateValueLocal.ToString(); break;
                         case TopicAttribute.Types.Number: t.StringValue = t.DoubleValue.ToString(); break;
                         case TopicAttribute.Types.Text:
                             break;

@@ -154,7 +154,7 @@ namespace CaldaRel.Topics
 													// The conversion uses the current culture's default
 													// format, so the resulting text depends on the
 													// machine.
-													ta.StringValue = ta.DateValue.ToString();
+													ta.StringValue = ta.DateValueLocal.ToString();
 													ta.Type = TopicAttribute.Types.Text;
 													break;
 												case TopicAttribute.Types.Number:
