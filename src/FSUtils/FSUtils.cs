@@ -33,10 +33,12 @@ namespace FSUtilsNS
         }
 
         /// <summary>
-        /// Copies one file, replacing dst. Errors are thrown.
+        /// Copies one file, replacing dst. A file copied onto itself is left as it is. Errors are thrown.
         /// </summary>
         public static void CopyFile(FolderListingBase fromFs, FolderListingBase toFs, string src, string dst)
         {
+            if (fromFs == toFs && fromFs.PathRelative(src, false).Replace('/', '\\') == toFs.PathRelative(dst, false).Replace('/', '\\'))
+                return;
             using (Stream input = fromFs.Open(src, FileMode.Open, FileAccess.Read))
             using (Stream output = toFs.Open(dst, FileMode.Create, FileAccess.Write))
                 input.CopyTo(output);

@@ -247,6 +247,11 @@ namespace CaldaRel.Tests
                 Assert.Equal(new[] { "Textures/brick.png", "imports/pkg.vm", "imports/vdc-explorer.ini", "pkg.vmpx" }, zip.Entries.Select(x => x.FullName).Where(x => !x.EndsWith("/") && !x.StartsWith("pkg/Cache/")).OrderBy(x => x, StringComparer.Ordinal));
             Assert.Equal(expected, Open(package));
             Assert.True(project.isVmpzLoaded.Value);
+            // Saved into itself, with its own imports\vdc-explorer.ini as the settings' source.
+            project.Store.Add(new Topic(true) { Heading = "Added in the package" });
+            Assert.True(project.SaveProject(project.ProjectFileName, false, false), string.Join("\n", shown));
+            project.NewProject();
+            Assert.Contains("|Added in the package|", Open(package));
             // The node of the package took the place of the model's node; the model goes out of
             // the view with the node it had.
             project.RemoveGroup(model);
