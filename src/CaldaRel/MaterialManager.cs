@@ -91,10 +91,11 @@ namespace CaldaRel
             }
             lstTexturePathes.AddRange(Configuration3dView.configuration.projectTexturePaths);
             lstTexturePathes.AddRange(Configuration3dView.configuration.userTexturePaths);
-            string newTexturePathes = String.Join(";", lstTexturePathes);
+            // The folders are resolved for the open project, so another project rebuilds them.
+            string newTexturePathes = VdcProject.Instance.ProjectFileName + ";" + String.Join(";", lstTexturePathes);
 
-            // Ticks divided by TicksPerMillisecond gives milliseconds. With unchanged paths, a
-            // call 2500 ms after the last rebuild returns early and one at 3500 ms rebuilds.
+            // Ticks divided by TicksPerMillisecond gives milliseconds. With unchanged paths and
+            // project, a call 2500 ms after the last rebuild returns early and one at 3500 ms rebuilds.
             long ticksNow = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
             if(newTexturePathes == strTexturePathes && ticksNow - lastUpdateTime < 3000)
                 return;

@@ -243,6 +243,18 @@ namespace CaldaRel.Tests
             Assert.Equal("wood", fs.ReadAllText(path));
             Assert.True(MaterialManager.Instance.ResolvePath(package + "\\Textures\\any.png", out path, out fs, ref error, false));
             Assert.Equal(package + "\\Textures\\any.png", path);
+
+            // Another package opened at once looks in its own Textures folder.
+            string other = Path.Combine(dir, "q.vmpz");
+            using (var zip = ZipFile.Open(other, ZipArchiveMode.Create))
+            {
+                zip.CreateEntryFromFile(plain, "q.vmpx");
+                zip.CreateEntryFromFile(Write("stone.jpg", "stone"), "Textures/stone.jpg");
+            }
+            project.NewProject();
+            Assert.True(project.LoadProject(other, true, out error), error);
+            Assert.True(MaterialManager.Instance.ResolvePath("stone.png", out path, out fs, ref error, false), error);
+            Assert.Equal("stone", fs.ReadAllText(path));
         }
 
         [Fact]
