@@ -5,8 +5,11 @@
 // A model of the stand-in is plain text, one item a line, fields separated by ';':
 //   origin;<x>;<y>;<z>                    world origin of the view
 //   object;<type>;<group>;<texture file>  one object; the texture may be empty
-// A relative texture path is taken from the model file's folder. The view is saved in the same
-// form, gzip-compressed on request; loading accepts either.
+// While Configuration3dView.configuration.bUseMaterialManager is set (a packaged project), a
+// texture is resolved through MaterialManager.Instance.LoadFile, which looks in the package's
+// Textures folder first; otherwise a relative texture path is taken from the model file's folder.
+// The view is saved in the same form, each texture as its model line named it, gzip-compressed on
+// request; loading accepts either.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -25,6 +28,10 @@ namespace VidLibManaged
         {
             public string Type;
             public string Group;
+            /// <summary>
+            /// The texture as the model line names it, and the path it was resolved to.
+            /// </summary>
+            public string TextureName;
             public string Texture;
         }
 
@@ -97,9 +104,15 @@ namespace VidLibManaged
                     else if (fields[0] == "object" && fields.Length == 4)
                     {
                         string texture = fields[3];
-                        if (texture != "" && !Path.IsPathRooted(texture.Replace('\\', '/')) && folder != "")
+                        if (texture != "" && Configuration3dView.configuration.bUseMaterialManager)
+                        {
+                            byte[] buffer = null;
+                            string error = "";
+                            MaterialManager.Instance.LoadFile(fields[3], ref texture, ref buffer, ref error, false);
+                        }
+                        else if (texture != "" && !Path.IsPathRooted(texture.Replace('\\', '/')) && folder != "")
                             texture = Path.Combine(folder, texture);
-                        model.Objects.Add(new ViewObject() { Type = fields[1], Group = fields[2], Texture = texture });
+                        model.Objects.Add(new ViewObject() { Type = fields[1], Group = fields[2], TextureName = fields[3], Texture = texture });
                     }
                     else if (line.Trim() != "")
                         throw new InvalidDataException("Not a model line: '" + line + "'");
@@ -123,7 +136,7 @@ namespace VidLibManaged
             if (origin != null)
                 writer.WriteLine(string.Format(CultureInfo.InvariantCulture, "origin;{0};{1};{2}", origin.x, origin.y, origin.z));
             foreach (ViewObject o in Objects.Where(filter))
-                writer.WriteLine("object;" + o.Type + ";" + o.Group + ";" + o.Texture);
+                writer.WriteLine("object;" + o.Type + ";" + o.Group + ";" + o.TextureName);
         }
     }
 }

@@ -251,7 +251,15 @@ namespace CaldaRel.Tests
             project.Store.Add(new Topic(true) { Heading = "Added in the package" });
             Assert.True(project.SaveProject(project.ProjectFileName, false, false), string.Join("\n", shown));
             project.NewProject();
+            // On a machine that has only the package, its textures come from the package.
+            File.Move(brick, brick + ".bak");
             Assert.Contains("|Added in the package|", Open(package));
+            string package2 = Path.Combine(dir, "pkg2.zip");
+            int boxes = shown.Count;
+            Assert.True(project.SaveProject(package2, false, false), string.Join("\n", shown));
+            Assert.Equal(boxes, shown.Count);
+            using (ZipArchive zip = ZipFile.OpenRead(package2))
+                Assert.Contains("Textures/brick.png", zip.Entries.Select(x => x.FullName));
             // The node of the package took the place of the model's node; the model goes out of
             // the view with the node it had.
             project.RemoveGroup(model);
