@@ -102,9 +102,10 @@ public class DeferredUpdater
 	{
 		if (!bEnabled)
 			return;
-		m_UpdateCallback();
-		// Disabling after the callback makes each deferral fire at most once.
+		// Disabling before the callback makes each deferral fire at most once; a DeferUpdate
+		// made while the callback runs starts a new one.
 		Enable(false);
+		m_UpdateCallback();
 	}
 
 
@@ -112,16 +113,16 @@ public class DeferredUpdater
 	{
 		if (!bEnabled)
 			return;
-		m_UpdateCallback();
 		Enable(false);
+		m_UpdateCallback();
 	}
 
 	void timer2_Tick(object sender, EventArgs e)
 	{
 		if (!bEnabled)
 			return;
-		m_UpdateCallback();
 		Enable(false);
+		m_UpdateCallback();
 	}
 
 	public void DeferUpdate()
@@ -140,6 +141,7 @@ public class DeferredUpdater
 			if ((timer != null && timer.Enabled) || (dtimer != null && dtimer.IsEnabled) || (timer2 != null && timer2.Enabled))
 				m_UpdateCallback();
 		}
+		bEnabled = false;
 		if (timer != null)
 			timer.Stop();
 		if (dtimer != null)

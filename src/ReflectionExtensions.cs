@@ -118,9 +118,9 @@ public static class ReflectionExtensions
 		MemberInfo info = GetMemberInfo(o.GetType(), fieldOrProperty, bindingAttr);
 		if (info == null)
 			return false;
-		// Converts through IConvertible, so strings can set numeric members; a null value for a
-		// value type, or an enum target, throws here.
-		object newv = Convert.ChangeType(v, info.GetUnderlyingType());
+		// Converts through IConvertible, so strings can set numeric members; a null value is set as
+		// it is (a nullable member gets null), an enum target throws here.
+		object newv = v == null ? null : Convert.ChangeType(v, info.GetUnderlyingType());
 		info.SetValue(o, newv);
 		return true;
 	}
@@ -449,7 +449,7 @@ public static class ReflectionExtensions
 				if (mi.Name == "parent" || mi.Name == "_owner")
 					continue;
 				if(mi is PropertyInfo)
-					if ((mi as PropertyInfo).GetSetMethod() == null)
+					if ((mi as PropertyInfo).GetSetMethod() == null || (mi as PropertyInfo).GetIndexParameters().Length > 0)
 						continue;
 				object member = mi.GetValue(obj);
 				if (member != null)

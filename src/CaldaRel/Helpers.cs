@@ -120,11 +120,10 @@ namespace CaldaRel
             if (bytes.Length == 0)
                 return null;
 
+            // The stream stays open for the image's lifetime, as Image.FromStream requires.
             Image image;
-            using (MemoryStream stream = new MemoryStream(bytes))
-            {
-                image = Image.FromStream(stream);
-            }
+            MemoryStream stream = new MemoryStream(bytes);
+            image = Image.FromStream(stream);
             return image;
         }
 
@@ -138,6 +137,7 @@ namespace CaldaRel
             }
             catch
             {
+                return null;
             }
             stream.Flush();
             stream.Position = 0;
@@ -229,8 +229,8 @@ namespace CaldaRel
         {
             StringBuilder mailto = new StringBuilder();
             mailto.Append("mailto:" + sTo);
-            mailto.Append("?subject=" + sSubject);
-            mailto.Append("&body=" + sBody);
+            mailto.Append("?subject=" + Uri.EscapeDataString(sSubject));
+            mailto.Append("&body=" + Uri.EscapeDataString(sBody));
             ExecuteFile(mailto.ToString());
         }
 

@@ -164,14 +164,23 @@ namespace SimpleTextParser
                 }
                 else
                 {
+                    // A skipped linefeed still ends a pending identifier.
                     if (c == '\r' && !pickLinefeeds)
+                    {
+                        if (s.Length != 0)
+                            break;
                         continue;
+                    }
                   
                     if (c == '\n')
                     {
                         ++line;
                         if (!pickLinefeeds)
+                        {
+                            if (s.Length != 0)
+                                break;
                             continue;
+                        }
                     }
 
                     // closing quote

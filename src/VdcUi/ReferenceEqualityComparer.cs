@@ -16,7 +16,7 @@ namespace VdcUi
         {
             if (obj == null)
                 return 0;
-            return obj.GetHashCode();
+            return RuntimeHelpers.GetHashCode(obj);
         }
     }
 }

@@ -297,10 +297,12 @@ namespace ZenraFen
             XmlSerializerNamespaces ns = new XmlSerializerNamespaces();
             ns.Add("", "");
             XmlSerializer serializer = new XmlSerializer(o.GetType());
-            TextWriter writer = new StreamWriter(file);
-            serializer.Serialize(writer, o, ns);
-            writer.Flush();
-            writer.Close();
+            using (TextWriter writer = new StreamWriter(file))
+            {
+                serializer.Serialize(writer, o, ns);
+                writer.Flush();
+                writer.Close();
+            }
         }
 
         public static object LoadXml2(string fileName, Type type)
@@ -718,8 +720,8 @@ namespace ZenraFen
 
             // When reading into a null target, the element name read by the enter callback
             // (TypeName) picks a concrete type in the declared type's namespace. The lookup tries
-            // Type.GetType first, then every loaded assembly. A name that resolves nowhere keeps
-            // the declared type.
+            // Type.GetType first, then every loaded assembly. A name that resolves nowhere, or to a
+            // type that does not derive from the declared type, keeps the declared type.
             if (bGet == true && o == null)
             {
                 Type _type = Type.GetType(type.Namespace + "." + path.TypeName);
@@ -732,7 +734,7 @@ namespace ZenraFen
                             break;
                     }
                 }
-                if (_type != null && type != _type) type = _type;
+                if (_type != null && type != _type && type.IsAssignableFrom(_type)) type = _type;
             }
 
             if (level == 0)
@@ -1021,7 +1023,8 @@ namespace ZenraFen
                                     {
                                         if (step2.IsSimpleDataType == true)
                                         {
-                                            oo = type.IsEnum ? Enum.Parse(type, (string)oo, true) : Convert.ChangeType(oo, type, type == typeof(float) ? CultureInfo.InvariantCulture : CultureInfo.CurrentCulture);
+                                            if (type == typeof(double)) oo = ((string)oo).Replace(",", ".");
+                                            oo = type.IsEnum ? Enum.Parse(type, (string)oo, true) : Convert.ChangeType(oo, type, type == typeof(float) || type == typeof(double) ? CultureInfo.InvariantCulture : CultureInfo.CurrentCulture);
                                         }
 
                                         if (shouldResizeCollection == false) list[i] = oo;

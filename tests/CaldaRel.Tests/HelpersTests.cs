@@ -31,6 +31,7 @@ namespace CaldaRel.Tests
                 }
                 var back = (Bitmap)Helpers.Base64StringToImage(Helpers.ImageToBase64String(a, ImageFormat.Png));
                 Assert.Equal(a.GetPixel(1, 2), back.GetPixel(1, 2));
+                Assert.Null(Helpers.BinarySerializeToBase64(new HelpersTests()));
                 Assert.Null(Helpers.ImageToBase64String(null, ImageFormat.Png));
             }
             File.Delete(file);

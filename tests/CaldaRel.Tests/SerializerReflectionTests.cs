@@ -33,6 +33,7 @@ namespace CaldaRel.Tests
         public List<SerPart> Parts = new List<SerPart>();
         public List<float> Sizes = new List<float>();
         public List<SerShade> Shades = new List<SerShade>();
+        public List<double> Ratios = new List<double>();
     }
 
     public class Browsy
@@ -45,6 +46,8 @@ namespace CaldaRel.Tests
     public class CloneItem
     {
         public string Text;
+        public int? Limit = 3;
+        public string this[int i] { get { return Text; } set { Text = value; } }
     }
 
     public class CloneOwner
@@ -86,6 +89,14 @@ namespace CaldaRel.Tests
             Assert.Equal(2.25f, back.Parts[1].Size);
             Assert.Equal(new[] { 1.5f, 2f }, back.Sizes);
             Assert.Equal(SerShade.Dark, Assert.Single(back.Shades));
+
+            // A list of doubles saved in one culture loads in another; an element naming a type
+            // that is not a SerPart is read as a SerPart.
+            m.Ratios.Add(1.5);
+            string xml = GenericsSerializer.ToXmlString(m).Replace("<SerPart Name=\"a\"", "<SerModel Name=\"a\"");
+            var german = InCulture("de-DE", () => (SerModel)GenericsSerializer.FromXmlString(xml, typeof(SerModel)));
+            Assert.Equal(1.5, Assert.Single(german.Ratios));
+            Assert.IsType<SerPart>(german.Parts[0]);
 
             var fromString = (SerModel)GenericsSerializer.FromXmlString(GenericsSerializer.ToXmlString(m), typeof(SerModel));
             Assert.Equal("b", fromString.Parts[1].Name);
@@ -146,6 +157,9 @@ namespace CaldaRel.Tests
             Assert.Equal("p", ((Func<SerModel, string>)typeof(SerModel).CreateGetValueFunction("Part.Name"))(m));
             Assert.True(m.SetMemberValue("Count", "7"));
             Assert.Equal(7, m.MemberValue<int>("Count"));
+            var item = new CloneItem();
+            Assert.True(item.SetMemberValue("Limit", null));
+            Assert.Null(item.Limit);
             Assert.True(new SerPart { Name = "p" }.ComplexEquals(m.Part));
             Assert.False(new SerPart { Name = "q" }.ComplexEquals(m.Part));
             Assert.Equal("Name = \"a b\", Size = 0", CustomVisualizer.ToString(new SerPart { Name = "a b" }));

@@ -94,6 +94,10 @@ namespace CaldaRel.Tests
             new int[2, 2].ForEach((a, pos) => visited.Add(pos[0] + "," + pos[1]));
             Assert.Equal(new[] { "0,0", "1,0", "0,1", "1,1" }, visited);
             Assert.False(new VdcUi.ReferenceEqualityComparer().Equals(new string('a', 2), new string('a', 2)));
+            var key = new VdcLocalizableDateTime();
+            var tracked = new HashSet<object>(new VdcUi.ReferenceEqualityComparer()) { key };
+            key._datetimeUtc = DateTime.UtcNow;
+            Assert.Contains(key, tracked);
         }
 
         [Fact]
