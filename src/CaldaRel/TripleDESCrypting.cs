@@ -29,7 +29,7 @@ namespace CaldaRel
 		/// constructor with custom crypt key and vector
 		/// </summary>
 		/// <param name="sCryptKey">custom key</param>
-		/// <param name="lbtVector">custom vector</param>
+		/// <param name="lbtVector">custom vector, replaced by a new one at each encryption</param>
 		public TripleDESCrypting(string sCryptKey, byte[] lbtVector)
 		{
 			this.CryptKey = sCryptKey;
@@ -92,6 +92,8 @@ namespace CaldaRel
 
 				// complute the security key
 				tdes.Key = hashMD5.ComputeHash(UTF8Encoding.UTF8.GetBytes(this.CryptKey));
+				// a new vector for each string, so equal strings do not give equal results
+				this.Vector = ComputeVector();
 				tdes.IV = this.Vector;
 
 				string result = Convert.ToBase64String(tdes.CreateEncryptor().TransformFinalBlock(inputByteArray, 0, inputByteArray.Length));

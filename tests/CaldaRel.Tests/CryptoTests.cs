@@ -29,5 +29,18 @@ namespace CaldaRel.Tests
             Assert.NotEqual("secret text", enc);
             Assert.Equal("secret text", new TripleDESCrypting("a key of the caller", des.Vector).Decrypt(enc));
         }
+
+        [Fact]
+        public void TripleDesTakesNewVectorForEachEncryption()
+        {
+            var des = new TripleDESCrypting("a key of the caller");
+            string first = des.Encrypt("same text");
+            string second = des.Encrypt("same text");
+            Assert.NotEqual(first, second);
+            Assert.Equal("same text", des.Decrypt(second));
+            // A decrypted string's vector is not taken for the next encryption.
+            Assert.NotEqual(second.Substring(0, 11), des.Encrypt("same text").Substring(0, 11));
+            Assert.Equal("same text", des.Decrypt(first));
+        }
     }
 }
