@@ -185,6 +185,9 @@ namespace CaldaRel
         [return: MarshalAs(UnmanagedType.Bool)]
         static extern bool DestroyIcon(IntPtr hIcon);
 
+        [DllImport("gdi32.dll")]
+        static extern bool DeleteObject(IntPtr hObject);
+
       
         /// <summary>
         /// See if the application should be in the profile that define the application, features etc
@@ -498,11 +501,15 @@ namespace CaldaRel
             Icon tempIcon = Icon.FromHandle(ptrToIcon);
             if (bAsImageSource)
             {
+                Bitmap bitmap = tempIcon.ToBitmap();
+                IntPtr hBitmap = bitmap.GetHbitmap();
                 icon= System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                    tempIcon.ToBitmap().GetHbitmap(),
+                    hBitmap,
                 IntPtr.Zero,
                 Int32Rect.Empty,
                 BitmapSizeOptions.FromEmptyOptions());
+                DeleteObject(hBitmap);
+                bitmap.Dispose();
             }
             else
             {

@@ -84,6 +84,7 @@ namespace CaldaRel
     /// again through DevelopmentSpeedUpHelpers. An empty setting uses the default, "0" disables the
     /// trace, and any other value enables it.
     /// </summary>
+    [MethodImpl(MethodImplOptions.Synchronized)]
     private static bool IsLogEnabledFor(string eventType, out int counter, bool bByDefaultEnabled = false)
     {
       if (eventType == "")
@@ -272,7 +273,7 @@ namespace CaldaRel
       if (logfilename == null) return;
 
       // The /select argument makes Explorer open the folder with the log file highlighted.
-      String argument = "\"" + logfilename + "\",/select";
+      String argument = "/select,\"" + logfilename + "\"";
       Process.Start("explorer.exe", argument);
     }
 
