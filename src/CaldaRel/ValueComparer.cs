@@ -37,11 +37,20 @@ namespace CaldaRel
         public int CompareValues(object value1, object value2, SortOrder order)
         {
             int result = 0;
-            // Values of different runtime types compare by their text: int 10 against double 9.5
-            // compares "10" with "9.5", so 10 comes first. A null value throws here.
-            if (value1.GetType() != value2.GetType())
+            // A null value sorts before any other value.
+            if (value1 == null || value2 == null)
             {
-                result = value1.ToString().CompareTo(value2.ToString());
+                result = (value1 != null).CompareTo(value2 != null);
+            }
+            // Values of different runtime types compare by their text, numbers of different types
+            // by their value: int 10 against double 9.5 puts 9.5 first.
+            else if (value1.GetType() != value2.GetType())
+            {
+                TypeCode code1 = Type.GetTypeCode(value1.GetType()), code2 = Type.GetTypeCode(value2.GetType());
+                if (code1 >= TypeCode.SByte && code1 <= TypeCode.Decimal && code2 >= TypeCode.SByte && code2 <= TypeCode.Decimal)
+                    result = Convert.ToDouble(value1).CompareTo(Convert.ToDouble(value2));
+                else
+                    result = value1.ToString().CompareTo(value2.ToString());
             }
             else if (value1 is string)
             {
@@ -68,10 +77,14 @@ namespace CaldaRel
                     result = ((DateTime)value1).CompareTo((DateTime)value2);
                 }
             }
+            else if (value1 is IComparable && !(value1 is Enum))
+            {
+                // Other comparable values such as long and decimal sort by their own order.
+                result = ((IComparable)value1).CompareTo(value2);
+            }
             else
             {
-                // Any other type sorts by its text, including long, decimal and enums, so 10L
-                // sorts before 9L.
+                // Any other type sorts by its text, including enums.
                 result = value1.ToString().CompareTo(value2.ToString());
             }
             // Only DESC reverses the result; every other order sorts ascending.

@@ -88,6 +88,17 @@ namespace CaldaRel.Tests
         }
 
         [Fact]
+        public void ValuesCompareAsNumbersWithNullFirst()
+        {
+            var cmp = new ValueComparer();
+            Assert.True(cmp.CompareValues(10L, 9L, SortOrder.ASC) > 0);
+            Assert.True(cmp.CompareValues(10m, 9m, SortOrder.ASC) > 0);
+            Assert.True(cmp.CompareValues(null, "a", SortOrder.ASC) < 0);
+            Assert.True(cmp.CompareValues(null, "a", SortOrder.DESC) > 0);
+            Assert.Equal(0, cmp.CompareValues(null, null, SortOrder.ASC));
+        }
+
+        [Fact]
         public void ArrayWalkAndReferenceEquality()
         {
             var visited = new List<string>();
