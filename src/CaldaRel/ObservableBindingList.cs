@@ -45,15 +45,18 @@ namespace CaldaRel
         { }
 
         /// <summary>
-        /// Subscribers see the item while it is still in the list. The index is checked again
+        /// Subscribers see the item while it is still in the list. The item is looked up again
         /// afterwards because a handler may have removed entries itself.
         /// </summary>
         protected override void RemoveItem(int Index)
         {
+            T item = base[Index];
             if (_OnRemovingItem != null)
-                _OnRemovingItem(this, new RemoveItemEventArgs<T>(base[Index]));
+                _OnRemovingItem(this, new RemoveItemEventArgs<T>(item));
 
-            if (Index < this.Count)
+            if (Index >= this.Count || !Equals(base[Index], item))
+                Index = this.IndexOf(item);
+            if (Index >= 0)
             {
                 base.RemoveItem(Index);
             }

@@ -111,5 +111,22 @@ namespace CaldaRel.Tests
             all.Add(a2);
             Assert.Equal(new[] { b, a2 }, shown);
         }
+
+        [Fact]
+        public void RemovingHandlerMayRemoveEntriesItself()
+        {
+            var list = new ObservableBindingList<string> { "a", "b", "c" };
+            ObservableBindingList<string>.RemoveItemEventHandler once = null;
+            once = (s, e) => { list.OnRemovingItem -= once; list.Remove("a"); };
+            list.OnRemovingItem += once;
+            list.Remove("b");
+            Assert.Equal(new[] { "c" }, list);
+
+            list.Add("d");
+            once = (s, e) => { list.OnRemovingItem -= once; list.Remove(e.RemovedItem); };
+            list.OnRemovingItem += once;
+            list.Remove("c");
+            Assert.Equal(new[] { "d" }, list);
+        }
     }
 }
