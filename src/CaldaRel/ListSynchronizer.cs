@@ -54,186 +54,189 @@ namespace CaldaRel
             // into the base list.
             _listenSecond++;
 
-            switch (e.ListChangedType)
+            try
             {
-                case ListChangedType.ItemChanged:
-                    {
-                        T pobject = _baseList[e.NewIndex];
-                        // An item in the base list that now has NotInPartialList is taken out of
-                        // the sublist. The sublist's first element is only read to learn its
-                        // runtime type.
-                        if (pobject is IObjectState && ((IObjectState)pobject).ObjectState.HasFlag(VdcBaseObject.ObjectStates.NotInPartialList))
+                switch (e.ListChangedType)
+                {
+                    case ListChangedType.ItemChanged:
                         {
-                            if (_partialList.Count > 0)
+                            T pobject = _baseList[e.NewIndex];
+                            // An item in the base list that now has NotInPartialList is taken out of
+                            // the sublist. The sublist's first element is only read to learn its
+                            // runtime type.
+                            if (pobject is IObjectState && ((IObjectState)pobject).ObjectState.HasFlag(VdcBaseObject.ObjectStates.NotInPartialList))
                             {
-                                K p = _partialList[0];
-                                Type gentype = p.GetType();
+                                if (_partialList.Count > 0)
                                 {
-                                    // The removal happens only when the sublist holds Topic
-                                    // objects and K is exactly Topic. For any other K this change
-                                    // is ignored.
-                                    if (gentype == typeof(CaldaRel.Topics.Topic))
+                                    K p = _partialList[0];
+                                    Type gentype = p.GetType();
                                     {
-                                        if (gentype == typeof(K))
+                                        // The removal happens only when the sublist holds Topic
+                                        // objects and K is exactly Topic. For any other K this change
+                                        // is ignored.
+                                        if (gentype == typeof(CaldaRel.Topics.Topic))
                                         {
-                                            if (_partialList.Contains((K)pobject))
-                                                _partialList.Remove((K)pobject);
-                                        }
-                                    }
-                                }
-                            }
-                        }
-                        break;
-                    }
-                case ListChangedType.ItemAdded:
-                    {
-                        T pobject = _baseList[e.NewIndex];
-                        if (pobject is IObjectState)
-                        {
-                            IObjectState pnobject = pobject as IObjectState;
-                            if (pnobject != null)
-                            {
-                                if (pnobject.ObjectState.HasFlag(VdcBaseObject.ObjectStates.NotInPartialList))
-                                    break;
-                            }
-                        }
-
-                        // The item is copied only when its runtime type is K. Items that are only
-                        // T stay in the base list alone.
-                        if (!(pobject is INotSynchronizedItem))
-                            if (pobject is K)
-                            {
-                                bool bAdd = true;
-                                if (_excludeTypes != null)
-                                {
-                                    foreach (Type extype in _excludeTypes)
-                                    {
-                                        // An exact type comparison, so subclasses of an excluded
-                                        // type are still added.
-                                        if (pobject.GetType() == extype)
-                                        {
-                                            bAdd = false;
-                                            break;
-                                        }
-                                    }
-                                }
-                                if (bAdd)
-                                {
-                                    bool bAdd2 = true;
-                                    if (_uniquePropertyName != "")
-                                    {
-                                        // The duplicate check compares the named property by
-                                        // Equals. If that property is null on the incoming item,
-                                        // Equals throws.
-                                        var prop = TypeDescriptor.GetProperties(typeof(K))[_uniquePropertyName];
-                                        foreach (K check in _partialList)
-                                        {
-                                            object val1 = prop.GetValue(pobject);
-                                            object val2 = prop.GetValue(check);
-                                            if (val1.Equals(val2))
+                                            if (gentype == typeof(K))
                                             {
-                                                bAdd2 = false;
+                                                if (pobject is K && _partialList.Contains((K)pobject))
+                                                    _partialList.Remove((K)pobject);
+                                            }
+                                        }
+                                    }
+                                }
+                            }
+                            break;
+                        }
+                    case ListChangedType.ItemAdded:
+                        {
+                            T pobject = _baseList[e.NewIndex];
+                            if (pobject is IObjectState)
+                            {
+                                IObjectState pnobject = pobject as IObjectState;
+                                if (pnobject != null)
+                                {
+                                    if (pnobject.ObjectState.HasFlag(VdcBaseObject.ObjectStates.NotInPartialList))
+                                        break;
+                                }
+                            }
+
+                            // The item is copied only when its runtime type is K. Items that are only
+                            // T stay in the base list alone.
+                            if (!(pobject is INotSynchronizedItem))
+                                if (pobject is K)
+                                {
+                                    bool bAdd = true;
+                                    if (_excludeTypes != null)
+                                    {
+                                        foreach (Type extype in _excludeTypes)
+                                        {
+                                            // An exact type comparison, so subclasses of an excluded
+                                            // type are still added.
+                                            if (pobject.GetType() == extype)
+                                            {
+                                                bAdd = false;
                                                 break;
                                             }
                                         }
                                     }
-                                    if (bAdd2)
+                                    if (bAdd)
                                     {
-                                        _partialList.Add((K)pobject);
-                                    }
-                                }
-                            }
-                        break;
-                    }
-                case ListChangedType.Reset:
-                    {
-                        // Events are switched off while the sublist is rebuilt. A single
-                        // ResetBindings at the end then tells listeners about the whole rebuild.
-                        _partialList.RaiseListChangedEvents = false;
-
-                        // Removals are collected first because the list cannot change while it is
-                        // being enumerated.
-                        List<T> listtoremove = new List<T>();
-
-                        foreach (K objpartial in _partialList)
-                        {
-                            if (!(objpartial is INotSynchronizedItem))
-                            {
-                                if (!_baseList.Contains((T)objpartial))
-                                {
-                                    listtoremove.Add((T)objpartial);
-                                }
-                            }
-                        }
-                        foreach (T objremove in listtoremove)
-                        {
-                            _partialList.Remove((K)objremove);
-                        }
-                        listtoremove.Clear();
-
-                        // The property descriptor is looked up once for the whole reset loop. It
-                        // stays null when no unique property name is given, and the check below is
-                        // then skipped.
-                        PropertyDescriptor prop = null;
-                        if (_uniquePropertyName != "")
-                        {
-                            prop = TypeDescriptor.GetProperties(typeof(K))[_uniquePropertyName];
-                        }
-                        foreach (T obj in _baseList)
-                        {
-                            if (obj is K && !(obj is INotSynchronizedItem) && !_partialList.Contains((K)obj))
-                            {
-                                if (obj is IObjectState)
-                                {
-                                    if(((IObjectState)obj).ObjectState.HasFlag(VdcBaseObject.ObjectStates.NotInPartialList))
-                                        continue;
-                                }
-
-                                bool bAdd = true;
-                                if (_excludeTypes != null)
-                                {
-                                    foreach (Type extype in _excludeTypes)
-                                    {
-                                        if (obj.GetType() == extype)
+                                        bool bAdd2 = true;
+                                        if (_uniquePropertyName != "")
                                         {
-                                            bAdd = false;
-                                            break;
+                                            // The duplicate check compares the named property by
+                                            // Equals; a null value equals only another null.
+                                            var prop = TypeDescriptor.GetProperties(typeof(K))[_uniquePropertyName];
+                                            foreach (K check in _partialList)
+                                            {
+                                                object val1 = prop.GetValue(pobject);
+                                                object val2 = prop.GetValue(check);
+                                                if (Equals(val1, val2))
+                                                {
+                                                    bAdd2 = false;
+                                                    break;
+                                                }
+                                            }
+                                        }
+                                        if (bAdd2)
+                                        {
+                                            _partialList.Add((K)pobject);
                                         }
                                     }
                                 }
-                                if (bAdd)
+                            break;
+                        }
+                    case ListChangedType.Reset:
+                        {
+                            // Events are switched off while the sublist is rebuilt. A single
+                            // ResetBindings at the end then tells listeners about the whole rebuild.
+                            _partialList.RaiseListChangedEvents = false;
+
+                            // Removals are collected first because the list cannot change while it is
+                            // being enumerated.
+                            List<T> listtoremove = new List<T>();
+
+                            foreach (K objpartial in _partialList)
+                            {
+                                if (!(objpartial is INotSynchronizedItem))
                                 {
-                                    bool bAdd2 = true;
-                                    if (_uniquePropertyName != "")
+                                    if (!_baseList.Contains((T)objpartial))
                                     {
-                                        foreach (K check in _partialList)
+                                        listtoremove.Add((T)objpartial);
+                                    }
+                                }
+                            }
+                            foreach (T objremove in listtoremove)
+                            {
+                                _partialList.Remove((K)objremove);
+                            }
+                            listtoremove.Clear();
+
+                            // The property descriptor is looked up once for the whole reset loop. It
+                            // stays null when no unique property name is given, and the check below is
+                            // then skipped.
+                            PropertyDescriptor prop = null;
+                            if (_uniquePropertyName != "")
+                            {
+                                prop = TypeDescriptor.GetProperties(typeof(K))[_uniquePropertyName];
+                            }
+                            foreach (T obj in _baseList)
+                            {
+                                if (obj is K && !(obj is INotSynchronizedItem) && !_partialList.Contains((K)obj))
+                                {
+                                    if (obj is IObjectState)
+                                    {
+                                        if(((IObjectState)obj).ObjectState.HasFlag(VdcBaseObject.ObjectStates.NotInPartialList))
+                                            continue;
+                                    }
+
+                                    bool bAdd = true;
+                                    if (_excludeTypes != null)
+                                    {
+                                        foreach (Type extype in _excludeTypes)
                                         {
-                                            object val1 = prop.GetValue(obj);
-                                            object val2 = prop.GetValue(check);
-                                            if (val1.Equals(val2))
+                                            if (obj.GetType() == extype)
                                             {
-                                                bAdd2 = false;
+                                                bAdd = false;
                                                 break;
                                             }
                                         }
                                     }
-                                    if (bAdd2)
+                                    if (bAdd)
                                     {
-                                        _partialList.Add((K)obj);
+                                        bool bAdd2 = true;
+                                        if (_uniquePropertyName != "")
+                                        {
+                                            foreach (K check in _partialList)
+                                            {
+                                                object val1 = prop.GetValue(obj);
+                                                object val2 = prop.GetValue(check);
+                                                if (Equals(val1, val2))
+                                                {
+                                                    bAdd2 = false;
+                                                    break;
+                                                }
+                                            }
+                                        }
+                                        if (bAdd2)
+                                        {
+                                            _partialList.Add((K)obj);
+                                        }
                                     }
                                 }
                             }
-                        }
-                        _partialList.RaiseListChangedEvents = true;
-                        _partialList.ResetBindings();
+                            _partialList.RaiseListChangedEvents = true;
+                            _partialList.ResetBindings();
 
-                        break;
-                    }
+                            break;
+                        }
+                }
             }
-
-            // Drop the guard again. The handler ends with no try/finally, so an exception above
-            // would leave the guard raised.
-            _listenSecond--;
+            finally
+            {
+                // Drop the guard again, also when an exception leaves the handler.
+                _listenSecond--;
+            }
         }
 
         private void SyncFromPartialList(object sender, ListChangedEventArgs e)
@@ -244,70 +247,82 @@ namespace CaldaRel
 
             _listenFirst++;
 
-            switch (e.ListChangedType)
+            try
             {
-                case ListChangedType.ItemChanged:
-                    {
-                        // On an ItemChanged from the partial side, nothing is written to the base
-                        // list on either branch.
-                        T pobject = (T)_partialList[e.NewIndex];
-                        if (pobject is IObjectState && ((IObjectState)pobject).ObjectState.HasFlag(VdcBaseObject.ObjectStates.Deleted))
+                switch (e.ListChangedType)
+                {
+                    case ListChangedType.ItemChanged:
                         {
-                            if (_baseList.Contains((T)(K)pobject))
-                                break;
-                        }
-                        break;
-                    }
-                case ListChangedType.ItemAdded:
-                    {
-                        T pobject = (T)_partialList[e.NewIndex];
-                        if (pobject is IObjectState && ((IObjectState)pobject).ObjectState.HasFlag(VdcBaseObject.ObjectStates.NotInPartialList))
+                            // On an ItemChanged from the partial side, nothing is written to the base
+                            // list on either branch.
+                            T pobject = (T)_partialList[e.NewIndex];
+                            if (pobject is IObjectState && ((IObjectState)pobject).ObjectState.HasFlag(VdcBaseObject.ObjectStates.Deleted))
+                            {
+                                if (_baseList.Contains((T)(K)pobject))
+                                    break;
+                            }
                             break;
-                        if (!(pobject is INotSynchronizedItem))
-                            if(pobject != null)                            
-                                _baseList.Add(pobject);
-                        break;
-                    }
-                case ListChangedType.Reset:
-                    {
-                        // The base list is rebuilt silently: first K items missing from the
-                        // sublist are dropped, then sublist items are added. A single reset
-                        // notification follows.
-                        _baseList.RaiseListChangedEvents = false;
-
-                        List<T> listtoremove = new List<T>();
-
-                        foreach (T obj in _baseList)
+                        }
+                    case ListChangedType.ItemAdded:
                         {
-                            if (obj is K && !(obj is INotSynchronizedItem) && !_partialList.Contains((K)obj))
+                            T pobject = (T)_partialList[e.NewIndex];
+                            if (pobject is IObjectState && ((IObjectState)pobject).ObjectState.HasFlag(VdcBaseObject.ObjectStates.NotInPartialList))
+                                break;
+                            if (!(pobject is INotSynchronizedItem))
+                                if(pobject != null)                            
+                                    _baseList.Add(pobject);
+                            break;
+                        }
+                    case ListChangedType.Reset:
+                        {
+                            // The base list is rebuilt silently: first K items missing from the
+                            // sublist are dropped, then sublist items are added. A single reset
+                            // notification follows.
+                            _baseList.RaiseListChangedEvents = false;
+
+                            List<T> listtoremove = new List<T>();
+                            PropertyDescriptor prop = _uniquePropertyName != "" ? TypeDescriptor.GetProperties(typeof(K))[_uniquePropertyName] : null;
+
+                            foreach (T obj in _baseList)
                             {
-                                // Items hidden from the sublist on purpose stay in the base list,
-                                // even though the sublist does not hold them.
-                                if (obj is IObjectState && ((IObjectState)obj).ObjectState.HasFlag(VdcBaseObject.ObjectStates.NotInPartialList))
-                                    continue;
-                                listtoremove.Add(obj);
+                                if (obj is K && !(obj is INotSynchronizedItem) && !_partialList.Contains((K)obj))
+                                {
+                                    // Items hidden from the sublist on purpose stay in the base list,
+                                    // even though the sublist does not hold them.
+                                    if (obj is IObjectState && ((IObjectState)obj).ObjectState.HasFlag(VdcBaseObject.ObjectStates.NotInPartialList))
+                                        continue;
+                                    // So do items never copied to it: an excluded type, or a repeat of
+                                    // a unique value that the sublist or an earlier removed item holds.
+                                    if (_excludeTypes != null && _excludeTypes.Contains(obj.GetType()))
+                                        continue;
+                                    if (prop != null && _partialList.Cast<T>().Concat(listtoremove).Any(x => Equals(prop.GetValue(x), prop.GetValue(obj))))
+                                        continue;
+                                    listtoremove.Add(obj);
+                                }
                             }
-                        }
-                        foreach (T obj in listtoremove)
-                        {
-                            _baseList.Remove((T)obj);
-                        }
-                        listtoremove.Clear();
-
-                        foreach (K objpartial in _partialList)
-                        {
-                            if (!(objpartial is INotSynchronizedItem) && !_baseList.Contains((T)objpartial))
+                            foreach (T obj in listtoremove)
                             {
-                                _baseList.Add((T)objpartial);
+                                _baseList.Remove((T)obj);
                             }
+                            listtoremove.Clear();
+
+                            foreach (K objpartial in _partialList)
+                            {
+                                if (!(objpartial is INotSynchronizedItem) && !_baseList.Contains((T)objpartial))
+                                {
+                                    _baseList.Add((T)objpartial);
+                                }
+                            }
+                            _baseList.RaiseListChangedEvents = true;
+                            _baseList.ResetBindings();
+                            break;
                         }
-                        _baseList.RaiseListChangedEvents = true;
-                        _baseList.ResetBindings();
-                        break;
-                    }
+                }
             }
-
-            _listenFirst--;
+            finally
+            {
+                _listenFirst--;
+            }
         }
         /// <summary>
         /// This runs before the base list actually removes the item, because OnRemovingItem fires
@@ -325,11 +340,17 @@ namespace CaldaRel
                 return;
 
             _listenSecond++;
-            if (!(e.RemovedItem is INotSynchronizedItem))
+            try
             {
-                _partialList.Remove((K)e.RemovedItem);
+                if (!(e.RemovedItem is INotSynchronizedItem))
+                {
+                    _partialList.Remove((K)e.RemovedItem);
+                }
             }
-            _listenSecond--;
+            finally
+            {
+                _listenSecond--;
+            }
 
         }
 
@@ -345,11 +366,17 @@ namespace CaldaRel
 
 
             _listenFirst++;
-            if (!(e.RemovedItem is INotSynchronizedItem))
+            try
             {
-                _baseList.Remove((T)e.RemovedItem);
+                if (!(e.RemovedItem is INotSynchronizedItem))
+                {
+                    _baseList.Remove((T)e.RemovedItem);
+                }
             }
-            _listenFirst--;
+            finally
+            {
+                _listenFirst--;
+            }
         }
     }
 }

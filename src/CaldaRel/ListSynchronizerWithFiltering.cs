@@ -114,24 +114,29 @@ namespace CaldaRel
             
             _listenSecond++;
 
-            // Removals arrive through OnRemovingItem, because ListChanged reports them only after
-            // the item is gone. Other change kinds are ignored.
-            switch (e.ListChangedType)
+            try
             {
-                case ListChangedType.Reset:
-                    Reset();
-                    break;
-                case ListChangedType.ItemAdded:
-                    {
-                        // NewIndex points into the base list after insertion, so the added item is
-                        // read back from there.
-                        T t = _baseList[e.NewIndex];
-                        AddItem(t);
-                    }
-                    break;
+                // Removals arrive through OnRemovingItem, because ListChanged reports them only after
+                // the item is gone. Other change kinds are ignored.
+                switch (e.ListChangedType)
+                {
+                    case ListChangedType.Reset:
+                        Reset();
+                        break;
+                    case ListChangedType.ItemAdded:
+                        {
+                            // NewIndex points into the base list after insertion, so the added item is
+                            // read back from there.
+                            T t = _baseList[e.NewIndex];
+                            AddItem(t);
+                        }
+                        break;
+                }
             }
-
-            _listenSecond--;
+            finally
+            {
+                _listenSecond--;
+            }
         }
 
         private void SyncFromPartialList(object sender, ListChangedEventArgs e)
@@ -141,35 +146,45 @@ namespace CaldaRel
 
             _listenFirst++;
 
-            switch (e.ListChangedType)
+            try
             {
-                case ListChangedType.Reset:
-                    {
-                        _baseList.RaiseListChangedEvents = false;
-                        // First drops synchronized K items the partial list no longer holds, then
-                        // appends partial items the base list lacks. ToList copies each selection
-                        // before the base list is changed.
-                        _baseList.Where(x => x is K && !(x is CaldaRel.INotSynchronizedItem)).Where(x => !_partialList.Contains((K)(object)x)).ToList().ForEach(x => _baseList.Remove(x));
-                        _partialList.Where(x => !_baseList.Contains((T)(object)x) && !(x is CaldaRel.INotSynchronizedItem)).ToList().ForEach(x => _baseList.Add((T)(object)x));
-                        _baseList.RaiseListChangedEvents = true;
-                        _baseList.ResetBindings();
-                    }
-                    break;
+                switch (e.ListChangedType)
+                {
+                    case ListChangedType.Reset:
+                        {
+                            _baseList.RaiseListChangedEvents = false;
+                            // First drops synchronized K items the partial list no longer holds, then
+                            // appends partial items the base list lacks. ToList copies each selection
+                            // before the base list is changed. Items the partial list never held stay:
+                            // hidden type names and, with those set, a display name that a kept or an
+                            // earlier dropped item has. Names no longer shown are freed.
+                            List<string> lstShownNames = _partialList.Select(x => (String)x.GetType().GetMethod("get_DisplayName")?.Invoke(x, null)).ToList();
+                            _lstAddedGroupNames.RemoveAll(x => !lstShownNames.Contains(x));
+                            HashSet<string> setNames = new HashSet<string>(lstShownNames);
+                            _baseList.Where(x => x is K && !(x is CaldaRel.INotSynchronizedItem) && !_lstHiddenTypeNames.Contains(x.GetType().Name)).Where(x => !_partialList.Contains((K)(object)x)).Where(x => _lstHiddenTypeNames.Count() == 0 || setNames.Add((String)x.GetType().GetMethod("get_DisplayName")?.Invoke(x, null))).ToList().ForEach(x => _baseList.Remove(x));
+                            _partialList.Where(x => !_baseList.Contains((T)(object)x) && !(x is CaldaRel.INotSynchronizedItem)).ToList().ForEach(x => _baseList.Add((T)(object)x));
+                            _baseList.RaiseListChangedEvents = true;
+                            _baseList.ResetBindings();
+                        }
+                        break;
 
-                case ListChangedType.ItemAdded:
-                    {
-                        T t = (T)(object)_partialList[e.NewIndex];
-                        if (t is CaldaRel.INotSynchronizedItem)
-                            break;
-                        if (t == null)
-                            break;
+                    case ListChangedType.ItemAdded:
+                        {
+                            T t = (T)(object)_partialList[e.NewIndex];
+                            if (t is CaldaRel.INotSynchronizedItem)
+                                break;
+                            if (t == null)
+                                break;
 
-                        _baseList.Add(t);
-                    }
-                    break;
+                            _baseList.Add(t);
+                        }
+                        break;
+                }
             }
-
-            _listenFirst--;
+            finally
+            {
+                _listenFirst--;
+            }
         }
 
         /// <summary>
@@ -185,10 +200,15 @@ namespace CaldaRel
 
             _listenSecond++;
 
-            if (!(e.RemovedItem is CaldaRel.INotSynchronizedItem))
-                _partialList.Remove((K)(object)e.RemovedItem);
-
-            _listenSecond--;
+            try
+            {
+                if (!(e.RemovedItem is CaldaRel.INotSynchronizedItem))
+                    _partialList.Remove((K)(object)e.RemovedItem);
+            }
+            finally
+            {
+                _listenSecond--;
+            }
         }
 
         private void SyncFromPartialListOnRemove(object sender, ObservableBindingList<K>.RemoveItemEventArgs<K> e)
@@ -199,10 +219,15 @@ namespace CaldaRel
 
             _listenFirst++;
 
-            if (!(e.RemovedItem is CaldaRel.INotSynchronizedItem))
-                _baseList.Remove((T)(object)e.RemovedItem);
-
-            _listenFirst--;
+            try
+            {
+                if (!(e.RemovedItem is CaldaRel.INotSynchronizedItem))
+                    _baseList.Remove((T)(object)e.RemovedItem);
+            }
+            finally
+            {
+                _listenFirst--;
+            }
         }
     }
 }

@@ -43,7 +43,7 @@ namespace CaldaRel
                 if (!include)
                     continue;
 
-                bool isUnique = !this.Any(existing => uniqueProperty.GetValue(item).Equals(uniqueProperty.GetValue(existing)));
+                bool isUnique = !this.Any(existing => Equals(uniqueProperty.GetValue(item), uniqueProperty.GetValue(existing)));
                 if (isUnique)
                     Add((K)(object)item);
             }

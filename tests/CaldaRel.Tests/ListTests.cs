@@ -113,6 +113,61 @@ namespace CaldaRel.Tests
         }
 
         [Fact]
+        public void PartialListKeepsWhatItNeverHeld()
+        {
+            // Clearing the sublist leaves an excluded type and a repeated name in the base list.
+            var a = new ListAnimal { Name = "a" };
+            var d = new ListDog { Name = "d" };
+            var a2 = new ListAnimal { Name = "a" };
+            var all = new ObservableBindingList<ListAnimal> { a, d, a2 };
+            var shown = new SynchronizedPartialList<ListAnimal, ListAnimal>(all, new List<Type> { typeof(ListDog) }, "Name");
+            Assert.Equal(new[] { a }, shown);
+            shown.Clear();
+            Assert.Equal(new ListAnimal[] { d, a2 }, all);
+
+            // So does a filtered list, and it shows a cleared display name again.
+            var pets = new ObservableBindingList<ListAnimal> { a, d, a2 };
+            var filtered = new SynchronizedPartialListWithFiltering<ListAnimal, ListAnimal>(pets, new List<string> { "ListDog" });
+            filtered.Clear();
+            Assert.Equal(new ListAnimal[] { d, a2 }, pets);
+            pets.Add(a);
+            Assert.Equal(new[] { a }, filtered);
+
+            // A null name is a value like any other.
+            var rex = new ListDog { Name = "rex" };
+            var nameless = new ListDog();
+            var dogs = new ObservableBindingList<ListAnimal> { rex };
+            var unique = new SynchronizedPartialList<ListAnimal, ListDog>(dogs, null, "Name");
+            dogs.Add(nameless);
+            dogs.Add(new ListDog());
+            dogs.ResetBindings();
+            Assert.Equal(new[] { rex, nameless }, unique);
+            Assert.Equal(new[] { rex, nameless }, new SynchronizedPartialList<ListAnimal, ListDog>(dogs, null, "Name"));
+
+            // A listener that fails once does not stop later changes from syncing.
+            ListChangedEventHandler fail = null;
+            fail = (s, e) => { unique.ListChanged -= fail; throw new InvalidOperationException(); };
+            unique.ListChanged += fail;
+            Assert.Throws<InvalidOperationException>(() => dogs.Add(new ListDog { Name = "max" }));
+            var fido = new ListDog { Name = "fido" };
+            unique.Add(fido);
+            Assert.Contains(fido, dogs);
+            fail = (s, e) => { filtered.ListChanged -= fail; throw new InvalidOperationException(); };
+            filtered.ListChanged += fail;
+            Assert.Throws<InvalidOperationException>(() => pets.Add(new ListAnimal { Name = "e" }));
+            filtered.Add(rex);
+            Assert.Contains(rex, pets);
+
+            // A base item that is no topic can be hidden from a topic sublist.
+            var topic = new CaldaRel.Topics.Topic();
+            var note = new CaldaRel.Topics.Comment();
+            var store = new ObservableBindingList<CaldaRel.Topics.Comment> { topic, note };
+            var topics = new SynchronizedPartialList<CaldaRel.Topics.Comment, CaldaRel.Topics.Topic>(store);
+            note.ObjectState |= VdcBaseObject.ObjectStates.NotInPartialList;
+            Assert.Equal(new[] { topic }, topics);
+        }
+
+        [Fact]
         public void RemovingHandlerMayRemoveEntriesItself()
         {
             var list = new ObservableBindingList<string> { "a", "b", "c" };
