@@ -5,6 +5,7 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using System.Xml.Serialization;
 using CaldaRel.Library;
 using Xunit;
 
@@ -52,6 +53,17 @@ namespace CaldaRel.Tests
             Assert.Equal("House", lib.GetItem("LibrarySettingsBuilding").SettingsName);
             Assert.Null(lib.GetItem("LibrarySettingsBuilding", "Street"));
             Assert.Same(lib.Materials.ChildItems[0], lib.GetItem(lib.Materials, "Asphalt"));
+        }
+
+        [Fact]
+        public void LibraryItemSavedAndLoadedAsXml()
+        {
+            var serializer = new XmlSerializer(typeof(LibrarySettingsRoad));
+            var text = new StringWriter();
+            serializer.Serialize(text, NewLibrary().GetItem("LibrarySettingsRoad", "Street"));
+            var road = (LibrarySettingsRoad)serializer.Deserialize(new StringReader(text.ToString()));
+            Assert.Equal("Street", road.SettingsName);
+            Assert.Equal(4.5, road.GetTotalWidth());
         }
 
         [Fact]

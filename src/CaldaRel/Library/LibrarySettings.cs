@@ -23,6 +23,7 @@ namespace CaldaRel.Library
     public string SettingsDescription = "";
     public string DisplayColor = "";
     public string InvokeHandler = "";
+    [XmlIgnore]
     public List<IntPtr> ExternalIds3d = new List<IntPtr>();
     public List<LibrarySettingsBase> ChildItems = new List<LibrarySettingsBase>();
     public LibraryIcons ItemIcons = new LibraryIcons();
