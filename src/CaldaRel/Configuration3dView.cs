@@ -388,7 +388,7 @@ namespace CaldaRel
 
             // lighting and rendering parameters
             lighting = newconf.lighting;
-            if (newconf.rendering != null)
+            if (newconf.rendering != null && rendering != null)
             {
                 // keep 3d window type rendering parameters from current configuration(enable_stereo, fullscreen_antialiasing)
                 newconf.rendering.fullscreen_antialiasing = rendering.fullscreen_antialiasing;  // the last two properties cannot be updated and may not be reloaded
@@ -431,6 +431,7 @@ namespace CaldaRel
         /// Runtime-only state; navigation_mode is the value that persists.
         /// </summary>
         [NonSerialized]
+        [XmlIgnore]
         public string current_navigation_mode;
         public string navigation_mode;
         public bool show_markers;

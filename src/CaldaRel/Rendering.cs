@@ -11,12 +11,14 @@ namespace CaldaRel
         public bool shadows_auto_update;
         public bool simulated_sky;
         /// <summary>
-        /// Marked non-serialized so XML serialization leaves it out; XmlSerializer honours
-        /// XmlIgnore, not this attribute.
+        /// Marked non-serialized and XmlIgnore so XML serialization leaves it out; XmlSerializer
+        /// honours XmlIgnore, not NonSerialized.
         /// </summary>
         [NonSerialized]
+        [XmlIgnore]
         public bool enable_stereo;
         [NonSerialized]
+        [XmlIgnore]
         public string fullscreen_antialiasing;
 
         public static bool current_window_enable_stereo;

@@ -3,6 +3,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
+using System.Xml.Serialization;
 using CaldaRel.Geometry;
 using CaldaRel.InspectionTool;
 using CaldaRel.InspectionTool.InspectionTemplates;
@@ -128,6 +129,26 @@ namespace CaldaRel.Tests
             Assert.Equal("1 2 3.5", View3d.getWorldOriginAsText());
             Assert.True(host.barButtonItemShowMarkers.Down);
             Assert.Equal(0, host.vmRenderControl1.Reloads);
+        }
+
+        [Fact]
+        public void WindowOnlyValuesAreNotSavedAndAConfigurationAppliesAfterANewProject()
+        {
+            Conf.GetSet(true, Configuration3dView.ConfigurationUpdateLevel.EUpdateAllParameters);
+            Conf.rendering.enable_stereo = true;
+            Conf.rendering.fullscreen_antialiasing = "4x";
+            Conf.control.current_navigation_mode = "walk";
+            var text = new StringWriter();
+            new XmlSerializer(typeof(Configuration3dView)).Serialize(text, Conf);
+            Assert.Contains("shadows", text.ToString());
+            Assert.DoesNotContain("enable_stereo", text.ToString());
+            Assert.DoesNotContain("fullscreen_antialiasing", text.ToString());
+            Assert.DoesNotContain("current_navigation_mode", text.ToString());
+
+            // A new project leaves the configuration without rendering values.
+            project.NewProject();
+            Conf.ApplyConfiguration(new Configuration3dView { rendering = new Rendering { shadows = true } });
+            Assert.True(Conf.rendering.shadows);
         }
 
         [Fact]
