@@ -72,7 +72,7 @@ namespace CaldaRel
                         deleteAllFilesFromPath(fi.FullName);
                         if (System.IO.Directory.Exists(fi.FullName + @"\textures"))
                         {
-                            System.IO.Directory.Delete(fi.FullName + @"\textures");
+                            System.IO.Directory.Delete(fi.FullName + @"\textures", true);
                         }
 
                         if (System.IO.Directory.Exists(fi.FullName))

@@ -14,7 +14,7 @@ namespace CaldaRel.Tests
             File.WriteAllText(Path.Combine(import, MmlFiles.cMarkerFileName), "");
             File.WriteAllText(Path.Combine(import, "textures", "t.png"), "");
             if (leftoverSubfolder)
-                foreach (string left in new[] { Path.Combine(import, "left"), Path.Combine(session, "unmarked") })
+                foreach (string left in new[] { Path.Combine(import, "left"), Path.Combine(import, "textures", "left"), Path.Combine(session, "unmarked") })
                     File.WriteAllText(Path.Combine(Directory.CreateDirectory(left).FullName, "x.txt"), "");
             if (marked)
                 File.WriteAllText(session + ".txt", session);
