@@ -56,6 +56,8 @@ namespace CaldaRel.Library
 
     public LibrarySettingsBase GetItem(LibrarySettingsBase parent, string name)
     {
+      if (parent == null)
+        return null;
       foreach (LibrarySettingsBase item in parent.ChildItems)
       {
         if (item.SettingsName == name)
@@ -76,8 +78,8 @@ namespace CaldaRel.Library
 
     public int GetMaterialId(string name)
     {
-      // A missing material list makes the outer GetItem return null and the inner one throw on
-      // parent.ChildItems.
+      // A missing material list makes the outer GetItem return null, and so the inner one, which
+      // gives 0.
       LibraryMaterial material = GetItem(GetItem("LibraryMaterials"), name) as LibraryMaterial;
       if (material == null)
         return 0;
