@@ -323,9 +323,6 @@ namespace CaldaRel
 
         AnyFolder cacheprojectfs = VdcProject.projectfs;
 
-        // FileMode.Create truncates the existing file before the read-only check further down.
-        VdcProject.ProjectFileStream = VdcProject.projectfs.Open(Filename, FileMode.Create, FileAccess.Write);
-
 
         // Each object gets DoAtProjectSave before serialisation, so it can prepare its state for
         // saving.
@@ -374,12 +371,13 @@ namespace CaldaRel
 
 
 
-        // This check runs only after the stream has already been opened for writing.
+        // The file is opened for writing, which truncates it, only once the document is complete.
         if (File.Exists(Filename) && new FileInfo(Filename).IsReadOnly)
         {
           return "The file is read only";
         }
         
+        VdcProject.ProjectFileStream = VdcProject.projectfs.Open(Filename, FileMode.Create, FileAccess.Write);
         xmlDoc.Save(VdcProject.ProjectFileStream);
         VdcProject.projectfs = cacheprojectfs;
       }

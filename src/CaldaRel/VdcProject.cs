@@ -1635,13 +1635,14 @@ namespace CaldaRel
                         MessageBox.Show("Could not save the file: " + saveError, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     }
                 }
-                // The flag is cleared even when ProjectLoader.Save failed; on the restore path it
+                // The flag is cleared only when the steps so far succeeded; on the restore path it
                 // is set again from old_ages_DirtyStore.
-                _isDirtyStore = false;
+                if (bRes)
+                    _isDirtyStore = false;
 
-                // For a zip save, ProjectFileStream is expected to have been set by
-                // ProjectLoader.Save; it is closed here before the archive is committed.
-                if (isZipSave)
+                // For a zip save, ProjectFileStream is set by ProjectLoader.Save once it writes the
+                // file; it is closed here before the archive is committed.
+                if (isZipSave && ProjectFileStream != null)
                 {
                     ProjectFileStream.Close();
                     ProjectFileStream = null;

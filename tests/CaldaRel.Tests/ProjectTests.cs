@@ -488,5 +488,18 @@ namespace CaldaRel.Tests
             project.NewProject();
             Assert.Contains("topic|", Open(package));
         }
+
+        [Fact]
+        public void FailedSaveKeepsTheSavedFileAndItsChanges()
+        {
+            project.Store.Add(new Topic() { Heading = "Saved" });
+            string file = Path.Combine(dir, "p.vmpx");
+            Assert.True(project.SaveProject(file, false, false), string.Join("\n", shown));
+            project.Store.Add(new UnsavableObject());
+            Assert.False(project.SaveProject(file, false, false));
+            Assert.True(project.IsDirtyStore);
+            project.NewProject();
+            Assert.Contains("|Saved|", Open(file));
+        }
     }
 }
