@@ -151,7 +151,7 @@ namespace CaldaRel
                         }
 
                         object value;
-                        if (flatdict.ContainsKey(dictionaryEntry.Value))
+                        if (dictionaryEntry.Value != null && flatdict.ContainsKey(dictionaryEntry.Value))
                         {
                             value = flatlist[flatdict[dictionaryEntry.Value]];
                         }
@@ -788,7 +788,7 @@ namespace CaldaRel
             catch (Exception exp)
             {
                 exp.Message.ToString();
-                return (IList)Activator.CreateInstance(type); ;
+                throw;
             }
         }
 
@@ -807,10 +807,10 @@ namespace CaldaRel
                 object key = XmlDeSerialize(tkey, xe_key, serializer, null, projectFileInfo);
 
                 XmlElement xe_value = (XmlElement)objitem.SelectSingleNode("Value");
-                Type tvalue =
-                    GetType(
-                    ((XmlAttribute)xe_value.Attributes.GetNamedItem("Type")).Value);
-                object value = XmlDeSerialize(tvalue, xe_value, serializer, null, projectFileInfo);
+                // A null value is written as "null" without a Type attribute.
+                XmlAttribute xa_value = (XmlAttribute)xe_value.Attributes.GetNamedItem("Type");
+                object value = xa_value == null ? null
+                    : XmlDeSerialize(GetType(xa_value.Value), xe_value, serializer, null, projectFileInfo);
 
                 ienum.Add(key, value);
             }

@@ -501,5 +501,21 @@ namespace CaldaRel.Tests
             project.NewProject();
             Assert.Contains("|Saved|", Open(file));
         }
+
+        [Fact]
+        public void SerializedCollectionsComeBackWhole()
+        {
+            // A dictionary value that is null comes back as null.
+            var doc = new System.Xml.XmlDocument();
+            var root = (System.Xml.XmlElement)doc.AppendChild(doc.CreateElement("Vdc"));
+            new Serializer().Serialize(root, new Dictionary<string, string> { { "a", null }, { "b", "x" } }, null);
+            var back = (Dictionary<string, string>)new Serializer().DeSerialize(root, null);
+            Assert.Null(back["a"]);
+            Assert.Equal("x", back["b"]);
+
+            // A list with an item that cannot be read fails rather than coming back empty.
+            doc.LoadXml("<Sizes><Item Type=\"System.Int32\">1</Item><Item Type=\"System.Int32\">one</Item></Sizes>");
+            Assert.ThrowsAny<Exception>(() => Serializer.XmlDeSerializeList(typeof(List<int>), doc.DocumentElement, new Serializer(), null, null));
+        }
     }
 }
