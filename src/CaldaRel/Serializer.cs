@@ -752,6 +752,23 @@ namespace CaldaRel
             throw new Exception("Type '" + name + "' was not found");
         }
 
+        /// <summary>
+        /// The types a project file may name: value types, the types of this library and of the
+        /// plug-ins built on it, and the framework's generic collections of such types.
+        /// </summary>
+        private static bool IsProjectType(Type type)
+        {
+            if (type.IsGenericType && !type.GetGenericArguments().All(IsProjectType))
+            {
+                return false;
+            }
+            System.Reflection.Assembly own = typeof(Serializer).Assembly;
+            return type.IsValueType || type == typeof(string) || type == typeof(object)
+                || type.Assembly == own
+                || type.Assembly.GetReferencedAssemblies().Any(x => x.Name == own.GetName().Name)
+                || (type.IsGenericType && type.Namespace == "System.Collections.Generic");
+        }
+
         public static object XmlDeSerializeList(Type type, XmlElement xmlElement, Serializer serializer,
             AttributeCollection attributes, FileInfo projectFileInfo)
         {
@@ -833,6 +850,10 @@ namespace CaldaRel
             }
             else
             {
+                if (!IsProjectType(type))
+                {
+                    throw new Exception("Type '" + type.FullName + "' is not a project type");
+                }
                 System.Reflection.PropertyInfo instanceinfo = type.GetProperty("Instance",
                     System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static);
                 if (instanceinfo != null)

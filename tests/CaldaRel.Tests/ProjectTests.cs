@@ -441,6 +441,10 @@ namespace CaldaRel.Tests
             Assert.False(project.LoadProject(package, true, out error));
             Assert.Equal("File '" + package + "' does not contain project - broken package ?", error);
             Assert.False(project.LoadProject(text, true, out error));
+            // Nor does a file that names a type outside the project.
+            string foreign = Path.Combine(dir, "foreign.vmpx");
+            File.WriteAllText(foreign, "<Vdc version=\"1\"><Item Type=\"CaldaRel.VdcStore, CaldaRel\" ID=\"0\" /><Item Type=\"System.Collections.ArrayList\" ID=\"1\" /></Vdc>");
+            Assert.False(project.LoadProject(foreign, true, out error));
             Assert.Null(project.ProjectFileName);
             Assert.Empty(Directory.GetFiles(dir, "*.lock"));
         }
