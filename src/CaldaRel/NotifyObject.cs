@@ -176,8 +176,11 @@ namespace CaldaRel
         }
 
         #region INotifyPropertyChanged Members
+        [field: NonSerialized]
         public event PropertyChangedEventHandler PropertyChanged;
+        [field: NonSerialized]
         public event PropertyChangingEventHandler PropertyChanging;
+        [field: NonSerialized]
         public event PropertyNotChangedEventHandler PropertyNotChanged;
         #endregion
     }
