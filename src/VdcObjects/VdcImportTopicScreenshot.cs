@@ -78,10 +78,10 @@ namespace VdcObjects
 
         public override bool Equals(object obj)
         {
-            // The cast throws on an argument of another type. Two importers count as equal when
+            // Null or an argument of another type is not equal. Two importers count as equal when
             // their filenames match.
-            VdcImportTopicScreenshot other2 = (VdcImportTopicScreenshot)obj;
-            if (other2._filename.Value != _filename.Value) return false;
+            VdcImportTopicScreenshot other2 = obj as VdcImportTopicScreenshot;
+            if (other2 == null || other2._filename.Value != _filename.Value) return false;
             return true;
         }
     }

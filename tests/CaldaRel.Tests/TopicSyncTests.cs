@@ -5,6 +5,7 @@ using System.Reflection;
 using CaldaRel.Geometry;
 using CaldaRel.Topics;
 using TopicFormatNS;
+using VdcObjects;
 using Xunit;
 
 namespace CaldaRel.Tests
@@ -41,6 +42,21 @@ namespace CaldaRel.Tests
             Assert.Equal(new object[] { "Roof leak", 2.0, "local" }, new object[] { local.Heading, local.GetTopicAttributeByName("Cost").DoubleValue, local.GetTopicAttributeByName("Note").StringValue });
             Assert.Equal(new[] { "Cost", "Note", "Due" }, local.Attributes.Select(x => x.Name));
             Assert.All(local.Attributes, x => Assert.Same(local, x._owner));
+        }
+
+        [Fact]
+        public void AttributeMissingLocallyComesWithTheServerValue()
+        {
+            var defs = VdcProject.Instance.TopicAttributes;
+            defs.Add2(new TopicAttribute(null) { Name = "Cost", Type = TopicAttribute.Types.Number });
+            defs.Add2(new TopicAttribute(null) { Name = "Note", Type = TopicAttribute.Types.Text });
+            var local = TopicTests.AddTopic("Leak", new TopicAttribute(null, "Cost", 1.0));
+            var server = (Topic)local.DeepClone();
+            server.Attributes.Add(new TopicAttribute(server, "Note", "from server"));
+
+            Assert.True(new List<Topic> { local }.CompareUpdateList(new List<Topic> { server }, typeof(Topic)));
+            Assert.Equal("from server", local.GetTopicAttributeByName("Note").StringValue);
+            Assert.Same(local, local.GetTopicAttributeByName("Note")._owner);
         }
 
         [Fact]
@@ -110,6 +126,10 @@ namespace CaldaRel.Tests
             Assert.Equal(a.GetHashCode(), b.GetHashCode());
             b.tilt = new VdcPoint3D(0, 1, 0);
             Assert.False(a.Equals(b));
+
+            // A high quality screenshot equals only another one of the same file.
+            var shot = new VdcImportTopicScreenshot { Filename = "a.png" };
+            Assert.Equal(new[] { true, false, false }, new[] { shot.Equals(new VdcImportTopicScreenshot { Filename = "a.png" }), shot.Equals(null), shot.Equals(new VdcImportBaseObject()) });
         }
     }
 }

@@ -371,7 +371,7 @@ namespace CaldaRel.Topics
 						}
 						else
 						{
-							lTo.Insert(i1, extraFrom[iFrom].DeepClone());
+							lTo.Insert(i1, itemFrom.DeepClone());
 						}
 
 						// A freshly cloned item already equals its source, so the field comparison
