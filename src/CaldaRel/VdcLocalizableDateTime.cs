@@ -18,7 +18,8 @@ namespace CaldaRel
 
         public DateTime GetUtcDateTime()
         {
-            if (_datetimeUtc.Kind == DateTimeKind.Utc)
+            if (_datetimeUtc.Kind == DateTimeKind.Utc ||
+                _datetimeUtc.Kind == DateTimeKind.Unspecified)
                 return _datetimeUtc;
             return TimeZoneInfo.ConvertTimeToUtc(_datetimeUtc, TimeZoneInfo.Local);
         }

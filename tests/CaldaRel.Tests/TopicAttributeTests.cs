@@ -110,6 +110,11 @@ namespace CaldaRel.Tests
                 topic.PostedLocal = new DateTime(2020, 1, 1, 1, 0, 0);
                 Assert.Equal(new DateTime(2019, 12, 31, 23, 0, 0), topic.Modified);
                 Assert.Equal(new DateTime(2019, 12, 31, 23, 0, 0), topic.Posted);
+
+                // A UTC time of unspecified kind, as read from a database, is taken as UTC both ways.
+                var stamp = new VdcLocalizableDateTime();
+                stamp.SetFromUtcTime(new DateTime(2020, 3, 4, 12, 0, 0));
+                Assert.Equal(new[] { new DateTime(2020, 3, 4, 12, 0, 0), new DateTime(2020, 3, 4, 14, 0, 0) }, new[] { stamp.GetUtcDateTime(), stamp.GetLocalDateTime() });
             });
         }
     }
