@@ -2,6 +2,8 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
@@ -31,6 +33,8 @@ namespace CaldaRel.Tests
         private readonly LoopContext loop = new LoopContext();
         private readonly string qr = "qr-" + Guid.NewGuid().ToString("N");
         private bool syncStarted;
+        private readonly List<HttpListener> servers = new List<HttpListener>();
+        private int served;
 
         public LiveSyncTests(LiveServiceFixture service)
         {
@@ -43,6 +47,7 @@ namespace CaldaRel.Tests
 
         public void Dispose()
         {
+            servers.ForEach(server => server.Close());
             SetRegValue("LiveUrl", oldLiveUrl);
             SetZone(oldZone);
             if (syncStarted)
@@ -141,6 +146,42 @@ namespace CaldaRel.Tests
             public override void Post(SendOrPostCallback d, object state) => Posted.Enqueue(() => d(state));
         }
 
+        /// <summary>
+        /// Points LiveUrl at a server of the test's own that answers every request with the status and
+        /// content type, its body the request's body, and counts the requests in served.
+        /// </summary>
+        private void ServeEcho(int status, string contentType)
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            var server = new HttpListener();
+            server.Prefixes.Add($"http://127.0.0.1:{port}/");
+            server.Start();
+            servers.Add(server);
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        var context = server.GetContext();
+                        Interlocked.Increment(ref served);
+                        context.Response.StatusCode = status;
+                        context.Response.ContentType = contentType;
+                        context.Request.InputStream.CopyTo(context.Response.OutputStream);
+                        context.Response.Close();
+                    }
+                }
+                catch (Exception)
+                {
+                    // Close ends the wait.
+                }
+            }) { IsBackground = true }.Start();
+            SetRegValue("LiveUrl", $"http://127.0.0.1:{port}");
+        }
+
         [Fact]
         public async Task LiveTokenFromTheSignInCode()
         {
@@ -201,6 +242,14 @@ namespace CaldaRel.Tests
         }
 
         [Fact]
+        public void AddAnsweredAsJsonWithACharsetSucceeds()
+        {
+            ServeEcho(201, "application/json; charset=utf-8");
+            var topic = new Topic { Heading = "Leak" };
+            Assert.Equal(topic.Id, Within(() => TopicSync.AddTopicAsync(topic, qr)).Id);
+        }
+
+        [Fact]
         public void SyncPushesPullsAndDeletes()
         {
             var project = StartSync();
@@ -240,6 +289,26 @@ namespace CaldaRel.Tests
             Assert.True(PumpUntil(() => project.Topics.Any()));
             Assert.Equal(1.5, project.Topics.Single().Attributes.Single().DoubleValue);
             Assert.Equal("Cost Number", string.Join(";", project.TopicAttributes.Select(a => a.Name + " " + a.Type)));
+            Assert.Equal("Cost", project.TopicFormat.topicAttributeFormat.Single().columnName);
+        }
+
+        [Fact]
+        public void FormatChangedLocallyIsPushedBeforeTheNextPull()
+        {
+            var project = StartSync();
+            Within(() => TopicSync.AddTopicAsync(new Topic { Heading = "Leak" }, qr));
+            Assert.True(PumpUntil(() => project.Topics.Any()));
+
+            // The user adds a column while the service fails.
+            ServeEcho(500, "application/json");
+            project.TopicAttributes.Add2(new TopicAttribute(null) { Name = "Cost", Type = TopicAttribute.Types.Number });
+            project.TopicAttributes.SyncTopicFormat(false);
+            project.MagnetLiveSyncManager.TopicFormatChanged();
+            Assert.True(PumpUntil(() => served > 0));
+
+            // With the service back, the topic goes out with the column, which is not taken back.
+            SetRegValue("LiveUrl", service.BaseUri.AbsoluteUri.TrimEnd('/'));
+            Assert.True(PumpUntil(() => Within(() => TopicSync.GetAllTopicsAsync(qr)).Keys.Single().Attributes.Any()));
             Assert.Equal("Cost", project.TopicFormat.topicAttributeFormat.Single().columnName);
         }
 

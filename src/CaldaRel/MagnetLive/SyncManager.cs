@@ -133,7 +133,7 @@ namespace CaldaRel.MagnetLive
 			{
 				// After a local format change the pull is skipped, so remote topics with the old
 				// layout cannot overwrite topics that are about to be pushed with the new one. The
-				// flag is cleared only after all queues have been pushed.
+				// flag is cleared only after every queued update has been pushed.
 				if (!topicStructureUpdatedLocally)
 				{
 					// Any failure during the pull, including an exception from the service, is
@@ -174,7 +174,8 @@ namespace CaldaRel.MagnetLive
 				await TryToUpdateRemoteTopicAsync(topicToUpdate);
 			}
 
-			topicStructureUpdatedLocally = false;
+			if (topicsToUpdate.Count == 0)
+				topicStructureUpdatedLocally = false;
 		}
 
 		private void UpdateAttributesStructureIfNeeded(TopicFormat[] topicFormats)

@@ -100,10 +100,11 @@ namespace CaldaRel.MagnetLive
                     }
 
                     var jsonResponse = (HttpWebResponse)request.GetResponse();
-                    // The server must answer 201 with an exact application/json content type. A
-                    // charset suffix would fail this test.
-                    if (jsonResponse.StatusCode != HttpStatusCode.Created || jsonResponse.ContentType != "application/json")
+                    // The server must answer 201 with an application/json content type. A charset
+                    // suffix after the media type is allowed.
+                    if (jsonResponse.StatusCode != HttpStatusCode.Created || jsonResponse.ContentType.Split(';')[0].Trim() != "application/json")
                     {
+                        jsonResponse.Close();
                         throw new WebException("Failed to receive a response from Magnet Live server");
                     }
 
@@ -192,6 +193,7 @@ namespace CaldaRel.MagnetLive
                     // An update must answer 200. Unlike add, the content type is not checked.
                     if (jsonResponse.StatusCode != HttpStatusCode.OK)
                     {
+                        jsonResponse.Close();
                         throw new WebException("Failed to receive a response from Magnet Live server");
                     }
 
