@@ -17,12 +17,21 @@ namespace CaldaRel.Tests
 
         private readonly Process process;
 
-        public LiveServiceFixture()
+        /// <summary>
+        /// A port on 127.0.0.1 that is free right now.
+        /// </summary>
+        public static int FreePort()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
+            return port;
+        }
+
+        public LiveServiceFixture()
+        {
+            int port = FreePort();
 
             string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LiveService.exe");
             process = Process.Start(new ProcessStartInfo("mono", $"\"{exe}\" {port} {User} \"{Password}\"")

@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
@@ -152,10 +151,7 @@ namespace CaldaRel.Tests
         /// </summary>
         private void ServeEcho(int status, string contentType)
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            int port = LiveServiceFixture.FreePort();
             var server = new HttpListener();
             server.Prefixes.Add($"http://127.0.0.1:{port}/");
             server.Start();
