@@ -7,8 +7,6 @@ using Aga.Controls.Tree;
 using Aga.Controls.Tree.NodeControls;
 using FSUtilsNS;
 
-using Pair = System.Collections.Generic.KeyValuePair<FSUtilsNS.FolderListingBase, string>;
-
 namespace Aga.Controls.Tree
 {
 	public static class TreeViewAdvExt
@@ -54,7 +52,7 @@ namespace Aga.Controls.Tree
 				// Scales every column by the same factor. For example, the advanced widths total
 				// 650, so a 325-pixel client halves Name to 125. Truncation can leave a few pixels
 				// unused.
-				tc.Width = (int)(tc.Width * ((double)tree.ClientSize.Width / (double)totalWidth));
+				tc.Width = (int)(tc.Width * ((double)tree.ClientSize.Width / totalWidth));
 			}
 
 			tree.UseColumns = true;
@@ -113,8 +111,7 @@ namespace Aga.Controls.Tree
 				// selected or imported at all.
 				if (selectedFolders != null && importedFiles != null)
 				{
-					bool isChecked = false;
-					isChecked = selectedFolders.Contains("");
+					bool isChecked = selectedFolders.Contains("");
 					if (!isChecked)
 					{
 						isChecked = (selectedFolders.Count == 0 && importedFiles.Count == 0);
@@ -322,8 +319,7 @@ namespace Aga.Controls.Tree
 			{
 				if (node2select != null)
 				{
-					var nodeToSelect = tree.FindNode(model.GetPath(node2select));
-					tree.SelectedNode = nodeToSelect;
+					tree.SelectedNode = tree.FindNode(model.GetPath(node2select));
 				}
 				else
 				{
