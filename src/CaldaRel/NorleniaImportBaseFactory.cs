@@ -37,7 +37,7 @@ namespace CaldaRel
             result.Parameters = Parameters;
             if (result is IVdcExplorable)
                 (result as IVdcExplorable).IsVisible = true;
-            VdcProject.Instance.Store.Add((IVdcObject)result);
+            VdcProject.Instance.Store.Add(result);
             return result;
         }
 
