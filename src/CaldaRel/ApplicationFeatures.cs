@@ -136,7 +136,6 @@ namespace CaldaRel
             {
                 return null;
             }
-            string commonDocumentsPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments);
             // Resolves to Documents\<ApplicationManufacturer>\<ApplicationName>\RecentFiles.xml.
             string recentFilesPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), ApplicationManufacturer, ApplicationName);
             string fileName = Path.Combine(recentFilesPath, "RecentFiles.xml");
