@@ -83,12 +83,11 @@ namespace CaldaRel
                     new AnyFolder(fileName, FileMode.Open).fs, new AnyFolder(targetPath, true).fs, "*", null, null, true, null))
                     return "Failed to copy conversion tool";
 
-                // The ini file is written as UTF-16 little-endian with a byte order mark, even
-                // though the text variable is named utf8text.
+                // The ini file is written as UTF-16 little-endian with a byte order mark.
                 var utf16path = Path.Combine(targetPath, "tps_dir.ini");
-                var utf8text = "[Directories]" + Environment.NewLine;
-                utf8text += "Geo=" + Path.Combine(targetPath, "Geo") + Environment.NewLine;
-                var utf16bytes = new UnicodeEncoding(false, true).GetBytes("\uFEFF" + utf8text);
+                var iniText = "[Directories]" + Environment.NewLine;
+                iniText += "Geo=" + Path.Combine(targetPath, "Geo") + Environment.NewLine;
+                var utf16bytes = new UnicodeEncoding(false, true).GetBytes("\uFEFF" + iniText);
                 try
                 {
                     // Rewritten only when missing or of a different length; a file of the same
