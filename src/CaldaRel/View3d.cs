@@ -48,7 +48,7 @@ namespace CaldaRel
 
     public static void SwitchAndSaveView(Topic topic, bool bSaveView)
     {
-      SwitchAndSaveView((object)topic, bSaveView, true);
+      SwitchAndSaveView(topic, bSaveView, true);
     }
 
     public static void SwitchAndSaveView(object topicOrViewpoint, bool bSaveView, bool bUseHqSnapshot)
