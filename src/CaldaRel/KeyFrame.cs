@@ -65,8 +65,7 @@ namespace CaldaRel
     public object Clone()
     {
       // tilt is copied as a reference, so the clone shares its tilt object.
-      var kf = new KeyFrame() { LX = LX, LY = LY, LZ = LZ, X = X, Y = Y, Z = Z, T = T, tilt = tilt };
-      return kf;
+      return new KeyFrame() { LX = LX, LY = LY, LZ = LZ, X = X, Y = Y, Z = Z, T = T, tilt = tilt };
     }
 
     /// <summary>
