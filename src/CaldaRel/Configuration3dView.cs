@@ -370,8 +370,7 @@ namespace CaldaRel
             // end.
             ms.Position = 0;
             StreamReader reader = new StreamReader(ms);
-            string  ret = reader.ReadToEnd();
-            return ret;
+            return reader.ReadToEnd();
         }
 
 
