@@ -50,7 +50,7 @@ namespace CaldaRel.InspectionTool
         {
             // Images left at Image.InvalidGroupId (-1) are filtered out, so GetAllImages can
             // return fewer items than Collection holds.
-            return Collection.Where(image => image.GroupId != -1).ToList();
+            return Collection.Where(image => image.GroupId != Image.InvalidGroupId).ToList();
         }
 
         public enum ImageStatus
