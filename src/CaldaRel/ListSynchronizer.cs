@@ -160,9 +160,9 @@ namespace CaldaRel
                             {
                                 if (!(objpartial is INotSynchronizedItem))
                                 {
-                                    if (!_baseList.Contains((T)objpartial))
+                                    if (!_baseList.Contains(objpartial))
                                     {
-                                        listtoremove.Add((T)objpartial);
+                                        listtoremove.Add(objpartial);
                                     }
                                 }
                             }
@@ -255,17 +255,17 @@ namespace CaldaRel
                         {
                             // On an ItemChanged from the partial side, nothing is written to the base
                             // list on either branch.
-                            T pobject = (T)_partialList[e.NewIndex];
+                            T pobject = _partialList[e.NewIndex];
                             if (pobject is IObjectState && ((IObjectState)pobject).ObjectState.HasFlag(VdcBaseObject.ObjectStates.Deleted))
                             {
-                                if (_baseList.Contains((T)(K)pobject))
+                                if (_baseList.Contains(pobject))
                                     break;
                             }
                             break;
                         }
                     case ListChangedType.ItemAdded:
                         {
-                            T pobject = (T)_partialList[e.NewIndex];
+                            T pobject = _partialList[e.NewIndex];
                             if (pobject is IObjectState && ((IObjectState)pobject).ObjectState.HasFlag(VdcBaseObject.ObjectStates.NotInPartialList))
                                 break;
                             if (!(pobject is INotSynchronizedItem))
@@ -302,15 +302,15 @@ namespace CaldaRel
                             }
                             foreach (T obj in listtoremove)
                             {
-                                _baseList.Remove((T)obj);
+                                _baseList.Remove(obj);
                             }
                             listtoremove.Clear();
 
                             foreach (K objpartial in _partialList)
                             {
-                                if (!(objpartial is INotSynchronizedItem) && !_baseList.Contains((T)objpartial))
+                                if (!(objpartial is INotSynchronizedItem) && !_baseList.Contains(objpartial))
                                 {
-                                    _baseList.Add((T)objpartial);
+                                    _baseList.Add(objpartial);
                                 }
                             }
                             _baseList.RaiseListChangedEvents = true;
@@ -370,7 +370,7 @@ namespace CaldaRel
             {
                 if (!(e.RemovedItem is INotSynchronizedItem))
                 {
-                    _baseList.Remove((T)e.RemovedItem);
+                    _baseList.Remove(e.RemovedItem);
                 }
             }
             finally
