@@ -63,7 +63,7 @@ namespace CaldaRel
             if (!(t is K))
                 return;
 
-            K k = (K)(object)t;
+            K k = (K)t;
             if (_partialList.Contains(k))
                 return;
             string strName = t.GetType().Name;
@@ -161,8 +161,8 @@ namespace CaldaRel
                             List<string> lstShownNames = _partialList.Select(x => (String)x.GetType().GetMethod("get_DisplayName")?.Invoke(x, null)).ToList();
                             _lstAddedGroupNames.RemoveAll(x => !lstShownNames.Contains(x));
                             HashSet<string> setNames = new HashSet<string>(lstShownNames);
-                            _baseList.Where(x => x is K && !(x is CaldaRel.INotSynchronizedItem) && !_lstHiddenTypeNames.Contains(x.GetType().Name)).Where(x => !_partialList.Contains((K)(object)x)).Where(x => _lstHiddenTypeNames.Count() == 0 || setNames.Add((String)x.GetType().GetMethod("get_DisplayName")?.Invoke(x, null))).ToList().ForEach(x => _baseList.Remove(x));
-                            _partialList.Where(x => !_baseList.Contains((T)(object)x) && !(x is CaldaRel.INotSynchronizedItem)).ToList().ForEach(x => _baseList.Add((T)(object)x));
+                            _baseList.Where(x => x is K && !(x is CaldaRel.INotSynchronizedItem) && !_lstHiddenTypeNames.Contains(x.GetType().Name)).Where(x => !_partialList.Contains((K)x)).Where(x => _lstHiddenTypeNames.Count() == 0 || setNames.Add((String)x.GetType().GetMethod("get_DisplayName")?.Invoke(x, null))).ToList().ForEach(x => _baseList.Remove(x));
+                            _partialList.Where(x => !_baseList.Contains(x) && !(x is CaldaRel.INotSynchronizedItem)).ToList().ForEach(x => _baseList.Add(x));
                             _baseList.RaiseListChangedEvents = true;
                             _baseList.ResetBindings();
                         }
@@ -170,7 +170,7 @@ namespace CaldaRel
 
                     case ListChangedType.ItemAdded:
                         {
-                            T t = (T)(object)_partialList[e.NewIndex];
+                            T t = _partialList[e.NewIndex];
                             if (t is CaldaRel.INotSynchronizedItem)
                                 break;
                             if (t == null)
@@ -203,7 +203,7 @@ namespace CaldaRel
             try
             {
                 if (!(e.RemovedItem is CaldaRel.INotSynchronizedItem))
-                    _partialList.Remove((K)(object)e.RemovedItem);
+                    _partialList.Remove((K)e.RemovedItem);
             }
             finally
             {
@@ -222,7 +222,7 @@ namespace CaldaRel
             try
             {
                 if (!(e.RemovedItem is CaldaRel.INotSynchronizedItem))
-                    _baseList.Remove((T)(object)e.RemovedItem);
+                    _baseList.Remove(e.RemovedItem);
             }
             finally
             {
