@@ -10,7 +10,7 @@ namespace CaldaRel
         private ListSynchronizer<T, K> _sync;
 
         public SynchronizedPartialList(ObservableBindingList<T> BaseList)
-            : base((IList<K>)BaseList.Where(x => x is K).Cast<K>().ToList())
+            : base(BaseList.Where(x => x is K).Cast<K>().ToList())
         {
             _sync = new ListSynchronizer<T, K>(BaseList, this, null, "");
         }
@@ -24,7 +24,7 @@ namespace CaldaRel
 
                 bool include = excludeTypes == null || !excludeTypes.Contains(item.GetType());
                 if (include)
-                    Add((K)(object)item);
+                    Add((K)item);
             }
 
             _sync = new ListSynchronizer<T, K>(BaseList, this, excludeTypes, "");
@@ -45,7 +45,7 @@ namespace CaldaRel
 
                 bool isUnique = !this.Any(existing => Equals(uniqueProperty.GetValue(item), uniqueProperty.GetValue(existing)));
                 if (isUnique)
-                    Add((K)(object)item);
+                    Add((K)item);
             }
 
             _sync = new ListSynchronizer<T, K>(BaseList, this, excludeTypes, uniquePropertyName);
