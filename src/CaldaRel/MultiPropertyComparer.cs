@@ -44,8 +44,7 @@ namespace CaldaRel
         private object getValue(object obj, System.ComponentModel.PropertyDescriptor propdesc)
         {
 
-            object ret = propdesc.GetValue(obj);
-            return ret;
+            return propdesc.GetValue(obj);
         }
     }
 }
