@@ -136,8 +136,8 @@ namespace CaldaRel
             {
                 _listUpdated += value;
 
-                this.ListChanged -= SynchronizedPartialList_ListChanged;
-                this.ListChanged += SynchronizedPartialList_ListChanged;
+                this.ListChanged -= ObservableBindingList_ListChanged;
+                this.ListChanged += ObservableBindingList_ListChanged;
                 if (this.updater == null)
                 {
                     updater = new DeferredUpdater(invListUpdated, 300);
@@ -150,7 +150,7 @@ namespace CaldaRel
                 // runs for a list nobody watches.
                 if (_listUpdated == null || _listUpdated.GetInvocationList().Length == 0)
                 {
-                    ListChanged -= SynchronizedPartialList_ListChanged;
+                    ListChanged -= ObservableBindingList_ListChanged;
                     if (updater != null)
                         updater.Cancel(false);
                     updater = null;
@@ -170,7 +170,7 @@ namespace CaldaRel
             _listUpdated(this, new ListChangedEventArgs(ListChangedType.Reset, 0));
         }
 
-        private void SynchronizedPartialList_ListChanged(object sender, ListChangedEventArgs e)
+        private void ObservableBindingList_ListChanged(object sender, ListChangedEventArgs e)
         {
             // Plain item edits do not count as structural changes and do not restart the delay.
             if (e.ListChangedType != ListChangedType.ItemChanged)
