@@ -38,7 +38,7 @@ namespace CaldaRel.Undo
                 // Attribute edits are grouped under their owning topic; an attribute without an
                 // owner gives null and its entry is skipped.
                 if (owner is CaldaRel.Topics.TopicAttribute)
-                    owner = ((CaldaRel.Topics.TopicAttribute)(owner as CaldaRel.Topics.TopicAttribute))._owner;
+                    owner = ((CaldaRel.Topics.TopicAttribute)owner)._owner;
                 if (owner != null)
                 {
                     if (_dictItems.ContainsKey( owner))
