@@ -413,7 +413,7 @@ namespace CaldaRel
         private static void XmlSerializeImage(XmlElement parentelement, string newelementname,
             Serializer serializer, Image img, bool replaceobjectwithreference)
         {
-            XmlElement xe = (XmlElement)parentelement.OwnerDocument.CreateElement(newelementname);
+            XmlElement xe = parentelement.OwnerDocument.CreateElement(newelementname);
             xe.SetAttribute("Type", img.GetType().AssemblyQualifiedName);
             parentelement.AppendChild(xe);
 
@@ -447,7 +447,7 @@ namespace CaldaRel
                     }
                 }
             }
-            XmlElement xe = (XmlElement)parentelement.OwnerDocument.CreateElement(newelementname);
+            XmlElement xe = parentelement.OwnerDocument.CreateElement(newelementname);
             xe.SetAttribute("Type", objToSerialize.GetType().AssemblyQualifiedName);
             parentelement.AppendChild(xe);
 
@@ -533,7 +533,7 @@ namespace CaldaRel
         private static void XmlSerializeValue(XmlElement parentelement, string newelementname,
             object value, AttributeCollection attributes, FileInfo projectFileInfo)
         {
-            XmlElement xe = (XmlElement)parentelement.OwnerDocument.CreateElement(newelementname);
+            XmlElement xe = parentelement.OwnerDocument.CreateElement(newelementname);
             parentelement.AppendChild(xe);
             if (value == null)
             {
@@ -623,7 +623,7 @@ namespace CaldaRel
             if (bitmapData.Length != 0)
             {
                 var streamBitmap = new MemoryStream(bitmapData);
-                var bitImage = new System.Drawing.Bitmap((Stream)streamBitmap);
+                var bitImage = new System.Drawing.Bitmap(streamBitmap);
                 return bitImage;
             }
             return null;
@@ -634,7 +634,7 @@ namespace CaldaRel
             FileInfo projectFileInfo)
         {
             XmlElement xe_colection =
-                (XmlElement)parentelement.OwnerDocument.CreateElement(newelementname);
+                parentelement.OwnerDocument.CreateElement(newelementname);
             xe_colection.SetAttribute("Type", list.GetType().AssemblyQualifiedName);
             parentelement.AppendChild(xe_colection);
 
@@ -687,7 +687,7 @@ namespace CaldaRel
             bool replaceobjectwithreference, FileInfo projectFileInfo)
         {
             XmlElement xe_colection =
-                (XmlElement)parentelement.OwnerDocument.CreateElement(newelementname);
+                parentelement.OwnerDocument.CreateElement(newelementname);
             xe_colection.SetAttribute("Type", dict.GetType().AssemblyQualifiedName);
             parentelement.AppendChild(xe_colection);
 
@@ -712,7 +712,7 @@ namespace CaldaRel
                     foreach (DictionaryEntry objitem in dict)
                     {
                         XmlElement xe_entry =
-                            (XmlElement)xe_colection.OwnerDocument.CreateElement("Item");
+                            xe_colection.OwnerDocument.CreateElement("Item");
                         xe_colection.AppendChild(xe_entry);
 
                         SerializeItem(xe_entry, "Key", objitem.Key, serializer, projectFileInfo);
