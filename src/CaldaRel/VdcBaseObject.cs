@@ -181,7 +181,7 @@ namespace CaldaRel
         {
             // ObjectState changes are routed to this object's own PropertyChanged. The object
             // starts with no flags and with GenCount 1.
-            _objectState = new NotifyObject<ObjectStates>(ObjectStates.NotSet, () => this.ObjectState, this, this.RaisePropertyChanged, null, null); ;
+            _objectState = new NotifyObject<ObjectStates>(ObjectStates.NotSet, () => this.ObjectState, this, this.RaisePropertyChanged, null, null);
             this.GenCount = 1;
             this.MergedOut = false;
         }

@@ -132,7 +132,7 @@ namespace CaldaRel
         {
             if(TempFile!=null)
             {
-                try { (FSUtilsNS.LocalFolder.Instance as FSUtilsNS.FolderListingBase).DeleteFile(TempFile); } catch (Exception) { }
+                try { FSUtilsNS.LocalFolder.Instance.DeleteFile(TempFile); } catch (Exception) { }
                 TempFile = null;
             }
         }
