@@ -353,18 +353,18 @@ namespace CaldaRel
 
                     if (!hasignoreattributesset)
                     {
-                        object object1 = propertydescriptor.GetValue(startobject);
-                        if (object1 is IList)
+                        object propertyvalue = propertydescriptor.GetValue(startobject);
+                        if (propertyvalue is IList)
                         {
-                            CreateFlatList(object1, propertydescriptor);
+                            CreateFlatList(propertyvalue, propertydescriptor);
                         }
-                        else if (object1 is IDictionary)
+                        else if (propertyvalue is IDictionary)
                         {
-                            CreateFlatList(object1, propertydescriptor);
+                            CreateFlatList(propertyvalue, propertydescriptor);
                         }
-                        else if (!(object1 is string) && !(object1 is ValueType))
+                        else if (!(propertyvalue is string) && !(propertyvalue is ValueType))
                         {
-                            CreateFlatList(object1, propertydescriptor);
+                            CreateFlatList(propertyvalue, propertydescriptor);
                         }
                     }
                 }
@@ -976,21 +976,21 @@ namespace CaldaRel
                     {
                         continue;
                     }
-                    Type tmp2;
+                    Type childtype;
                     if (xmlchildelement.HasAttributes)
                     {
                         XmlAttribute typeattribute =
                             (XmlAttribute)xmlchildelement.Attributes.GetNamedItem("Type");
                         if (typeattribute != null)
-                            tmp2 = Type.GetType(typeattribute.Value);
+                            childtype = Type.GetType(typeattribute.Value);
                         else
-                            tmp2 = property.PropertyType;
+                            childtype = property.PropertyType;
                     }
                     else
                     {
-                        tmp2 = property.PropertyType;
+                        childtype = property.PropertyType;
                     }
-                    object val = XmlDeSerialize(tmp2, xmlchildelement, serializer, propertyattributes,
+                    object val = XmlDeSerialize(childtype, xmlchildelement, serializer, propertyattributes,
                         projectFileInfo);
                     property.SetValue(objin, val);
                 }
