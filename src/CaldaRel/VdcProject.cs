@@ -1158,9 +1158,9 @@ namespace CaldaRel
                 }
             }
 
-            string filepathNoExt = Path.GetDirectoryName(filepath);
+            string filepathdir = Path.GetDirectoryName(filepath);
             string filepathnoext = Path.GetFileNameWithoutExtension(filepath);
-            string cachepath = filepathNoExt + "\\" + filepathnoext + "\\Cache";
+            string cachepath = filepathdir + "\\" + filepathnoext + "\\Cache";
 
             string[] files = projectfs.GetFileList(cachepath, "*");
             if (files.Length != 0)
@@ -1322,7 +1322,7 @@ namespace CaldaRel
             List<Tuple<VdcExplorableBaseObject, IVdcExplorable>> old_imports_parents = null;
             bool bOld_RetainExistingProject = bRetainExistingProject;
             // Kept so the dirty flag can be restored when the save fails or only exports a copy.
-            bool old_ages_DirtyStore = _isDirtyStore;
+            bool old_isDirtyStore = _isDirtyStore;
             string orgfilename = filename;
 
 
@@ -1636,7 +1636,7 @@ namespace CaldaRel
                     }
                 }
                 // The flag is cleared only when the steps so far succeeded; on the restore path it
-                // is set again from old_ages_DirtyStore.
+                // is set again from old_isDirtyStore.
                 if (bRes)
                     _isDirtyStore = false;
 
@@ -1716,10 +1716,10 @@ namespace CaldaRel
                 projectfs = oldprojectfs;
 
                 ProjectFileName = oldPFolder;
-                string foo2 = GetProjectFilename();
-                if (foo2 != null)
+                string projectFilename = GetProjectFilename();
+                if (projectFilename != null)
                 {
-                    TryToLock(foo2, out errorMessage);
+                    TryToLock(projectFilename, out errorMessage);
                 }
 
                 if (old_imports != null)
@@ -1748,14 +1748,13 @@ namespace CaldaRel
                         o.Item1.SetParentSilent(o.Item2);
                     }
                 }
-                _isDirtyStore = old_ages_DirtyStore;
+                _isDirtyStore = old_isDirtyStore;
             }
 
 
             if (_onProjectSaved != null && !bRetainExistingProject)
             {
-                string tmp22 = GetProjectFilename();
-                _onProjectSaved(this, new ProjectSavedEventArgs() { Filename = tmp22 });
+                _onProjectSaved(this, new ProjectSavedEventArgs() { Filename = GetProjectFilename() });
             }
 
             // Reflects whatever filesystem is now active, whether that is the new target or the
