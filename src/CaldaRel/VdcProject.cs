@@ -1853,7 +1853,7 @@ namespace CaldaRel
             IVdcImportFactory res = null;
             // First selection is the decision about file extension only
             string ext = Path.GetExtension(file).Replace(".", "").ToLower();   // remove "." and make lowercase
-            var factlist = ImportFactories.Where(x => x.Extensions.Contains(ext)).Cast<IVdcImportFactory>().ToList();
+            var factlist = ImportFactories.Where(x => x.Extensions.Contains(ext)).ToList();
             if (factlist.Count() == 1)
                 // Only one factory found (hopefully), don't have to check further
                 res = factlist.First();
@@ -1861,7 +1861,7 @@ namespace CaldaRel
             {
                 // More than one factory was found! (since this is wanted in some situations)
                 // Make the second selection based on AskCompatibility()
-                List<IVdcImportFactory> factlist2 = factlist.Where(x => x.AskCompatibility(file)).Cast<IVdcImportFactory>().ToList();
+                List<IVdcImportFactory> factlist2 = factlist.Where(x => x.AskCompatibility(file)).ToList();
 
                 if (factlist2.Count == 0)
                 {
