@@ -431,12 +431,12 @@ public static class ReflectionExtensions
 			{
 				// Without a parameterless constructor the type must accept itself as constructor
 				// argument and copy itself; no member cloning follows.
-				ret = (object)Activator.CreateInstance(obj.GetType(), obj);
+				ret = Activator.CreateInstance(obj.GetType(), obj);
 				return ret;
 			}
 			else
 			{
-				ret = (object)Activator.CreateInstance(obj.GetType());
+				ret = Activator.CreateInstance(obj.GetType());
 			}
 
 			newo = ret;
