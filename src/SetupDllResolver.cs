@@ -44,7 +44,7 @@ public class SetupDllResolver
         foreach (var path in dllPaths)
         {
             var fileName = path + "\\" + dllName;
-            var fileNameToUse = null as string;
+            string fileNameToUse = null;
 
             // A .dll is preferred over an .exe with the same name in the same folder.
             if (File.Exists(fileName + ".dll"))
