@@ -121,10 +121,8 @@ namespace CaldaRel
                 return null;
 
             // The stream stays open for the image's lifetime, as Image.FromStream requires.
-            Image image;
             MemoryStream stream = new MemoryStream(bytes);
-            image = Image.FromStream(stream);
-            return image;
+            return Image.FromStream(stream);
         }
 
         public static string BinarySerializeToBase64(object myObject)
