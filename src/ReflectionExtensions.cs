@@ -190,12 +190,11 @@ public static class ReflectionExtensions
 		return type.GetFieldsAndProperties(test);
 	}
 
-	public static string[] ToStringArray(this object o, bool bTakeBrowsable = false)
+	public static string[] ToStringArray(this object o, bool bTakeAll = false)
 	{
 
-		// The flag is inverted relative to its name: true takes every member, false keeps only
-		// browsable ones.
-		Func<MemberInfo, bool> ff = bTakeBrowsable ? new Func<MemberInfo, bool>(PickUpAny) : new Func<MemberInfo, bool>(IsBrowsable);
+		// Without bTakeAll only the browsable members are taken.
+		Func<MemberInfo, bool> ff = bTakeAll ? new Func<MemberInfo, bool>(PickUpAny) : new Func<MemberInfo, bool>(IsBrowsable);
 		var ret = new List<string>();
 		if (o == null)
 			return ret.ToArray();
