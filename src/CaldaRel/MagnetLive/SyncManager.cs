@@ -121,7 +121,7 @@ namespace CaldaRel.MagnetLive
 				{
 					if (topic.marker != null)
 					{
-						ManagedCppSync.GetSet(topic, false, 0);
+						ManagedCppSync.GetSet(topic, false, (int)Topic.ETopicUpdateLevel.All);
 					}
 				}
 			}

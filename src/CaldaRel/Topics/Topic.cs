@@ -508,8 +508,8 @@ namespace CaldaRel.Topics {
         {
             marker = null;
             SetDirty(true);
-            // 4 is ETopicUpdateLevel.Marker; it pushes the cleared marker to the native side.
-            ManagedCppSync.GetSet(this, false, 4);
+            // Pushes the cleared marker to the native side.
+            ManagedCppSync.GetSet(this, false, (int) ETopicUpdateLevel.Marker);
             RefreshDisplayIfNeeded();
         }
 

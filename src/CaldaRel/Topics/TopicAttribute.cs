@@ -711,7 +711,7 @@ namespace CaldaRel.Topics
                     {
                         // The owner is pushed to the native side before the view redraws, so the
                         // redraw shows the new value.
-                        ManagedCppSync.GetSet(this._owner, false, 0);
+                        ManagedCppSync.GetSet(this._owner, false, (int)Topic.ETopicUpdateLevel.All);
                         View3d.UpdateView(0);
                     }
                 }
