@@ -443,11 +443,11 @@ namespace CaldaRel.MagnetLive
 
 		private async Task TryToDeleteRemoteTopicAsync(Topic topicToDelete)
 		{
-			var markerFilePath = VdcProject.Instance.MagnetLiveProjectInfo.QrCode;
+			var qrCode = VdcProject.Instance.MagnetLiveProjectInfo.QrCode;
 
 			try
 			{
-				if (await TopicSync.DeleteTopicAsync(topicToDelete, markerFilePath))
+				if (await TopicSync.DeleteTopicAsync(topicToDelete, qrCode))
 				{
 					topicsToDelete.Remove(topicToDelete);
 				}
@@ -457,10 +457,10 @@ namespace CaldaRel.MagnetLive
 
 		private async Task TryToAddRemoteTopicAsync(Topic topicToAdd)
 		{
-			var markerFilePath = VdcProject.Instance.MagnetLiveProjectInfo.QrCode;
+			var qrCode = VdcProject.Instance.MagnetLiveProjectInfo.QrCode;
 			try
 			{
-				var remoteTopic = await TopicSync.AddTopicAsync(topicToAdd, markerFilePath);
+				var remoteTopic = await TopicSync.AddTopicAsync(topicToAdd, qrCode);
 				if (remoteTopic != null)
 				{
 					topicToAdd.LiveDbId = remoteTopic.LiveDbId;
@@ -472,10 +472,10 @@ namespace CaldaRel.MagnetLive
 
 		private async Task TryToUpdateRemoteTopicAsync(Topic topicToUpdate)
 		{
-			var markerFilePath = VdcProject.Instance.MagnetLiveProjectInfo.QrCode;
+			var qrCode = VdcProject.Instance.MagnetLiveProjectInfo.QrCode;
 			try
 			{
-				var remoteTopic = await TopicSync.UpdateTopicAsync(topicToUpdate, markerFilePath);
+				var remoteTopic = await TopicSync.UpdateTopicAsync(topicToUpdate, qrCode);
 				if (remoteTopic != null)
 				{
 					topicsToUpdate.Remove(topicToUpdate);
