@@ -113,9 +113,8 @@ namespace CaldaRel.Topics {
                     // and only while markers are shown. Plain comments and callers passing false
                     // change only the managed value.
                     if (bUpdateToCpp && thisAsTopic.obj != IntPtr.Zero) {
-                        Topic theTopic = thisAsTopic;
                         if (Configuration3dView.configuration.control.show_markers) {
-                            ManagedCppSync.GetSet(theTopic, false);
+                            ManagedCppSync.GetSet(thisAsTopic, false);
                             View3d.UpdateView();
                         }
                     }
