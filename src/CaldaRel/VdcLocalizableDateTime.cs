@@ -41,7 +41,6 @@ namespace CaldaRel
 
         public override string ToString()
         {
-            var tmp = _datetimeUtc.Kind;
             if (_datetimeUtc == DateTime.MinValue)
                 return "-";
             return GetLocalDateTime().ToString();
@@ -51,8 +50,6 @@ namespace CaldaRel
         {
             if (!dtUtc.HasValue)
                 return dtUtc;
-
-            var tmp = dtUtc.Value.Kind;
 
             if (dtUtc.Value.Kind == DateTimeKind.Utc ||
                 dtUtc.Value.Kind == DateTimeKind.Unspecified)
@@ -77,8 +74,6 @@ namespace CaldaRel
         {
             if (!dtLocalNullable.HasValue)
                 return null;
-
-            var tmp = dtLocalNullable.Value.Kind;
 
             DateTime dt = dtLocalNullable.Value;
 
