@@ -73,7 +73,7 @@ namespace VdcInterfaces
         public string Md5 { get; set; }
 
         [XmlAttribute("uploadedUser")]
-        public string Words { get; set; }
+        public string UploadedUser { get; set; }
 
         
 
