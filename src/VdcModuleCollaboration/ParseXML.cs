@@ -94,8 +94,8 @@ namespace VdcModuleCollaboration
             foreach (var item in xelement.Elements())
             {
                 var xmlReader = new StringReader(item.ToString());
-                var onbjectNote = xmlSerializer.Deserialize(xmlReader);
-                serializedList.Add((T)onbjectNote);
+                var deserializedItem = xmlSerializer.Deserialize(xmlReader);
+                serializedList.Add((T)deserializedItem);
             }
             return serializedList;
         }
