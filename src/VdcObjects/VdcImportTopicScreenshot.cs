@@ -80,8 +80,8 @@ namespace VdcObjects
         {
             // Null or an argument of another type is not equal. Two importers count as equal when
             // their filenames match.
-            VdcImportTopicScreenshot other2 = obj as VdcImportTopicScreenshot;
-            if (other2 == null || other2._filename.Value != _filename.Value) return false;
+            VdcImportTopicScreenshot other = obj as VdcImportTopicScreenshot;
+            if (other == null || other._filename.Value != _filename.Value) return false;
             return true;
         }
     }
