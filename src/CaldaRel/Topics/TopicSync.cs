@@ -248,37 +248,36 @@ namespace CaldaRel.Topics
 			// the loop the first iFrom entries of the target mirror it.
 			int iFrom = 0;
 			for (; iFrom < extraFrom.Count; iFrom++) {
-				string strIdFrom = "?";
+				string strIdTo = "?";
 				var preferredData = in_preferData;
 				// Once the target is shorter than the cursor, "?" stands in for its id and forces
 				// the add path below.
 				if (lTo.Count > i1) {
-					strIdFrom = ((string)getItemId.DynamicInvoke(lTo[i1])).ToUpper();
+					strIdTo = ((string)getItemId.DynamicInvoke(lTo[i1])).ToUpper();
 				}
-				string strIdTo = ((string)getItemId.DynamicInvoke(extraFrom[iFrom])).ToUpper();
+				string strIdFrom = ((string)getItemId.DynamicInvoke(extraFrom[iFrom])).ToUpper();
 
 				string itemIdStr = "";
 
-				VdcBaseObject bobjTo = null;
 				VdcBaseObject bobjFrom = null;
+				VdcBaseObject bobjTo = null;
 
-				DateTime dtModifiedTo = DateTime.MinValue;
+				DateTime dtModifiedFrom = DateTime.MinValue;
 
 				// For topics the newer side is chosen per item by GenCount, with ties going to the
-				// local copy. Note that bobjTo holds the source item and bobjFrom the target item,
-				// against their names.
+				// local copy.
 				if (itemType.Name == "Topic") {
-					if (dictFrom.ContainsKey(strIdTo)) {
-						bobjTo = dictFrom[strIdTo] as VdcBaseObject;
+					if (dictFrom.ContainsKey(strIdFrom)) {
+						bobjFrom = dictFrom[strIdFrom] as VdcBaseObject;
 					}
-					if (dictTo.ContainsKey(strIdTo)) {
-						bobjFrom = dictTo[strIdTo] as VdcBaseObject;
+					if (dictTo.ContainsKey(strIdFrom)) {
+						bobjTo = dictTo[strIdFrom] as VdcBaseObject;
 					}
 				}
 
-				if (bobjTo != null && bobjFrom != null)
+				if (bobjFrom != null && bobjTo != null)
 				{
-					if (bobjFrom.GenCount >= bobjTo.GenCount)
+					if (bobjTo.GenCount >= bobjFrom.GenCount)
 					{
 						preferredData = DataPreference.PreferMain;
 					}
@@ -287,15 +286,15 @@ namespace CaldaRel.Topics
 						preferredData = DataPreference.PreferSecond;
 					}
 				}
-				else if (f_Modified != null && dictFrom.ContainsKey(strIdTo) && dictTo.ContainsKey(strIdTo)) {
+				else if (f_Modified != null && dictFrom.ContainsKey(strIdFrom) && dictTo.ContainsKey(strIdFrom)) {
 
-					dtModifiedTo = (DateTime)f_Modified.GetValue(dictFrom[strIdTo]);
-					DateTime dtModifiedFrom = (DateTime)f_Modified.GetValue(dictTo[strIdTo]);
+					dtModifiedFrom = (DateTime)f_Modified.GetValue(dictFrom[strIdFrom]);
+					DateTime dtModifiedTo = (DateTime)f_Modified.GetValue(dictTo[strIdFrom]);
 
-					if (dtModifiedFrom > dtModifiedTo) {
+					if (dtModifiedTo > dtModifiedFrom) {
 						preferredData = DataPreference.PreferMain;
 					}
-					if (dtModifiedFrom < dtModifiedTo) {
+					if (dtModifiedTo < dtModifiedFrom) {
 						preferredData = DataPreference.PreferSecond;
 					}
 				}
@@ -303,9 +302,9 @@ namespace CaldaRel.Topics
 				if (FileLogger.IsLogEnabled()) {
 					itemIdStr = itemType.Name;
 					if (itemId != itemName) {
-						itemIdStr += " '" + GetValueByPath<string>(lFrom[iFrom], itemName) + "' (" + DisplayNameLoggable(itemType.Name, strIdTo) + ")";
+						itemIdStr += " '" + GetValueByPath<string>(lFrom[iFrom], itemName) + "' (" + DisplayNameLoggable(itemType.Name, strIdFrom) + ")";
 					} else {
-						itemIdStr += " " + DisplayNameLoggable(itemType.Name, strIdTo);
+						itemIdStr += " " + DisplayNameLoggable(itemType.Name, strIdFrom);
 					}
 				}
 
@@ -317,8 +316,8 @@ namespace CaldaRel.Topics
 					// We can use the id specified on the client side
 					itemFrom = lFrom[iFrom];
 				} else {
-					if (dictFrom.ContainsKey(strIdTo)) {
-						itemFrom = dictFrom[strIdTo];
+					if (dictFrom.ContainsKey(strIdFrom)) {
+						itemFrom = dictFrom[strIdFrom];
 						extraInfo = " (From server list)";
 					} else {
 						itemFrom = extraFrom[iFrom];
@@ -329,20 +328,20 @@ namespace CaldaRel.Topics
 
 				bool bItemOk = true;
 
-				if (strIdFrom != strIdTo)
+				if (strIdTo != strIdFrom)
 				{
 					if (bCompare) {
-						FileLogger.LogLine(new object[] { indent + path + ": At " + iFrom.ToString() + " items differ: " + strIdFrom + " <-> " + strIdTo });
+						FileLogger.LogLine(new object[] { indent + path + ": At " + iFrom.ToString() + " items differ: " + strIdTo + " <-> " + strIdFrom });
 						return false;
 					}
 
 					// A known item is moved into slot i1 rather than cloned, so references held
 					// elsewhere stay valid.
-					if (dictTo.ContainsKey(strIdTo)) {
+					if (dictTo.ContainsKey(strIdFrom)) {
 						// Item exist, just move it into position
-						int iPos = lTo.IndexOf(dictTo[strIdTo]);
+						int iPos = lTo.IndexOf(dictTo[strIdFrom]);
 						lTo.RemoveAt(iPos);
-						lTo.Insert(i1, dictTo[strIdTo]);
+						lTo.Insert(i1, dictTo[strIdFrom]);
 					} else {
 						// Item does not exist, needs to be added
 						if (!bDisplayPath) {
