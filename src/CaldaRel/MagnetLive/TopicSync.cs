@@ -565,8 +565,7 @@ namespace CaldaRel.MagnetLive
                     case TopicAttribute.Types.Date:
                         // Unlike Number, this parse uses the current culture. A bad or empty value
                         // gives a null date instead of an exception.
-                        var dateTimeResult = DateTime.TryParse(attr.Value, out var parsedDateTime) ? parsedDateTime : (DateTime?)null;
-                        attribute.DateValue = dateTimeResult;
+                        attribute.DateValue = DateTime.TryParse(attr.Value, out var parsedDateTime) ? parsedDateTime : (DateTime?)null;
                         break;
                 }
 
