@@ -32,10 +32,10 @@ namespace CaldaRel
             // Only session folders with a sibling "<name>.txt", written by
             // markSessionDirectoryForDeleteOnExit, are removed. Unmarked folders of sessions still
             // running are left alone.
-            string strTemplateName = getMmlImportTempRootPath();
-            if (System.IO.Directory.Exists(strTemplateName))
+            string strRootPath = getMmlImportTempRootPath();
+            if (System.IO.Directory.Exists(strRootPath))
             {
-                System.IO.DirectoryInfo di = new System.IO.DirectoryInfo(strTemplateName);
+                System.IO.DirectoryInfo di = new System.IO.DirectoryInfo(strRootPath);
                 if (di != null)
                 {
                     foreach (var subdirinfo in di.GetDirectories())
@@ -129,12 +129,12 @@ namespace CaldaRel
         {
             // Writes "<session folder>.txt" holding the session path, which marks the folder for
             // deleteAllMMlFolders. Nothing is written if the session folder does not exist yet.
-            string strTemplateName = getMmlImportTempRootPathForSession();
-            if (System.IO.Directory.Exists(strTemplateName))
+            string strSessionPath = getMmlImportTempRootPathForSession();
+            if (System.IO.Directory.Exists(strSessionPath))
             {
                 // Create a file to write to.
-                System.IO.StreamWriter sw = new System.IO.StreamWriter(strTemplateName + ".txt");
-                sw.WriteLine(strTemplateName);
+                System.IO.StreamWriter sw = new System.IO.StreamWriter(strSessionPath + ".txt");
+                sw.WriteLine(strSessionPath);
                 sw.Close();
             }
         }
