@@ -91,8 +91,7 @@ public class RegistryHelper
         using(appRegKey)
         {
             // Returns null when the value is missing or is not stored as a string.
-            string ret = appRegKey.GetValue(valueName) as string;
-            return ret;
+            return appRegKey.GetValue(valueName) as string;
         }
     }
     /// <summary>

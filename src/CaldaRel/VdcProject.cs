@@ -642,13 +642,12 @@ namespace CaldaRel
             if (Path.IsPathRooted(ToPath) && Path.GetPathRoot(ToPath) != Path.GetPathRoot(FromPath))
                 return ToPath;  // cannot make relative
 
-            var result = new System.Uri(FromPath);
+            var from_uri = new System.Uri(FromPath);
             if (Path.GetDirectoryName(ToPath) == "")
                 return ToPath;
             var to_uri = new System.Uri(ToPath);
 
-            string res = System.Uri.UnescapeDataString(result.MakeRelativeUri(to_uri).ToString()).Replace('/', Path.DirectorySeparatorChar);
-            return res;
+            return System.Uri.UnescapeDataString(from_uri.MakeRelativeUri(to_uri).ToString()).Replace('/', Path.DirectorySeparatorChar);
 
         }
 
@@ -689,8 +688,7 @@ namespace CaldaRel
             }
             #endregion
 
-            string res = ToPath + @"\" + FromPath;      // no separator at the end of 'ToPath'!
-            return res;
+            return ToPath + @"\" + FromPath;      // no separator at the end of 'ToPath'!
         }
 
         public void RequestUiUpdate()
