@@ -837,10 +837,10 @@ namespace ZenraFen
                 {
                     // Resets the child step before members are walked, so stale array or simple
                     // flags from an earlier sibling do not leak into the first member.
-                    SerializerPathStep step3 = path.step[level + 1];
-                    step3.IsArray = false;
-                    step3.IsSimpleDataType = false;
-                    step3.pathStep = "";
+                    SerializerPathStep childStep = path.step[level + 1];
+                    childStep.IsArray = false;
+                    childStep.IsSimpleDataType = false;
+                    childStep.pathStep = "";
                     path.level = level = level + 1;
                 }
 
@@ -915,11 +915,11 @@ namespace ZenraFen
                         }
                     }
 
-                    SerializerPathStep step2 = path.step[level + 1];
-                    step2.IsArray = ReflectionExtensions.GetUnderlyingType(res).IsArray;
-                    step2.IsSimpleDataType = false;
-                    step2.ArrayIndex = 0;
-                    step2.pathStep = key;
+                    SerializerPathStep childStep = path.step[level + 1];
+                    childStep.IsArray = ReflectionExtensions.GetUnderlyingType(res).IsArray;
+                    childStep.IsSimpleDataType = false;
+                    childStep.ArrayIndex = 0;
+                    childStep.pathStep = key;
 
                     bool shouldResizeCollection = false;
 
@@ -927,7 +927,7 @@ namespace ZenraFen
                     {
                         if (item.IsGenericType && item.GetGenericTypeDefinition() == typeof(IList<>))
                         {
-                            step2.IsArray = true;
+                            childStep.IsArray = true;
 
                             break;
                         }
@@ -935,15 +935,15 @@ namespace ZenraFen
 
                     if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
                     {
-                        step2.IsArray = true;
+                        childStep.IsArray = true;
                     }
 
                     // Arrays and any IList<T> become one element holding one child per item. The
                     // enter callback pushes that element, and when reading it sets ChildNodesCount
                     // to the item count.
-                    if (step2.IsArray == true)
+                    if (childStep.IsArray == true)
                     {
-                        step2.IsArray = true;
+                        childStep.IsArray = true;
 
                         path.enter = true;
                         bool load = serializer(path);
@@ -988,7 +988,7 @@ namespace ZenraFen
                             {
                                 if (IsSimpleDataType(type))
                                 {
-                                    step2.IsSimpleDataType = true;
+                                    childStep.IsSimpleDataType = true;
                                     path.TypeName = type.Name;
                                     // Short element tag names for common primitives. Other simple
                                     // types use the CLR name, for example "String" or "Int64".
@@ -1012,7 +1012,7 @@ namespace ZenraFen
 
                                 for (int i = 0; i < n; i++)
                                 {
-                                    step2.ArrayIndex = i;
+                                    childStep.ArrayIndex = i;
                                     object oo = null;
                                     if (bGet == false) oo = list[i];
                                     ObjectIO(ref oo, serializer, bGet, type, null, path, level + 1);
@@ -1021,7 +1021,7 @@ namespace ZenraFen
                                     path.level = level;
                                     if (bGet == true)
                                     {
-                                        if (step2.IsSimpleDataType == true)
+                                        if (childStep.IsSimpleDataType == true)
                                         {
                                             if (type == typeof(double)) oo = ((string)oo).Replace(",", ".");
                                             oo = type.IsEnum ? Enum.Parse(type, (string)oo, true) : Convert.ChangeType(oo, type, type == typeof(float) || type == typeof(double) ? CultureInfo.InvariantCulture : CultureInfo.CurrentCulture);
@@ -1044,10 +1044,10 @@ namespace ZenraFen
                         {
                             path.level = level = level + 1;
 
-                            step2 = path.step[level + 1];
-                            step2.IsArray = false;
-                            step2.IsSimpleDataType = false;
-                            step2.pathStep = key;
+                            childStep = path.step[level + 1];
+                            childStep.IsArray = false;
+                            childStep.IsSimpleDataType = false;
+                            childStep.pathStep = key;
 
                             path.enter = true;
                             // A missing element for a nested object is fatal unless the member is
