@@ -153,8 +153,8 @@ namespace Aga.Controls.Tree
 					pathLocal = System.IO.Path.Combine(syncWithFolder, System.IO.Path.Combine(items.ToArray()));
 				}
 
-				FileNode nextNode = rootNode;
-				FileNode prevNode = null;
+				FileNode parentNode = rootNode;
+				FileNode itemNode = null;
 				bool fileUpdated = false;
 				for (int i = 0; i < items.Count; i++)
 				{
@@ -176,8 +176,8 @@ namespace Aga.Controls.Tree
 						{
 							nodeFilePath = pathKey;
 						}
-						prevNode = (from FileNode x in nextNode.Nodes where x.filePath == nodeFilePath select x).FirstOrDefault();
-						if (prevNode == null)
+						itemNode = (from FileNode x in parentNode.Nodes where x.filePath == nodeFilePath select x).FirstOrDefault();
+						if (itemNode == null)
 						{
 							// Set only when the path's final node is created in this call. Check
 							// marks below are applied only then, so checks on existing nodes are
@@ -186,47 +186,47 @@ namespace Aga.Controls.Tree
 							{
 								fileUpdated = true;
 							}
-							prevNode = new FileNode() { Text = items[i], IsLeaf = lastItem };
-							prevNode.filePath = nodeFilePath;
-							if (path2select == prevNode.filePath)
+							itemNode = new FileNode() { Text = items[i], IsLeaf = lastItem };
+							itemNode.filePath = nodeFilePath;
+							if (path2select == itemNode.filePath)
 							{
-								node2select = prevNode;
+								node2select = itemNode;
 							}
-							nextNode.Nodes.Add(prevNode);
+							parentNode.Nodes.Add(itemNode);
 
 							if (!lastItem && selectedFolders != null)
 							{
 								if (selectedFolders.Contains(pathKey))
 								{
-									prevNode.SetCheckState(false, true);
+									itemNode.SetCheckState(false, true);
 								}
 								else
 								{
-									prevNode.SetCheckState(false, null);
+									itemNode.SetCheckState(false, null);
 								}
 							}
 
 							if (expandedPaths != null)
 							{
-								expandedPaths.Add(prevNode);
+								expandedPaths.Add(itemNode);
 							}
 						}
 						if (!lastItem)
 						{
-							dictNode[pathKey] = prevNode;
+							dictNode[pathKey] = itemNode;
 						}
 					}
 
 					if (!lastItem)
 					{
-						nextNode = dictNode[pathKey];
+						parentNode = dictNode[pathKey];
 					}
 				}
 
 				// Listed and not imported: new. Imported with no local copy, or with different
 				// attributes: updated and checked. Matching: imported and unchecked. Not listed:
 				// removed, and checked only if a local copy exists.
-				if (prevNode != null && thisProjectFileList != null)
+				if (itemNode != null && thisProjectFileList != null)
 				{
 					if (thisProjectFileList.Contains(pathFS))
 					{
@@ -235,53 +235,53 @@ namespace Aga.Controls.Tree
 						// importedFiles must be non-null whenever thisProjectFileList is given.
 						if (!importedFiles.Contains(pathFS))
 						{
-							prevNode.fileStatus = FileNode.FileStatus.statNew;
+							itemNode.fileStatus = FileNode.FileStatus.statNew;
 							if (fileUpdated)
 							{
-								prevNode.SetCheckState(false, null);
+								itemNode.SetCheckState(false, null);
 							}
 						}
 						else if (!System.IO.File.Exists(pathLocal))
 						{
-							prevNode.fileStatus = FileNode.FileStatus.statUpdated;
+							itemNode.fileStatus = FileNode.FileStatus.statUpdated;
 							if (fileUpdated)
 							{
-								prevNode.SetCheckState(false, true);
+								itemNode.SetCheckState(false, true);
 							}
 						}
 						else if (FSUtilsNS.LocalFolder.Instance.GetAttributes(pathLocal, "lastwritetime,size").HasSameAttributes(attrs))
 						{
-							prevNode.fileStatus = FileNode.FileStatus.statImported;
+							itemNode.fileStatus = FileNode.FileStatus.statImported;
 							if (fileUpdated)
 							{
-								prevNode.SetCheckState(false, false);
+								itemNode.SetCheckState(false, false);
 							}
 						}
 						else
 						{
-							prevNode.fileStatus = FileNode.FileStatus.statUpdated;
+							itemNode.fileStatus = FileNode.FileStatus.statUpdated;
 							if (fileUpdated)
 							{
-								prevNode.SetCheckState(false, true);
+								itemNode.SetCheckState(false, true);
 							}
 						}
-						prevNode.size = attrs.Size;
-						prevNode.lastWriteTime = attrs.LastWriteTime;
+						itemNode.size = attrs.Size;
+						itemNode.lastWriteTime = attrs.LastWriteTime;
 						object owner = null;
 						attrs.TryGetValue("owner", out owner);
-						prevNode.owner = owner != null ? owner.ToString() : "";
+						itemNode.owner = owner != null ? owner.ToString() : "";
 					}
 					else
 					{
-						prevNode.fileStatus = FileNode.FileStatus.statRemoved;
+						itemNode.fileStatus = FileNode.FileStatus.statRemoved;
 						if (System.IO.File.Exists(pathLocal))
 						{
 							var attrs = FSUtilsNS.LocalFolder.Instance.GetAttributes(pathLocal, "lastwritetime,size");
-							prevNode.size = attrs.Size;
-							prevNode.lastWriteTime = attrs.LastWriteTime;
+							itemNode.size = attrs.Size;
+							itemNode.lastWriteTime = attrs.LastWriteTime;
 							if (fileUpdated)
 							{
-								prevNode.SetCheckState(false, true);
+								itemNode.SetCheckState(false, true);
 							}
 						}
 					}
