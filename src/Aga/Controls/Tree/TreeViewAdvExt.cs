@@ -74,7 +74,7 @@ namespace Aga.Controls.Tree
 			List<string> thisProjectFileList = null)
 		{
 			TreeModel model = tree.Model as TreeModel;
-			List<FileNode> expandedPaths	 = null;
+			List<FileNode> nodesToExpand	 = null;
 			bool refreshTreeModel = false;
 
 
@@ -87,7 +87,7 @@ namespace Aga.Controls.Tree
 			}
 			else
 			{
-				expandedPaths = new List<FileNode>();
+				nodesToExpand = new List<FileNode>();
 			}
 
 			Dictionary<string, FileNode> dictNode = new Dictionary<string, FileNode>();
@@ -206,9 +206,9 @@ namespace Aga.Controls.Tree
 								}
 							}
 
-							if (expandedPaths != null)
+							if (nodesToExpand != null)
 							{
-								expandedPaths.Add(itemNode);
+								nodesToExpand.Add(itemNode);
 							}
 						}
 						if (!lastItem)
@@ -298,16 +298,16 @@ namespace Aga.Controls.Tree
 				tree.Model = model;
 			}
 
-			if (expandedPaths == null)
+			if (nodesToExpand == null)
 			{
 				tree.ExpandAll();
 			}
 			else
 			{
 				tree.BeginUpdate();
-				foreach (FileNode pp in expandedPaths)
+				foreach (FileNode newNode in nodesToExpand)
 				{
-					var node = tree.FindNode(model.GetPath(pp));
+					var node = tree.FindNode(model.GetPath(newNode));
 					node.IsExpanded = true;
 				}
 				tree.EndUpdate();
