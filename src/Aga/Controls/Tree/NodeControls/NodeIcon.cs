@@ -32,8 +32,7 @@ namespace Aga.Controls.Tree.NodeControls
 		{
 			// A bound value that is not an Image gives no icon, and the control then measures as
 			// empty.
-			object obj = GetValue(node, "");
-			return obj as Image;
+			return GetValue(node, "") as Image;
 		}
 	}
 }
