@@ -15,10 +15,10 @@ namespace CaldaRel
     {
       // Subscribes to each item as it is added to the collection and unsubscribes when it is
       // removed.
-      CollectionChanged += TrulyObservableCollection_CollectionChanged;
+      CollectionChanged += ObservableBindingCollection_CollectionChanged;
     }
 
-    private void TrulyObservableCollection_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+    private void ObservableBindingCollection_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
     {
       if (e.NewItems != null)
       {
