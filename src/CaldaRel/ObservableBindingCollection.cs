@@ -45,8 +45,7 @@ namespace CaldaRel
     /// </summary>
     private void item_PropertyChanged(object sender, PropertyChangedEventArgs e)
     {
-      NotifyCollectionChangedEventArgs a = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset);
-      OnCollectionChanged(a);
+      OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
     }
 
     /// <summary>
@@ -54,8 +53,7 @@ namespace CaldaRel
     /// </summary>
     public void RaiseCollectionChanged()
     {
-      NotifyCollectionChangedEventArgs a = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset);
-      OnCollectionChanged(a);
+      OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
     }
   }
 }
