@@ -121,7 +121,7 @@ namespace CaldaRel
                                     }
                                     if (bAdd)
                                     {
-                                        bool bAdd2 = true;
+                                        bool bUnique = true;
                                         if (_uniquePropertyName != "")
                                         {
                                             // The duplicate check compares the named property by
@@ -133,12 +133,12 @@ namespace CaldaRel
                                                 object val2 = prop.GetValue(check);
                                                 if (Equals(val1, val2))
                                                 {
-                                                    bAdd2 = false;
+                                                    bUnique = false;
                                                     break;
                                                 }
                                             }
                                         }
-                                        if (bAdd2)
+                                        if (bUnique)
                                         {
                                             _partialList.Add((K)pobject);
                                         }
@@ -204,7 +204,7 @@ namespace CaldaRel
                                     }
                                     if (bAdd)
                                     {
-                                        bool bAdd2 = true;
+                                        bool bUnique = true;
                                         if (_uniquePropertyName != "")
                                         {
                                             foreach (K check in _partialList)
@@ -213,12 +213,12 @@ namespace CaldaRel
                                                 object val2 = prop.GetValue(check);
                                                 if (Equals(val1, val2))
                                                 {
-                                                    bAdd2 = false;
+                                                    bUnique = false;
                                                     break;
                                                 }
                                             }
                                         }
-                                        if (bAdd2)
+                                        if (bUnique)
                                         {
                                             _partialList.Add((K)obj);
                                         }
