@@ -15,10 +15,10 @@ namespace CaldaRel
     {
       // Subscribes to each item as it is added to the collection and unsubscribes when it is
       // removed.
-      CollectionChanged += TrulyObservableCollection_CollectionChanged;
+      CollectionChanged += ObservableBindingCollection_CollectionChanged;
     }
 
-    private void TrulyObservableCollection_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+    private void ObservableBindingCollection_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
     {
       if (e.NewItems != null)
       {
@@ -45,8 +45,7 @@ namespace CaldaRel
     /// </summary>
     private void item_PropertyChanged(object sender, PropertyChangedEventArgs e)
     {
-      NotifyCollectionChangedEventArgs a = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset);
-      OnCollectionChanged(a);
+      OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
     }
 
     /// <summary>
@@ -54,8 +53,7 @@ namespace CaldaRel
     /// </summary>
     public void RaiseCollectionChanged()
     {
-      NotifyCollectionChangedEventArgs a = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset);
-      OnCollectionChanged(a);
+      OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
     }
   }
 }
