@@ -96,11 +96,11 @@ namespace CaldaRel
 
             // Ticks divided by TicksPerMillisecond gives milliseconds. With unchanged paths and
             // project, a call 2500 ms after the last rebuild returns early and one at 3500 ms rebuilds.
-            long ticksNow = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
-            if(newTexturePathes == strTexturePathes && ticksNow - lastUpdateTime < 3000)
+            long msNow = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
+            if(newTexturePathes == strTexturePathes && msNow - lastUpdateTime < 3000)
                 return;
 
-            lastUpdateTime = ticksNow;
+            lastUpdateTime = msNow;
             strTexturePathes = newTexturePathes;
             resolvedTexturePathes.Clear();
 
@@ -331,8 +331,8 @@ namespace CaldaRel
             if (!ResolvePath2(pathType, fileName, out filepath, out fsp, ref error))
                 return false;
 
-            DateTime now = fsp.GetAttributes(filepath, "lastwritetime").LastWriteTime;
-            if (ticks != 0 && now == new DateTime(ticks))
+            DateTime lastWriteTime = fsp.GetAttributes(filepath, "lastwritetime").LastWriteTime;
+            if (ticks != 0 && lastWriteTime == new DateTime(ticks))
             {
                 // no change, no update
                 error = "";
@@ -342,7 +342,7 @@ namespace CaldaRel
             try
             {
                 buffer = fsp.ReadAllBytes(filepath);
-                ticks = now.Ticks;
+                ticks = lastWriteTime.Ticks;
             }
             catch (Exception e)
             {
