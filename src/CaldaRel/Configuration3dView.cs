@@ -82,8 +82,8 @@ namespace CaldaRel
             string antialiasing = bCurrent ? Rendering.current_window_fullscreen_antialiasing : rendering.fullscreen_antialiasing;
             if (String.IsNullOrEmpty(antialiasing))
                 antialiasing = "no";
-            bool b = bCurrent ? Rendering.current_window_enable_stereo : rendering.enable_stereo;
-            return "enable_stereo: " + b.ToString() + ", antialiasing: " + antialiasing;
+            bool bStereo = bCurrent ? Rendering.current_window_enable_stereo : rendering.enable_stereo;
+            return "enable_stereo: " + bStereo.ToString() + ", antialiasing: " + antialiasing;
         }
 
         public void ReloadRenderWindowIfNeeded()
@@ -102,11 +102,11 @@ namespace CaldaRel
                 // Reads the static configuration instance rather than this, so the window state
                 // recorded afterwards is the one the native side just received, even when this
                 // method runs on another instance.
-                Rendering o = configuration.rendering;
+                Rendering configured = configuration.rendering;
                 // Recording the values the window was just rebuilt with makes the next comparison
                 // equal, so an unchanged configuration does not trigger another reload.
-                Rendering.current_window_enable_stereo = o.enable_stereo;
-                Rendering.current_window_fullscreen_antialiasing = o.fullscreen_antialiasing;
+                Rendering.current_window_enable_stereo = configured.enable_stereo;
+                Rendering.current_window_fullscreen_antialiasing = configured.fullscreen_antialiasing;
             }
         }
 
