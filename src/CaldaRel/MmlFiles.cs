@@ -64,20 +64,20 @@ namespace CaldaRel
 
             if (System.IO.File.Exists(directoryinfo.Parent.FullName + @"\" + directoryinfo.Name + ".txt"))
             {
-                foreach (var fi in directoryinfo.GetDirectories())
+                foreach (var importDir in directoryinfo.GetDirectories())
                 {
-                    if (System.IO.File.Exists(fi.FullName + "\\" + cMarkerFileName))
+                    if (System.IO.File.Exists(importDir.FullName + "\\" + cMarkerFileName))
                     {
-                        deleteAllFilesFromPath(fi.FullName + "\\textures");
-                        deleteAllFilesFromPath(fi.FullName);
-                        if (System.IO.Directory.Exists(fi.FullName + @"\textures"))
+                        deleteAllFilesFromPath(importDir.FullName + "\\textures");
+                        deleteAllFilesFromPath(importDir.FullName);
+                        if (System.IO.Directory.Exists(importDir.FullName + @"\textures"))
                         {
-                            System.IO.Directory.Delete(fi.FullName + @"\textures", true);
+                            System.IO.Directory.Delete(importDir.FullName + @"\textures", true);
                         }
 
-                        if (System.IO.Directory.Exists(fi.FullName))
+                        if (System.IO.Directory.Exists(importDir.FullName))
                         {
-                            System.IO.Directory.Delete(fi.FullName, true);
+                            System.IO.Directory.Delete(importDir.FullName, true);
                         }
                     }
                 }
