@@ -512,7 +512,7 @@ namespace CaldaRel
             }
             else
             {
-                icon=(Icon)tempIcon.Clone();
+                icon=tempIcon.Clone();
             }
             DestroyIcon(ptrToIcon);
 
