@@ -137,12 +137,12 @@ namespace CaldaRel
                 return null;
             }
             // Resolves to Documents\<ApplicationManufacturer>\<ApplicationName>\RecentFiles.xml.
-            string recentFilesPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), ApplicationManufacturer, ApplicationName);
-            string fileName = Path.Combine(recentFilesPath, "RecentFiles.xml");
+            string recentFilesFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), ApplicationManufacturer, ApplicationName);
+            string fileName = Path.Combine(recentFilesFolder, "RecentFiles.xml");
             try
             {
-                if (!Directory.Exists(recentFilesPath))
-                    Directory.CreateDirectory(recentFilesPath);
+                if (!Directory.Exists(recentFilesFolder))
+                    Directory.CreateDirectory(recentFilesFolder);
             }
             catch(Exception err)
             {
