@@ -404,9 +404,9 @@ namespace CaldaRel
             }
 
             setVisualState(kVisualState.kStartup);
-            foreach (string list in mainList)
+            foreach (string mainProject in mainList)
             {
-                if (list == txMainProject.Text)
+                if (mainProject == txMainProject.Text)
                 {
                     cbMainProject.SelectedItem = txMainProject.Text;
                     setVisualState(kVisualState.kStartup);
