@@ -136,7 +136,7 @@ namespace CaldaRel.UI
             comboExportTo.SelectedIndex = comboExportTo_SelectedIndex;
             comboExportTo.SelectionChanged += delegate (object _sender, SelectionChangedEventArgs _e)
             {
-                int newppos = comboExportTo.SelectedIndex;
+                int newpos = comboExportTo.SelectedIndex;
                 // Only two targets exist (index 0 remote, 1 local), so XOR with 1 gives the
                 // previous index. When this handler runs, SelectedIndex already holds the new
                 // value.
@@ -145,8 +145,8 @@ namespace CaldaRel.UI
                 // under the old target and restores the new target's text.
                 textExportPath_Text[oldpos] = textExportPath.Text;
                 textFilename_Text[oldpos] = textFilename.Text;
-                textExportPath.Text = textExportPath_Text[newppos];
-                textFilename.Text = textFilename_Text[newppos];
+                textExportPath.Text = textExportPath_Text[newpos];
+                textFilename.Text = textFilename_Text[newpos];
             };
             // Restores the path and filename for the target chosen last time, then sets the
             // extension combo to match the filename, falling back to the first format.
