@@ -207,12 +207,12 @@ namespace CaldaRel
       if (logh != null)
         try
         {
-          byte[] returnBytes = UTF8Encoding.UTF8.GetBytes(message);
+          byte[] messageBytes = UTF8Encoding.UTF8.GetBytes(message);
           // The lock serialises writes from several threads; Flush keeps the file current if the
           // process crashes.
           lock (_lock)
           {
-            logh.Write(returnBytes, 0, returnBytes.Length);
+            logh.Write(messageBytes, 0, messageBytes.Length);
             logh.Flush();
           }
         }
