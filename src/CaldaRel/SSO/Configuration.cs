@@ -111,9 +111,9 @@ namespace CaldaRel.SSO
             {
                 using (var currentUserKey = Registry.CurrentUser)
                 using (var softwareKey = currentUserKey?.OpenSubKey("Software", false))
-                using (var magnetKey = softwareKey?.OpenSubKey("Garvetra VDC", false))
+                using (var garvetraVdcKey = softwareKey?.OpenSubKey("Garvetra VDC", false))
                 {
-                    return magnetKey?.GetValue("meSyncServerURL") as string;
+                    return garvetraVdcKey?.GetValue("meSyncServerURL") as string;
                 }
             }
             catch (Exception)
