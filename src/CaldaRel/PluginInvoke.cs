@@ -15,12 +15,12 @@ namespace CaldaRel
         /// Cache of resolved entry types per plugin name; created lazily and never cleared, so a
         /// rebuilt plugin DLL is not reloaded in-process.
         /// </summary>
-        private static Dictionary<string, Type> lookupAsm = null;
+        private static Dictionary<string, Type> lookupMainClass = null;
 
         public static Type getMainClass(string pluginName)
         {
-            if (lookupAsm != null && lookupAsm.ContainsKey(pluginName))
-                return lookupAsm[pluginName];
+            if (lookupMainClass != null && lookupMainClass.ContainsKey(pluginName))
+                return lookupMainClass[pluginName];
 
             // First, load plugin assembly
             string plugin_dll_path = Path.Combine(SetupDllResolver.getDllPath(), "plugins", pluginName + ".dll");
@@ -53,10 +53,10 @@ namespace CaldaRel
 
             if (exportType != null)
             {
-                if (lookupAsm == null)
-                    lookupAsm = new Dictionary<string, Type>();
+                if (lookupMainClass == null)
+                    lookupMainClass = new Dictionary<string, Type>();
 
-                lookupAsm[pluginName] = exportType;
+                lookupMainClass[pluginName] = exportType;
             }
 
             return exportType;
