@@ -50,8 +50,7 @@ namespace CaldaRel
 			try
 			{
 				// get original vector
-				byte[] vector = Convert.FromBase64String(stringToDecrypt.Substring(0, 11) + "=");
-				this.Vector = vector;
+				this.Vector = Convert.FromBase64String(stringToDecrypt.Substring(0, 11) + "=");
 
 				// get original string
 				inputByteArray = Convert.FromBase64String(stringToDecrypt.Substring(11));
