@@ -96,10 +96,10 @@ namespace CaldaRel
 				tdes.IV = this.Vector;
 
 				string result = Convert.ToBase64String(tdes.CreateEncryptor().TransformFinalBlock(inputByteArray, 0, inputByteArray.Length));
-				string temp = Convert.ToBase64String(this.Vector);
+				string vectorText = Convert.ToBase64String(this.Vector);
 
 				// link this.Vector with result
-				return temp.Substring(0, temp.Length - 1) + result;
+				return vectorText.Substring(0, vectorText.Length - 1) + result;
 			}
 			catch (System.Security.Cryptography.CryptographicException CryptEx)
 			{
