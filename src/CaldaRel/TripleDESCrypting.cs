@@ -50,8 +50,7 @@ namespace CaldaRel
 			try
 			{
 				// get original vector
-				byte[] vector = Convert.FromBase64String(stringToDecrypt.Substring(0, 11) + "=");
-				this.Vector = vector;
+				this.Vector = Convert.FromBase64String(stringToDecrypt.Substring(0, 11) + "=");
 
 				// get original string
 				inputByteArray = Convert.FromBase64String(stringToDecrypt.Substring(11));
@@ -97,10 +96,10 @@ namespace CaldaRel
 				tdes.IV = this.Vector;
 
 				string result = Convert.ToBase64String(tdes.CreateEncryptor().TransformFinalBlock(inputByteArray, 0, inputByteArray.Length));
-				string temp = Convert.ToBase64String(this.Vector);
+				string vectorText = Convert.ToBase64String(this.Vector);
 
 				// link this.Vector with result
-				return temp.Substring(0, temp.Length - 1) + result;
+				return vectorText.Substring(0, vectorText.Length - 1) + result;
 			}
 			catch (System.Security.Cryptography.CryptographicException CryptEx)
 			{
