@@ -1313,7 +1313,7 @@ namespace CaldaRel
             bool bRes = true;
             AnyFolder oldprojectfs = projectfs;
 
-            string oldPFolder = ProjectFileName;
+            string oldProjectFileName = ProjectFileName;
             string cacheFolderFrom = VdcProject.Instance.GetProjectFolder("Cache", false);
 
             List<VdcImportBaseObject> old_imports = null;
@@ -1559,7 +1559,7 @@ namespace CaldaRel
 
                 if (isZipSave && !isZip)
                 {
-                    Tuple<bool, string> about = (Tuple<bool, string>)ManagedCppSync.VdcModuleVm_VdcProjectExt_call("UpdateLinks", new object[] { VdcProject.Instance, oldPFolder, oldprojectfs, archive, 1, resetTheseLinksSources });
+                    Tuple<bool, string> about = (Tuple<bool, string>)ManagedCppSync.VdcModuleVm_VdcProjectExt_call("UpdateLinks", new object[] { VdcProject.Instance, oldProjectFileName, oldprojectfs, archive, 1, resetTheseLinksSources });
                     bRes = about.Item1;
                 }
 
@@ -1713,7 +1713,7 @@ namespace CaldaRel
                     projectfs.Close(false);
                 projectfs = oldprojectfs;
 
-                ProjectFileName = oldPFolder;
+                ProjectFileName = oldProjectFileName;
                 string projectFilename = GetProjectFilename();
                 if (projectFilename != null)
                 {
@@ -1765,8 +1765,7 @@ namespace CaldaRel
             {
                 // Deferred deletions run only when the project was saved over itself. After a Save
                 // As the old project still owns those files, so the list is only cleared.
-                bool waste = oldPFolder == ProjectFileName; // don't remove any files when saving file under a different name
-                CleanupCurrentProjectUnusedFiles(waste);
+                CleanupCurrentProjectUnusedFiles(oldProjectFileName == ProjectFileName); // don't remove any files when saving file under a different name
             }
             return bRes;
         }
