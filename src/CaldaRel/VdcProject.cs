@@ -1437,12 +1437,12 @@ namespace CaldaRel
                     }
 
                     // update html/txt/css files
-                    Tuple<bool, string> about = (Tuple<bool, string>)ManagedCppSync.VdcModuleVm_VdcProjectExt_call("UpdateLinks", new object[] { VdcProject.Instance, VdcProject.Instance.ProjectFileName, oldprojectfs, null, 0, resetTheseLinksSources });
-                    if (!about.Item1)
+                    Tuple<bool, string> linksResult = (Tuple<bool, string>)ManagedCppSync.VdcModuleVm_VdcProjectExt_call("UpdateLinks", new object[] { VdcProject.Instance, VdcProject.Instance.ProjectFileName, oldprojectfs, null, 0, resetTheseLinksSources });
+                    if (!linksResult.Item1)
                         return false;
-                    if (about.Item2 != "")
+                    if (linksResult.Item2 != "")
                     {
-                        if (FlexibleMessageBox.Show(null, "Project is missing some of documents. If you continue exporting package, this application will report an error about invalid links. \n\nIt's recommended for you to fix this problem. Problematic links are: \n\n" + about.Item2 + "\n\nDo you still want to continue or abort ?", "Warning - missing linked files", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Error, MessageBoxDefaultButton.Button3, "MissingLinkedDocuments") != DialogResult.Yes)
+                        if (FlexibleMessageBox.Show(null, "Project is missing some of documents. If you continue exporting package, this application will report an error about invalid links. \n\nIt's recommended for you to fix this problem. Problematic links are: \n\n" + linksResult.Item2 + "\n\nDo you still want to continue or abort ?", "Warning - missing linked files", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Error, MessageBoxDefaultButton.Button3, "MissingLinkedDocuments") != DialogResult.Yes)
                             return false;
                     }
                 }
@@ -1559,8 +1559,8 @@ namespace CaldaRel
 
                 if (isZipSave && !isZip)
                 {
-                    Tuple<bool, string> about = (Tuple<bool, string>)ManagedCppSync.VdcModuleVm_VdcProjectExt_call("UpdateLinks", new object[] { VdcProject.Instance, oldProjectFileName, oldprojectfs, archive, 1, resetTheseLinksSources });
-                    bRes = about.Item1;
+                    Tuple<bool, string> linksResult = (Tuple<bool, string>)ManagedCppSync.VdcModuleVm_VdcProjectExt_call("UpdateLinks", new object[] { VdcProject.Instance, oldProjectFileName, oldprojectfs, archive, 1, resetTheseLinksSources });
+                    bRes = linksResult.Item1;
                 }
 
                 // For a new package, all import nodes are swapped for a single "imports\<name>.vm"
