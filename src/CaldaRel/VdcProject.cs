@@ -1520,10 +1520,10 @@ namespace CaldaRel
                         if (ib != null)
                         {
                             string fn = ib.Filename;
-                            string oldProjectFullFolder2 = oldProjectFullFolder + "\\";
-                            if (fn.StartsWith(oldProjectFullFolder2))
+                            string oldProjectFolderPrefix = oldProjectFullFolder + "\\";
+                            if (fn.StartsWith(oldProjectFolderPrefix))
                             {
-                                string relstrip = fn.Substring(oldProjectFullFolder2.Length);
+                                string relstrip = fn.Substring(oldProjectFolderPrefix.Length);
                                 if (relstrip.StartsWith("MagnetEnterprise") || relstrip.StartsWith("ProjectLocal"))
                                 {
                                     string newPathX = Path.Combine(Path.GetDirectoryName(filename), Path.GetFileNameWithoutExtension(filename), relstrip);
