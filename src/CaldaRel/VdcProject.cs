@@ -189,8 +189,7 @@ namespace CaldaRel
             List<NorleniaTopicAttributeTypeCollection> collections = Instance.Store.Where(x => x is NorleniaTopicAttributeTypeCollection).Cast<NorleniaTopicAttributeTypeCollection>().ToList();
             if (collections.Count == 0)
             {
-                NorleniaTopicAttributeTypeCollection topicattrib = new NorleniaTopicAttributeTypeCollection();
-                Instance.Store.Insert(1, topicattrib);
+                Instance.Store.Insert(1, new NorleniaTopicAttributeTypeCollection());
             }
         }
 
@@ -728,8 +727,7 @@ namespace CaldaRel
             VdcImportBaseObject res = GetImportedNode(path);
             if (res == null)
                 return false;
-            bool bRes = Instance.RemoveGroup(res);
-            return bRes;
+            return Instance.RemoveGroup(res);
         }
 
         private ClassCaller GetVdcProjectEx()
@@ -1981,7 +1979,7 @@ namespace CaldaRel
                         Exception[] le = fl.LoaderExceptions;
                         if (le != null)
                         {
-                            string tmp = "";
+                            string tmp;
                             if (Environment.Is64BitProcess)
                                 tmp = "64 bit process" + "\r\n";
                             else
