@@ -182,8 +182,7 @@ namespace CaldaRel
                         {
                             if (flatdict.ContainsKey(value))
                             {
-                                object newvalue = flatlist[flatdict[value]];
-                                pd.SetValue(obj, newvalue);
+                                pd.SetValue(obj, flatlist[flatdict[value]]);
                             }
                         }
                     }
@@ -613,8 +612,7 @@ namespace CaldaRel
         {
             TypeConverter converter = TypeDescriptor.GetConverter(typeof(Bitmap));
             byte[] b = (byte[])converter.ConvertTo(img, typeof(byte[]));
-            string base64string = Convert.ToBase64String(b);
-            return base64string;
+            return Convert.ToBase64String(b);
         }
 
         public static Image GetBase64StringAsImage(string base64string)
@@ -623,8 +621,7 @@ namespace CaldaRel
             if (bitmapData.Length != 0)
             {
                 var streamBitmap = new MemoryStream(bitmapData);
-                var bitImage = new System.Drawing.Bitmap(streamBitmap);
-                return bitImage;
+                return new System.Drawing.Bitmap(streamBitmap);
             }
             return null;
         }
@@ -789,8 +786,7 @@ namespace CaldaRel
                     }
                     if (t != null)
                     {
-                        object to = XmlDeSerialize(t, objitem, serializer, null, projectFileInfo);
-                        ienum.Add(to);
+                        ienum.Add(XmlDeSerialize(t, objitem, serializer, null, projectFileInfo));
                     }
                     else
                     {
