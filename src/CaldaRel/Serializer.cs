@@ -343,7 +343,6 @@ namespace CaldaRel
                 foreach (PropertyDescriptor propertydescriptor in
                     TypeDescriptor.GetProperties(startobject))
                 {
-                    AttributeCollection attributes = propertydescriptor.Attributes;
                     bool hasignoreattributesset = HasIgnoreAttributesSet(propertydescriptor);
                     if (propertydescriptor.IsReadOnly)
                     {
@@ -561,7 +560,7 @@ namespace CaldaRel
             else
             {
                 xe.SetAttribute("Type", value.GetType().FullName);
-                string tmpval = "";
+                string tmpval;
                 if (value is string)
                 {
                     XmlSerializeAsRelativePathAttribute attr = null;
