@@ -326,8 +326,8 @@ namespace CaldaRel
 
         // Each object gets DoAtProjectSave before serialisation, so it can prepare its state for
         // saving.
-        foreach (IVdcObject store in VdcProject.Instance.Store)
-          store.DoAtProjectSave();
+        foreach (IVdcObject vdcobject in VdcProject.Instance.Store)
+          vdcobject.DoAtProjectSave();
 
         XmlDocument xmlDoc = new XmlDocument();
         // The declaration is created but never appended, so it is not written.
