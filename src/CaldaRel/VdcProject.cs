@@ -1064,7 +1064,7 @@ namespace CaldaRel
             //Update Topics
             foreach (Topic t in Store.Where(x => x is Topic).Cast<Topic>())
             {
-                ManagedCppSync.GetSet(t, false, 0);
+                ManagedCppSync.GetSet(t, false, (int)Topic.ETopicUpdateLevel.All);
             }
 
             ManagedCppSync.InvokeFunction("VdcModuleVm.VdcModuleVm.VmMainViewModel.RestoreCameraPosition", new object[0]);
