@@ -1648,7 +1648,7 @@ namespace CaldaRel
                 {
                     // Copies the textures collected in oldhiddenFiles into the package's
                     // "Textures" folder.
-                    bRes = FSUtils.CopyFiles(oldprojectfs.fs, projectfs.fs, "*", oldhiddenFiles, "Textures", true, (List<string>)null, "");
+                    bRes = FSUtils.CopyFiles(oldprojectfs.fs, projectfs.fs, "*", oldhiddenFiles, "Textures", true, null, "");
                 }
 
                 // Cache files are copied only when the project location really changed and the
