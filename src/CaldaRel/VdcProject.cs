@@ -189,8 +189,7 @@ namespace CaldaRel
             List<NorleniaTopicAttributeTypeCollection> collections = Instance.Store.Where(x => x is NorleniaTopicAttributeTypeCollection).Cast<NorleniaTopicAttributeTypeCollection>().ToList();
             if (collections.Count == 0)
             {
-                NorleniaTopicAttributeTypeCollection topicattrib = new NorleniaTopicAttributeTypeCollection();
-                Instance.Store.Insert(1, topicattrib);
+                Instance.Store.Insert(1, new NorleniaTopicAttributeTypeCollection());
             }
         }
 
@@ -728,8 +727,7 @@ namespace CaldaRel
             VdcImportBaseObject res = GetImportedNode(path);
             if (res == null)
                 return false;
-            bool bRes = Instance.RemoveGroup(res);
-            return bRes;
+            return Instance.RemoveGroup(res);
         }
 
         private ClassCaller GetVdcProjectEx()
@@ -1066,7 +1064,7 @@ namespace CaldaRel
             //Update Topics
             foreach (Topic t in Store.Where(x => x is Topic).Cast<Topic>())
             {
-                ManagedCppSync.GetSet(t, false, 0);
+                ManagedCppSync.GetSet(t, false, (int)Topic.ETopicUpdateLevel.All);
             }
 
             ManagedCppSync.InvokeFunction("VdcModuleVm.VdcModuleVm.VmMainViewModel.RestoreCameraPosition", new object[0]);
@@ -1313,7 +1311,7 @@ namespace CaldaRel
             bool bRes = true;
             AnyFolder oldprojectfs = projectfs;
 
-            string oldPFolder = ProjectFileName;
+            string oldProjectFileName = ProjectFileName;
             string cacheFolderFrom = VdcProject.Instance.GetProjectFolder("Cache", false);
 
             List<VdcImportBaseObject> old_imports = null;
@@ -1437,12 +1435,12 @@ namespace CaldaRel
                     }
 
                     // update html/txt/css files
-                    Tuple<bool, string> about = (Tuple<bool, string>)ManagedCppSync.VdcModuleVm_VdcProjectExt_call("UpdateLinks", new object[] { VdcProject.Instance, VdcProject.Instance.ProjectFileName, oldprojectfs, null, 0, resetTheseLinksSources });
-                    if (!about.Item1)
+                    Tuple<bool, string> linksResult = (Tuple<bool, string>)ManagedCppSync.VdcModuleVm_VdcProjectExt_call("UpdateLinks", new object[] { VdcProject.Instance, VdcProject.Instance.ProjectFileName, oldprojectfs, null, 0, resetTheseLinksSources });
+                    if (!linksResult.Item1)
                         return false;
-                    if (about.Item2 != "")
+                    if (linksResult.Item2 != "")
                     {
-                        if (FlexibleMessageBox.Show(null, "Project is missing some of documents. If you continue exporting package, this application will report an error about invalid links. \n\nIt's recommended for you to fix this problem. Problematic links are: \n\n" + about.Item2 + "\n\nDo you still want to continue or abort ?", "Warning - missing linked files", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Error, MessageBoxDefaultButton.Button3, "MissingLinkedDocuments") != DialogResult.Yes)
+                        if (FlexibleMessageBox.Show(null, "Project is missing some of documents. If you continue exporting package, this application will report an error about invalid links. \n\nIt's recommended for you to fix this problem. Problematic links are: \n\n" + linksResult.Item2 + "\n\nDo you still want to continue or abort ?", "Warning - missing linked files", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Error, MessageBoxDefaultButton.Button3, "MissingLinkedDocuments") != DialogResult.Yes)
                             return false;
                     }
                 }
@@ -1520,10 +1518,10 @@ namespace CaldaRel
                         if (ib != null)
                         {
                             string fn = ib.Filename;
-                            string oldProjectFullFolder2 = oldProjectFullFolder + "\\";
-                            if (fn.StartsWith(oldProjectFullFolder2))
+                            string oldProjectFolderPrefix = oldProjectFullFolder + "\\";
+                            if (fn.StartsWith(oldProjectFolderPrefix))
                             {
-                                string relstrip = fn.Substring(oldProjectFullFolder2.Length);
+                                string relstrip = fn.Substring(oldProjectFolderPrefix.Length);
                                 if (relstrip.StartsWith("MagnetEnterprise") || relstrip.StartsWith("ProjectLocal"))
                                 {
                                     string newPathX = Path.Combine(Path.GetDirectoryName(filename), Path.GetFileNameWithoutExtension(filename), relstrip);
@@ -1559,8 +1557,8 @@ namespace CaldaRel
 
                 if (isZipSave && !isZip)
                 {
-                    Tuple<bool, string> about = (Tuple<bool, string>)ManagedCppSync.VdcModuleVm_VdcProjectExt_call("UpdateLinks", new object[] { VdcProject.Instance, oldPFolder, oldprojectfs, archive, 1, resetTheseLinksSources });
-                    bRes = about.Item1;
+                    Tuple<bool, string> linksResult = (Tuple<bool, string>)ManagedCppSync.VdcModuleVm_VdcProjectExt_call("UpdateLinks", new object[] { VdcProject.Instance, oldProjectFileName, oldprojectfs, archive, 1, resetTheseLinksSources });
+                    bRes = linksResult.Item1;
                 }
 
                 // For a new package, all import nodes are swapped for a single "imports\<name>.vm"
@@ -1650,7 +1648,7 @@ namespace CaldaRel
                 {
                     // Copies the textures collected in oldhiddenFiles into the package's
                     // "Textures" folder.
-                    bRes = FSUtils.CopyFiles(oldprojectfs.fs, projectfs.fs, "*", oldhiddenFiles, "Textures", true, (List<string>)null, "");
+                    bRes = FSUtils.CopyFiles(oldprojectfs.fs, projectfs.fs, "*", oldhiddenFiles, "Textures", true, null, "");
                 }
 
                 // Cache files are copied only when the project location really changed and the
@@ -1713,7 +1711,7 @@ namespace CaldaRel
                     projectfs.Close(false);
                 projectfs = oldprojectfs;
 
-                ProjectFileName = oldPFolder;
+                ProjectFileName = oldProjectFileName;
                 string projectFilename = GetProjectFilename();
                 if (projectFilename != null)
                 {
@@ -1765,8 +1763,7 @@ namespace CaldaRel
             {
                 // Deferred deletions run only when the project was saved over itself. After a Save
                 // As the old project still owns those files, so the list is only cleared.
-                bool waste = oldPFolder == ProjectFileName; // don't remove any files when saving file under a different name
-                CleanupCurrentProjectUnusedFiles(waste);
+                CleanupCurrentProjectUnusedFiles(oldProjectFileName == ProjectFileName); // don't remove any files when saving file under a different name
             }
             return bRes;
         }
@@ -1982,7 +1979,7 @@ namespace CaldaRel
                         Exception[] le = fl.LoaderExceptions;
                         if (le != null)
                         {
-                            string tmp = "";
+                            string tmp;
                             if (Environment.Is64BitProcess)
                                 tmp = "64 bit process" + "\r\n";
                             else
