@@ -316,8 +316,8 @@ public static class ReflectionExtensions
 
 	private static void ReconnectEvents(object newObj, object obj, Func<object, object> backTraceThis)
 	{
-		var astevents = obj.GetType().GetEvents().ToList();
-		if (astevents.Count == 0)
+		var events = obj.GetType().GetEvents().ToList();
+		if (events.Count == 0)
 			return;
 
 		var flinfos = obj.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance);
@@ -328,10 +328,10 @@ public static class ReflectionExtensions
 			{
 				// Matches the compiler-made backing field by name suffix; each event is removed
 				// once matched so it binds only once.
-				var ai = astevents.Where(x => fi.Name.EndsWith(x.Name)).FirstOrDefault();
+				var ai = events.Where(x => fi.Name.EndsWith(x.Name)).FirstOrDefault();
 				if (ai == null)
 					continue;
-				astevents.Remove(ai);
+				events.Remove(ai);
 				var value = fi.GetValue(obj);
 				if (value == null)
 					continue;
@@ -342,13 +342,13 @@ public static class ReflectionExtensions
 
 				foreach (var d in del.GetInvocationList())
 				{
-					object back = d.Target;
+					object oldTarget = d.Target;
 					// Handlers pointing into the cloned graph are redirected to the matching copy;
 					// handlers on outside objects get null.
 					var newtarget = backTraceThis(d.Target);
 					// Handlers whose target has no copy are dropped; static handlers have no
 					// target and are kept.
-					if (back != null && newtarget == null)
+					if (oldTarget != null && newtarget == null)
 					{
 						if (Debugger.IsAttached)
 							Debugger.Break();
