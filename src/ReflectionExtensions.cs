@@ -369,14 +369,14 @@ public static class ReflectionExtensions
 		if (obj == null)
 			return null;
 
-		object newo = null;
+		object clone = null;
 
 		// Maps the original object to its clone so child handlers can be rewired; unknown objects
 		// go to outer levels.
 		Func<object, object> newBackTrace = (o) => {
 
 			if (o == obj)
-				return newo;
+				return clone;
 			if (backTraceFunc != null)
 				return backTraceFunc(o);
 			return null;
@@ -396,17 +396,17 @@ public static class ReflectionExtensions
 		if (obj is IList && !objectType.IsArray)
 		{
 			var sourceIList = (IList)obj;
-			IList rett;
+			IList newList;
 			var c = obj.GetType().GetConstructor(new Type[]{typeof(int)});
 			if(c != null)
-				rett = (IList)c.Invoke(new object[]{sourceIList.Count});
+				newList = (IList)c.Invoke(new object[]{sourceIList.Count});
 			else
-				rett = (IList)Activator.CreateInstance(obj.GetType());
-			newo = rett;
+				newList = (IList)Activator.CreateInstance(obj.GetType());
+			clone = newList;
 			foreach (var item in sourceIList)
-				rett.Add(item.DeepClone(depth + 1, newBackTrace));
-			ReconnectEvents(rett, obj, newBackTrace);
-			return rett;
+				newList.Add(item.DeepClone(depth + 1, newBackTrace));
+			ReconnectEvents(newList, obj, newBackTrace);
+			return newList;
 		}
 		else if (objectType.IsValueType || objectType == typeof(String))
 		{
@@ -438,7 +438,7 @@ public static class ReflectionExtensions
 				ret = Activator.CreateInstance(obj.GetType());
 			}
 
-			newo = ret;
+			clone = ret;
 
 			var members = objectType.GetFieldsAndProperties(BindingFlags.Instance | BindingFlags.Public);
 			foreach (var mi in members)
