@@ -186,8 +186,7 @@ public static class ReflectionExtensions
 
 	public static MemberInfo[] GetSerializableFieldsAndProperties(this System.Type type, bool bFilterOutBrowsable = false)
 	{
-		var test = bFilterOutBrowsable ? new Func<MemberInfo, bool>(IsBrowsable) : new Func<MemberInfo, bool>(IsSerialized);
-		return type.GetFieldsAndProperties(test);
+		return type.GetFieldsAndProperties(bFilterOutBrowsable ? new Func<MemberInfo, bool>(IsBrowsable) : new Func<MemberInfo, bool>(IsSerialized));
 	}
 
 	public static string[] ToStringArray(this object o, bool bTakeAll = false)
@@ -430,8 +429,7 @@ public static class ReflectionExtensions
 			{
 				// Without a parameterless constructor the type must accept itself as constructor
 				// argument and copy itself; no member cloning follows.
-				ret = Activator.CreateInstance(obj.GetType(), obj);
-				return ret;
+				return Activator.CreateInstance(obj.GetType(), obj);
 			}
 			else
 			{
