@@ -26,14 +26,14 @@ public class StringArray<T> where T: class
 	{
 		get
 		{
-			var mInfo = ReflectionExtensions.GetMemberInfo(action).Member.Name;
+			var memberName = ReflectionExtensions.GetMemberInfo(action).Member.Name;
 			// An unknown member name throws KeyNotFoundException.
-			return Values[lookup[mInfo]];
+			return Values[lookup[memberName]];
 		}
 		set
 		{
-			var mInfo = ReflectionExtensions.GetMemberInfo(action).Member.Name;
-			Values[lookup[mInfo]] = value;
+			var memberName = ReflectionExtensions.GetMemberInfo(action).Member.Name;
+			Values[lookup[memberName]] = value;
 		}
 	}
 
@@ -55,8 +55,8 @@ public class StringArray<T> where T: class
 	/// </summary>
 	public int GetFieldOrPropertyColumnIndex(Expression<Func<T, object>> action)
 	{
-		var mInfo = ReflectionExtensions.GetMemberInfo(action).Member.Name;
-		return lookup[mInfo];
+		var memberName = ReflectionExtensions.GetMemberInfo(action).Member.Name;
+		return lookup[memberName];
 
 	}
 }
