@@ -186,8 +186,7 @@ public static class ReflectionExtensions
 
 	public static MemberInfo[] GetSerializableFieldsAndProperties(this System.Type type, bool bFilterOutBrowsable = false)
 	{
-		var test = bFilterOutBrowsable ? new Func<MemberInfo, bool>(IsBrowsable) : new Func<MemberInfo, bool>(IsSerialized);
-		return type.GetFieldsAndProperties(test);
+		return type.GetFieldsAndProperties(bFilterOutBrowsable ? new Func<MemberInfo, bool>(IsBrowsable) : new Func<MemberInfo, bool>(IsSerialized));
 	}
 
 	public static string[] ToStringArray(this object o, bool bTakeAll = false)
@@ -316,8 +315,8 @@ public static class ReflectionExtensions
 
 	private static void ReconnectEvents(object newObj, object obj, Func<object, object> backTraceThis)
 	{
-		var astevents = obj.GetType().GetEvents().ToList();
-		if (astevents.Count == 0)
+		var events = obj.GetType().GetEvents().ToList();
+		if (events.Count == 0)
 			return;
 
 		var flinfos = obj.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance);
@@ -328,10 +327,10 @@ public static class ReflectionExtensions
 			{
 				// Matches the compiler-made backing field by name suffix; each event is removed
 				// once matched so it binds only once.
-				var ai = astevents.Where(x => fi.Name.EndsWith(x.Name)).FirstOrDefault();
+				var ai = events.Where(x => fi.Name.EndsWith(x.Name)).FirstOrDefault();
 				if (ai == null)
 					continue;
-				astevents.Remove(ai);
+				events.Remove(ai);
 				var value = fi.GetValue(obj);
 				if (value == null)
 					continue;
@@ -342,13 +341,13 @@ public static class ReflectionExtensions
 
 				foreach (var d in del.GetInvocationList())
 				{
-					object back = d.Target;
+					object oldTarget = d.Target;
 					// Handlers pointing into the cloned graph are redirected to the matching copy;
 					// handlers on outside objects get null.
 					var newtarget = backTraceThis(d.Target);
 					// Handlers whose target has no copy are dropped; static handlers have no
 					// target and are kept.
-					if (back != null && newtarget == null)
+					if (oldTarget != null && newtarget == null)
 					{
 						if (Debugger.IsAttached)
 							Debugger.Break();
@@ -369,14 +368,14 @@ public static class ReflectionExtensions
 		if (obj == null)
 			return null;
 
-		object newo = null;
+		object clone = null;
 
 		// Maps the original object to its clone so child handlers can be rewired; unknown objects
 		// go to outer levels.
 		Func<object, object> newBackTrace = (o) => {
 
 			if (o == obj)
-				return newo;
+				return clone;
 			if (backTraceFunc != null)
 				return backTraceFunc(o);
 			return null;
@@ -396,17 +395,17 @@ public static class ReflectionExtensions
 		if (obj is IList && !objectType.IsArray)
 		{
 			var sourceIList = (IList)obj;
-			IList rett;
+			IList newList;
 			var c = obj.GetType().GetConstructor(new Type[]{typeof(int)});
 			if(c != null)
-				rett = (IList)c.Invoke(new object[]{sourceIList.Count});
+				newList = (IList)c.Invoke(new object[]{sourceIList.Count});
 			else
-				rett = (IList)Activator.CreateInstance(obj.GetType());
-			newo = rett;
+				newList = (IList)Activator.CreateInstance(obj.GetType());
+			clone = newList;
 			foreach (var item in sourceIList)
-				rett.Add(item.DeepClone(depth + 1, newBackTrace));
-			ReconnectEvents(rett, obj, newBackTrace);
-			return rett;
+				newList.Add(item.DeepClone(depth + 1, newBackTrace));
+			ReconnectEvents(newList, obj, newBackTrace);
+			return newList;
 		}
 		else if (objectType.IsValueType || objectType == typeof(String))
 		{
@@ -430,15 +429,14 @@ public static class ReflectionExtensions
 			{
 				// Without a parameterless constructor the type must accept itself as constructor
 				// argument and copy itself; no member cloning follows.
-				ret = Activator.CreateInstance(obj.GetType(), obj);
-				return ret;
+				return Activator.CreateInstance(obj.GetType(), obj);
 			}
 			else
 			{
 				ret = Activator.CreateInstance(obj.GetType());
 			}
 
-			newo = ret;
+			clone = ret;
 
 			var members = objectType.GetFieldsAndProperties(BindingFlags.Instance | BindingFlags.Public);
 			foreach (var mi in members)
