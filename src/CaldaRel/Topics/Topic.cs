@@ -405,11 +405,11 @@ namespace CaldaRel.Topics {
             var planToRaiseListChange = false;
 
             if (bAddNewTopicAttributesFromTopic) {
-                var mgrcpp = VdcProject.Instance.TopicAttributes;
+                var topicAttributes = VdcProject.Instance.TopicAttributes;
                 foreach (var newTa in Attributes.ToList()) {
-                    var ta = (from i in mgrcpp where i.Name == newTa.Name select i).FirstOrDefault();
+                    var ta = (from i in topicAttributes where i.Name == newTa.Name select i).FirstOrDefault();
                     if (ta == null) {
-                        mgrcpp.Add2(new TopicAttribute {creationDate = DateTime.UtcNow, Type = newTa.Type, Name = newTa.Name});
+                        topicAttributes.Add2(new TopicAttribute {creationDate = DateTime.UtcNow, Type = newTa.Type, Name = newTa.Name});
 
                         planToRaiseListChange = true;
                     }

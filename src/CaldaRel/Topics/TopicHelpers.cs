@@ -22,7 +22,7 @@ namespace CaldaRel.Topics
 			List<NorleniaTopicAttributeTypeCollection> topicAttributeCollectionsToDelete = new List<NorleniaTopicAttributeTypeCollection>();
 			List<string> toConvertToText = new List<string>();
 
-			NorleniaTopicAttributeTypeCollection vtatActual = VdcProject.Instance.TopicAttributes;
+			NorleniaTopicAttributeTypeCollection topicAttributes = VdcProject.Instance.TopicAttributes;
 
 			foreach (IVdcObject t in VdcProject.Instance.Store)
 			{
@@ -66,7 +66,7 @@ namespace CaldaRel.Topics
 						// definition; a later topic with another type makes it text.
 						if (!foundTopicAttributes.ContainsKey(ta.Name))
 						{
-							if (vtatActual.FirstOrDefault(x => x.Name == ta.Name) == null)
+							if (topicAttributes.FirstOrDefault(x => x.Name == ta.Name) == null)
 							{
 								// Accept that there are still topic attribute values that has no corresponding definition.
 								FileLogger.LogLine("Warning: Topic '" + topic.Heading + "' contains topic attribute not specified by topic attribute list: '" + ta.Name + "'");
