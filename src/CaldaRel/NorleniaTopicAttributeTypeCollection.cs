@@ -117,8 +117,7 @@ namespace CaldaRel
                 {
                     if (bAdd)
                     {
-                        TopicAttribute newTA = new TopicAttribute(topic, ta);
-                        topic.Attributes.Add(newTA);
+                        topic.Attributes.Add(new TopicAttribute(topic, ta));
 
                         if (!topic.IsDirty())
                             topic.SetDirty(true);

@@ -313,8 +313,7 @@ namespace CaldaRel.Topics {
             } else {
                 // No, we don't want references here, so I'm going about everything including viewpoints this hard way
                 elTopic.SetAttribute("ID", serializer.GetRefObjectIndex(this).ToString());
-                var serializedTopic = SerializeToXmlNode(elTopic);
-                elTopic.AppendChild(serializedTopic);
+                elTopic.AppendChild(SerializeToXmlNode(elTopic));
             }
         }
 

@@ -73,8 +73,7 @@ namespace CaldaRel.Topics
 								FileLogger.LogLine("Adding into topic attribute list.");
 							}
 
-							TopicAttribute tax = new TopicAttribute(topic, ta);
-							foundTopicAttributes.Add(ta.Name, tax);
+							foundTopicAttributes.Add(ta.Name, new TopicAttribute(topic, ta));
 						}
 						else if (foundTopicAttributes[ta.Name].Type != ta.Type)
 						{
@@ -126,8 +125,7 @@ namespace CaldaRel.Topics
 					if (topic != null)
 					{
 						// Iterates a snapshot of the merged definitions.
-						List<System.Collections.Generic.KeyValuePair<string, TopicAttribute>> _projectTopicAttributes = projectTopicAttributes.ToList();
-						foreach (var taProject in _projectTopicAttributes)
+						foreach (var taProject in projectTopicAttributes.ToList())
 						{
 							// Find the attribute associated to topic
 							bool bFound = topic.HasAttribute(taProject.Value.Name);
