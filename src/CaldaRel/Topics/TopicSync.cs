@@ -185,8 +185,8 @@ namespace CaldaRel.Topics
 			IList lFrom = lists[1];
 			// For topic attributes the project definitions drive both order and membership;
 			// otherwise the source list does.
-			IList extraFrom = (extraDefinitions == null) ? lFrom : (IList)lists[2];
-			Dictionary<string, object> preferredFrom = (extraDefinitions == null) ? dictFrom : (Dictionary<string, object>)dicts[2];
+			IList extraFrom = (extraDefinitions == null) ? lFrom : lists[2];
+			Dictionary<string, object> preferredFrom = (extraDefinitions == null) ? dictFrom : dicts[2];
 
 			// Remove items that do not exist on the other side, when the other side is preferred.
 			for (int i = 0; i < lTo.Count; i++) {
@@ -443,8 +443,7 @@ namespace CaldaRel.Topics
 		{
 			bool bDisplayPath = false;
 
-			string fromtype = "";
-			fromtype = from.GetType().Name;
+			string fromtype = from.GetType().Name;
 
 			MemberInfo[] memberInfos = from.GetType().GetFieldsAndProperties(BindingFlags.Public | BindingFlags.Instance);
 
