@@ -240,11 +240,11 @@ namespace CaldaRel.Topics
 				}
 			}
 
-			int i1 = 0;
+			int iTo = 0;
 
 			MemberInfo f_Modified = itemType.GetFieldOrProperty("Modified", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
 
-			// iFrom walks the driving list while i1 tracks the same slot in the target, so after
+			// iFrom walks the driving list while iTo tracks the same slot in the target, so after
 			// the loop the first iFrom entries of the target mirror it.
 			int iFrom = 0;
 			for (; iFrom < extraFrom.Count; iFrom++) {
@@ -252,8 +252,8 @@ namespace CaldaRel.Topics
 				var preferredData = in_preferData;
 				// Once the target is shorter than the cursor, "?" stands in for its id and forces
 				// the add path below.
-				if (lTo.Count > i1) {
-					strIdTo = ((string)getItemId.DynamicInvoke(lTo[i1])).ToUpper();
+				if (lTo.Count > iTo) {
+					strIdTo = ((string)getItemId.DynamicInvoke(lTo[iTo])).ToUpper();
 				}
 				string strIdFrom = ((string)getItemId.DynamicInvoke(extraFrom[iFrom])).ToUpper();
 
@@ -335,13 +335,13 @@ namespace CaldaRel.Topics
 						return false;
 					}
 
-					// A known item is moved into slot i1 rather than cloned, so references held
+					// A known item is moved into slot iTo rather than cloned, so references held
 					// elsewhere stay valid.
 					if (dictTo.ContainsKey(strIdFrom)) {
 						// Item exist, just move it into position
 						int iPos = lTo.IndexOf(dictTo[strIdFrom]);
 						lTo.RemoveAt(iPos);
-						lTo.Insert(i1, dictTo[strIdFrom]);
+						lTo.Insert(iTo, dictTo[strIdFrom]);
 					} else {
 						// Item does not exist, needs to be added
 						if (!bDisplayPath) {
@@ -366,11 +366,11 @@ namespace CaldaRel.Topics
 							foreach (var ta1 in clonedTopic.Attributes)
 							{ ta1._owner = clonedTopic; }
 							clonedTopic.ObjectState = newTopic.ObjectState;
-							lTo.Insert(i1, clonedTopic);
+							lTo.Insert(iTo, clonedTopic);
 						}
 						else
 						{
-							lTo.Insert(i1, itemFrom.DeepClone());
+							lTo.Insert(iTo, itemFrom.DeepClone());
 						}
 
 						// A freshly cloned item already equals its source, so the field comparison
@@ -386,12 +386,12 @@ namespace CaldaRel.Topics
 					}
 					itemPath += itemIdStr + extraInfo;
 
-					if (!CompareUpdateFieldsFrom(lTo[i1], itemFrom, preferredData, behaviorFlags, itemPath, bCompare)) {
+					if (!CompareUpdateFieldsFrom(lTo[iTo], itemFrom, preferredData, behaviorFlags, itemPath, bCompare)) {
 						return false;
 					}
 				}
-				// i1 advances for every driving entry, whether it was matched, moved or added.
-				i1++;
+				// iTo advances for every driving entry, whether it was matched, moved or added.
+				iTo++;
 			}
 
 
