@@ -186,7 +186,7 @@ namespace CaldaRel.Topics
             if (vp == null) return false;
             // Both sides compare by reference, so two viewpoints with equal cameras held in
             // separate objects are not equal.
-            return (object)Camera == (object)vp.Camera &&
+            return Camera == vp.Camera &&
                 Screenshot == vp.Screenshot;
         }
 
@@ -223,7 +223,7 @@ namespace CaldaRel.Topics
         {
             // HighQualityScreenshot is shared by reference, not copied. The screenshot is copied,
             // so the clone owns a separate Image.
-            var viewpoint = new Viewpoint
+            return new Viewpoint
             {
                 Camera = Camera?.Clone() as KeyFrame,
                 ClipPlanes = ClipPlanes,
@@ -235,8 +235,6 @@ namespace CaldaRel.Topics
                 Screenshot = (Image)Screenshot?.Clone(),
                 ScreenShotTimeTick = ScreenShotTimeTick,
             };
-
-            return viewpoint;
         }
 
         public override string ToString()
