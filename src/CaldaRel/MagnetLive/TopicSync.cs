@@ -135,7 +135,7 @@ namespace CaldaRel.MagnetLive
             // The topic is addressed by its server id, so it must already have been added.
             string deleteTopicUrl = MagnetLiveHelper.GetEndPointUrl(string.Format("api/v1/models/{0}/topics/{1}", qrCode, topic.LiveDbId));
 
-            var success = await Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew(() =>
             {
                 var request = WebRequest.Create(deleteTopicUrl);
                 request.Method = "DELETE";
@@ -157,8 +157,6 @@ namespace CaldaRel.MagnetLive
 
                 return false;
             });
-
-            return success;
         }
 
         public static async Task<Topic> UpdateTopicAsync(Topic topic, string qrCode)
@@ -374,7 +372,7 @@ namespace CaldaRel.MagnetLive
 
         public static TopicDataModel TopicToDataModel(Topic topic)
         {
-            var topicDataModel = new TopicDataModel
+            return new TopicDataModel
             {
                 ClientId = topic.Id,
                 Id = topic.LiveDbId,
@@ -427,8 +425,6 @@ namespace CaldaRel.MagnetLive
                     };
                 }).ToArray()
             };
-
-            return topicDataModel;
         }
 
         public static Topic DataModelToTopic(TopicDataModel topicDataModel)
@@ -485,8 +481,7 @@ namespace CaldaRel.MagnetLive
                 }).OrderBy(comment => comment.Posted).ToList()),
             };
 
-            List<TopicAttribute> attributes = GetTopicAttributeListFromTopicDataModel(topicDataModel);
-            topic.Attributes = new ObservableBindingList<TopicAttribute>(attributes);
+            topic.Attributes = new ObservableBindingList<TopicAttribute>(GetTopicAttributeListFromTopicDataModel(topicDataModel));
 
             return topic;
         }
