@@ -61,13 +61,13 @@ namespace CaldaRel
 
         public static DateTime UtcToLocal(DateTime dtUtc)
         {
-            DateTime tmp = dtUtc;
+            DateTime dtLocal = dtUtc;
             if (dtUtc.Kind == DateTimeKind.Utc ||
                 dtUtc.Kind == DateTimeKind.Unspecified)
             {
-                tmp = dtUtc.ToLocalTime();
+                dtLocal = dtUtc.ToLocalTime();
             }
-            return tmp;
+            return dtLocal;
         }
 
         public static DateTime? LocalToUtc(DateTime? dtLocalNullable)
@@ -107,12 +107,11 @@ namespace CaldaRel
 
         public override bool Equals(object obj)
         {
-            var dt1 = obj as VdcLocalizableDateTime;
-            if (dt1 == null)
+            var other = obj as VdcLocalizableDateTime;
+            if (other == null)
                 return false;
-            var dt2 = _datetimeUtc;
 
-            return dt2.Equals(dt1._datetimeUtc);
+            return _datetimeUtc.Equals(other._datetimeUtc);
         }
 
         public override int GetHashCode()
