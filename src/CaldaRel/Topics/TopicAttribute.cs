@@ -478,22 +478,22 @@ namespace CaldaRel.Topics
                 case Types.Number:
                     // Special code to deal with the litteral case because we want to be able to parse "1,29" as well as "1.29"
                     // but the .net TryParse depends on the current culture where either , or . is considered as the same...
-                    string value2 = value;
-                    if (value2 == null)
-                        value2 = "";
+                    string numberText = value;
+                    if (numberText == null)
+                        numberText = "";
                     // Commas become dots before parsing with the invariant culture, so "1,29" and
                     // "1.29" both give 1.29. A thousands separator is therefore read as a decimal
                     // point: "1,000" gives 1.0, and "1,234.5" contains two dots and fails to
                     // parse.
-                    value2 = value2.Replace(",", ".");
+                    numberText = numberText.Replace(",", ".");
                     // Only spaces and tabs are trimmed at the start, while the end also drops
                     // newlines. A value made only of whitespace ends up as "" and clears the
                     // number.
-                    value2 = value2.TrimStart(new char[] { ' ', '\t' });
-                    value2 = value2.TrimEnd(new char[] { ' ', '\t', '\n' });
+                    numberText = numberText.TrimStart(new char[] { ' ', '\t' });
+                    numberText = numberText.TrimEnd(new char[] { ' ', '\t', '\n' });
                     // Empty or null input clears the number and returns true even when
                     // bRequireValidValue is set.
-                    if (value2 == "")
+                    if (numberText == "")
                     {
                         _doubleValue.Value = null;
                         ValueUpdated(bBroadCastToNative);
@@ -502,7 +502,7 @@ namespace CaldaRel.Topics
                     else
                     {
                         Double dv = 0;
-                        if (Double.TryParse(value2, NumberStyles.Any, NumberFormatInfo.InvariantInfo, out dv))
+                        if (Double.TryParse(numberText, NumberStyles.Any, NumberFormatInfo.InvariantInfo, out dv))
                         {
                             _doubleValue.Value = dv;
                             ValueUpdated(bBroadCastToNative);
