@@ -313,8 +313,7 @@ namespace CaldaRel.Topics {
             } else {
                 // No, we don't want references here, so I'm going about everything including viewpoints this hard way
                 elTopic.SetAttribute("ID", serializer.GetRefObjectIndex(this).ToString());
-                var serializedTopic = SerializeToXmlNode(elTopic);
-                elTopic.AppendChild(serializedTopic);
+                elTopic.AppendChild(SerializeToXmlNode(elTopic));
             }
         }
 
@@ -405,11 +404,11 @@ namespace CaldaRel.Topics {
             var planToRaiseListChange = false;
 
             if (bAddNewTopicAttributesFromTopic) {
-                var mgrcpp = VdcProject.Instance.TopicAttributes;
+                var topicAttributes = VdcProject.Instance.TopicAttributes;
                 foreach (var newTa in Attributes.ToList()) {
-                    var ta = (from i in mgrcpp where i.Name == newTa.Name select i).FirstOrDefault();
+                    var ta = (from i in topicAttributes where i.Name == newTa.Name select i).FirstOrDefault();
                     if (ta == null) {
-                        mgrcpp.Add2(new TopicAttribute {creationDate = DateTime.UtcNow, Type = newTa.Type, Name = newTa.Name});
+                        topicAttributes.Add2(new TopicAttribute {creationDate = DateTime.UtcNow, Type = newTa.Type, Name = newTa.Name});
 
                         planToRaiseListChange = true;
                     }

@@ -22,7 +22,7 @@ namespace CaldaRel.Topics
 			List<NorleniaTopicAttributeTypeCollection> topicAttributeCollectionsToDelete = new List<NorleniaTopicAttributeTypeCollection>();
 			List<string> toConvertToText = new List<string>();
 
-			NorleniaTopicAttributeTypeCollection vtatActual = VdcProject.Instance.TopicAttributes;
+			NorleniaTopicAttributeTypeCollection topicAttributes = VdcProject.Instance.TopicAttributes;
 
 			foreach (IVdcObject t in VdcProject.Instance.Store)
 			{
@@ -66,15 +66,14 @@ namespace CaldaRel.Topics
 						// definition; a later topic with another type makes it text.
 						if (!foundTopicAttributes.ContainsKey(ta.Name))
 						{
-							if (vtatActual.FirstOrDefault(x => x.Name == ta.Name) == null)
+							if (topicAttributes.FirstOrDefault(x => x.Name == ta.Name) == null)
 							{
 								// Accept that there are still topic attribute values that has no corresponding definition.
 								FileLogger.LogLine("Warning: Topic '" + topic.Heading + "' contains topic attribute not specified by topic attribute list: '" + ta.Name + "'");
 								FileLogger.LogLine("Adding into topic attribute list.");
 							}
 
-							TopicAttribute tax = new TopicAttribute(topic, ta);
-							foundTopicAttributes.Add(ta.Name, tax);
+							foundTopicAttributes.Add(ta.Name, new TopicAttribute(topic, ta));
 						}
 						else if (foundTopicAttributes[ta.Name].Type != ta.Type)
 						{
@@ -126,8 +125,7 @@ namespace CaldaRel.Topics
 					if (topic != null)
 					{
 						// Iterates a snapshot of the merged definitions.
-						List<System.Collections.Generic.KeyValuePair<string, TopicAttribute>> _projectTopicAttributes = projectTopicAttributes.ToList();
-						foreach (var taProject in _projectTopicAttributes)
+						foreach (var taProject in projectTopicAttributes.ToList())
 						{
 							// Find the attribute associated to topic
 							bool bFound = topic.HasAttribute(taProject.Value.Name);
